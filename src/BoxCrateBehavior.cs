@@ -1,0 +1,6 @@
+public unsafe class BoxCrateBehavior : OpenableBehavior
+{
+    public BoxCrateBehavior() : base(PropPrototypeId.BoxCrate)
+    {
+    }
+}

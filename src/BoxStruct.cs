@@ -1,0 +1,8 @@
+public class BoxStruct<T> where T : struct
+{
+    public T v;
+    public BoxStruct(T v)
+    {
+        this.v = v;
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CanisterRackBehavior : RefreshableLootBehavior
+{
+    public CanisterRackBehavior() : base(PropPrototypeId.CanisterRack)
+    {
+    }
+}

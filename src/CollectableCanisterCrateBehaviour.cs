@@ -1,0 +1,6 @@
+public unsafe class CollectableCanisterCrateBehaviour : MultiPartCollectable
+{
+    public CollectableCanisterCrateBehaviour() : base(PropPrototypeId.CollectableCanisterCrate)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableCanisterLongBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableCanisterLongBehavior() : base(PropPrototypeId.CollectableCanisterLong)
+    {
+    }
+}

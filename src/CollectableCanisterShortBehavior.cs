@@ -1,0 +1,6 @@
+public unsafe class CollectableCanisterShortBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableCanisterShortBehavior() : base(PropPrototypeId.CollectableCanisterShort)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableCarbineBehaviour : MultiPartCollectable
+{
+    public CollectableCarbineBehaviour() : base(PropPrototypeId.CollectableCarbine)
+    {
+    }
+}

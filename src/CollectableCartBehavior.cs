@@ -1,0 +1,6 @@
+public unsafe class CollectableCartBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableCartBehavior() : base(PropPrototypeId.CollectableCart)
+    {
+    }
+}

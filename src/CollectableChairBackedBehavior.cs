@@ -1,0 +1,6 @@
+public unsafe class CollectableChairBackedBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableChairBackedBehavior() : base(PropPrototypeId.CollectableChairBacked)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableChairControlBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableChairControlBehavior() : base(PropPrototypeId.CollectableChairControl)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableComponentBehavior : CollectableItemBehavior
+{
+    public CollectableComponentBehavior() : base(PropPrototypeId.CollectableComponent)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableControlDeskLongBehaviour : MultiPartCollectable
+{
+    public CollectableControlDeskLongBehaviour() : base(PropPrototypeId.CollectableControlDeskLong)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableControlDeskSingleBehaviour : MultiPartCollectable
+{
+    public CollectableControlDeskSingleBehaviour() : base(PropPrototypeId.CollectableControlDeskSingle)
+    {
+    }
+}

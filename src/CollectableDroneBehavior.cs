@@ -1,0 +1,6 @@
+public unsafe class CollectableDroneBehavior : MultiPartCollectable
+{
+    public CollectableDroneBehavior() : base(PropPrototypeId.CollectableDrone)
+    {
+    }
+}

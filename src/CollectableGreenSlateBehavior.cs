@@ -1,0 +1,6 @@
+public unsafe class CollectableGreenSlateBehavior : CollectableItemBehavior
+{
+    public CollectableGreenSlateBehavior() : base(PropPrototypeId.CollectableGreenSlate)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableHackSpikeBehavior : CollectableItemBehavior
+{
+    public CollectableHackSpikeBehavior() : base(PropPrototypeId.CollectableHackSpike)
+    {
+    }
+}

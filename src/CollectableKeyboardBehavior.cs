@@ -1,0 +1,6 @@
+public unsafe class CollectableKeyboardBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableKeyboardBehavior() : base(PropPrototypeId.CollectableKeyboard)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableLockerBehaviour : MultiPartCollectable
+{
+    public CollectableLockerBehaviour() : base(PropPrototypeId.CollectableLocker)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableObtainiumTankBehavior : MultiPartCollectable
+{
+    public CollectableObtainiumTankBehavior() : base(PropPrototypeId.CollectableObtainiumTank)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableOrbReactorBehaviour : MultiPartCollectable
+{
+    public CollectableOrbReactorBehaviour() : base(PropPrototypeId.CollectableOrbReactor)
+    {
+    }
+}

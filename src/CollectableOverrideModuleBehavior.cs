@@ -1,0 +1,6 @@
+public unsafe class CollectableOverrideModuleBehavior : CollectableItemBehavior
+{
+    public CollectableOverrideModuleBehavior() : base(PropPrototypeId.CollectableOverrideModule)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectablePlasmaCellBehavior : CollectableItemBehavior
+{
+    public CollectablePlasmaCellBehavior() : base(PropPrototypeId.CollectablePlasmaCell)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectablePowerCellBehavior : CollectableItemBehavior
+{
+    public CollectablePowerCellBehavior() : base(PropPrototypeId.CollectablePowerCell)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableRifleBehaviour : MultiPartCollectable
+{
+    public CollectableRifleBehaviour() : base(PropPrototypeId.CollectableRifle)
+    {
+    }
+}

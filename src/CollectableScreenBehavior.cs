@@ -1,0 +1,6 @@
+public unsafe class CollectableScreenBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableScreenBehavior() : base(PropPrototypeId.CollectableScreen)
+    {
+    }
+}

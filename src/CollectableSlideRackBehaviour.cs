@@ -1,0 +1,6 @@
+public unsafe class CollectableSlideRackBehaviour : MultiPartCollectable
+{
+    public CollectableSlideRackBehaviour() : base(PropPrototypeId.CollectableSlideRack)
+    {
+    }
+}

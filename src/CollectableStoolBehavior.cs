@@ -1,0 +1,6 @@
+public unsafe class CollectableStoolBehavior : DeconstructableSingleItemBehavior
+{
+    public CollectableStoolBehavior() : base(PropPrototypeId.CollectableStool)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableStructBehavior : CollectableItemBehavior
+{
+    public CollectableStructBehavior() : base(PropPrototypeId.CollectableStruct)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public unsafe class CollectableWorkshopTableBehaviour : MultiPartCollectable
+{
+    public CollectableWorkshopTableBehaviour() : base(PropPrototypeId.CollectableWorkshopTable)
+    {
+    }
+}

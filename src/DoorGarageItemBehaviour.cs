@@ -1,0 +1,6 @@
+public class DoorGarageItemBehaviour : DoorBehaviour
+{
+    public DoorGarageItemBehaviour() : base(PropPrototypeId.DoorGarageItem)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class DoorHatchBehaviour : DoorBehaviour
+{
+    public DoorHatchBehaviour() : base(PropPrototypeId.DoorHatch)
+    {
+    }
+}

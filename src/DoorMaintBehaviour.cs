@@ -1,0 +1,6 @@
+public class DoorMaintBehaviour : DoorBehaviour
+{
+    public DoorMaintBehaviour() : base(PropPrototypeId.DoorMaint)
+    {
+    }
+}

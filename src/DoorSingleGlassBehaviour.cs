@@ -1,0 +1,6 @@
+public class DoorSingleGlassBehaviour : DoorBehaviour
+{
+    public DoorSingleGlassBehaviour() : base(PropPrototypeId.DoorSingleGlass)
+    {
+    }
+}

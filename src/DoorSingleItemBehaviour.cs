@@ -1,0 +1,6 @@
+public class DoorSingleItemBehaviour : DoorBehaviour
+{
+    public DoorSingleItemBehaviour() : base(PropPrototypeId.DoorSingleItem)
+    {
+    }
+}

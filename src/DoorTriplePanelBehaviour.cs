@@ -1,0 +1,6 @@
+public class DoorTriplePanelBehaviour : DoorBehaviour
+{
+    public DoorTriplePanelBehaviour() : base(PropPrototypeId.DoorTriplePanel)
+    {
+    }
+}

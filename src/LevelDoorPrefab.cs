@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LevelDoorPrefab : MonoBehaviour
+{
+    public LevelConnectionType allowedConnectionType;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class LifeSupportBehaviour : PropBehaviour
+{
+    public LifeSupportBehaviour() : base(PropPrototypeId.LifeSupport)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class LockerBehavior : OpenableBehavior
+{
+    public LockerBehavior() : base(PropPrototypeId.Locker)
+    {
+    }
+}

@@ -1,0 +1,43 @@
+using UnityEngine;
+
+public class ObjectTransformTweener : MonoBehaviour
+{
+	protected Vector3 startPos;
+
+	protected Vector3 startEuler;
+
+	public bool startAutomatically;
+
+	protected bool initialized;
+
+	private void Start()
+	{
+		if (startAutomatically)
+		{
+			StartTween();
+		}
+	}
+
+	public virtual void StartTween()
+	{
+		if (!initialized)
+		{
+			Initialize();
+		}
+	}
+
+	public virtual void KillTween()
+	{
+		if (!initialized)
+		{
+			Initialize();
+		}
+	}
+
+	public virtual void Initialize()
+	{
+		startEuler = base.transform.eulerAngles;
+		startPos = base.transform.position;
+		initialized = true;
+	}
+}

@@ -1,0 +1,4 @@
+public class OverheadLockerBehavior : RefreshableLootBehavior
+{
+	public OverheadLockerBehavior() : base(PropPrototypeId.OverheadLocker) { }
+}

@@ -1,0 +1,4 @@
+public class OxyRackBehavior : RefreshableLootBehavior
+{
+	public OxyRackBehavior() : base(PropPrototypeId.OxyRack) { }
+}

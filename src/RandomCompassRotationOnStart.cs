@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+public class RandomCompassRotationOnStart : MonoBehaviour
+{
+	public void Rotate()
+	{
+		base.transform.localEulerAngles = new Vector3(0f, (float)UnityEngine.Random.Range(0, 4) * 90f, 0f);
+	}
+}

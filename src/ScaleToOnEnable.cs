@@ -1,0 +1,25 @@
+using DG.Tweening;
+using UnityEngine;
+
+public class ScaleToOnEnable : MonoBehaviour
+{
+	public Vector3 targetScale;
+
+	private Tween tween;
+
+	private void Awake()
+	{
+		base.transform.localScale = Vector3.zero;
+	}
+
+	private void OnDisable()
+	{
+		tween.Kill();
+		base.transform.localScale = Vector3.zero;
+	}
+
+	private void OnEnable()
+	{
+		tween = base.transform.DOScale(targetScale, 0.5f).SetEase(Ease.InElastic);
+	}
+}

@@ -1,0 +1,8 @@
+using static PropLogic;
+
+public class SourceFluxBehaviour : PropBehaviour
+{
+    public SourceFluxBehaviour() : base(PropPrototypeId.SourceFlux)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using static PropLogic;
+
+public class SourceMatterBehaviour : PropBehaviour
+{
+    public SourceMatterBehaviour() : base(PropPrototypeId.SourceMatter)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using static PropLogic;
+
+public class SourceMultiOperationsBehavior : MultiSourceBehaviour
+{
+    public SourceMultiOperationsBehavior() : base(PropPrototypeId.SourceMultiOperations)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using static PropLogic;
+
+public class SourceSparkBehaviour : MultiSourceBehaviour
+{
+    public SourceSparkBehaviour() : base(PropPrototypeId.SourceSpark)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class ToolRackBehavior : RefreshableLootBehavior
+{
+    public ToolRackBehavior() : base(PropPrototypeId.ToolRack)
+    {
+    }
+}

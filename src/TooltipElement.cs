@@ -1,0 +1,7 @@
+using UnityEngine.UIElements;
+
+public class TooltipElement : VisualElement {
+    public TooltipElement()
+    {
+    }
+}

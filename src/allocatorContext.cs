@@ -1,0 +1,4 @@
+public class AllocatorContext
+{
+    public AllocatorContextData data;
+}
