@@ -69,6 +69,7 @@ public partial class Client : NetworkManager
         SteamSocketWrap.connectionStatusChangedCallbackDelegate += connectionStatusChangedCallback;
 
         playerIndex = 1;
+        allocatorContextData.playerIndex = -1;
     }
 
     public override void update(World world, InputActionManager inputActionManager)

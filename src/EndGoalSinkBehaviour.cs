@@ -61,7 +61,7 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
             Prop* prop = propHandle.p;
 
             ConnectionPoint* cp = prop->getNode(0).p->getConnectionPoint(0).p;
-            float valueFactor = Constants.goalSinkNodeValues[cp->staticItemType] / 1000;
+            float valueFactor = Constants.goalSinkNodeValues[cp->staticItemType] / 1000f;
             if (prop->getUpgraded(0))
             {
                 valueFactor *= 2;
@@ -114,7 +114,7 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
             ConnectionPoint* cp = node->getConnectionPoint(0).p;
             tooltip.Q<StatusElement>("satisfied").status = node->satisfied ? "Active" : "Inactive";
             tooltip.Q<StatusElement>("satisfied").SetCorrectness(node->satisfied);
-            float valueFactor = Constants.goalSinkNodeValues[cp->staticItemType] / 1000;
+            float valueFactor = Constants.goalSinkNodeValues[cp->staticItemType] / 1000f;
             if (prop->getUpgraded(0))
             {
                 valueFactor *= 2;

@@ -35,6 +35,7 @@ public class EscapeMenu : MonoBehaviour
         container.Add(allButtons);
 
         var unstuckButton = new Button { text = "Unstuck" };
+        unstuckButton.name = "unstuck";
         unstuckButton.RegisterCallback<MouseUpEvent>(_ =>
         {
             FindFirstObjectByType<FirstPersonController>().teleportToRespawn();
@@ -75,6 +76,7 @@ public class EscapeMenu : MonoBehaviour
         allButtons.Add(divider);
 
         var mainMenuButton = new Button { text = "Quit to Menu" };
+        mainMenuButton.name = "quitToMenu";
         mainMenuButton.RegisterCallback<MouseUpEvent>(_ =>
         {
             PiperMain.p.goToMainMenu();
@@ -82,6 +84,7 @@ public class EscapeMenu : MonoBehaviour
         allButtons.Add(mainMenuButton);
 
         var desktopButton = new Button { text = "Quit to Desktop" };
+        desktopButton.name = "quitToDesktop";
         desktopButton.RegisterCallback<MouseUpEvent>(_ =>
         {
             Application.Quit();

@@ -37,6 +37,19 @@ public class FluidPrototypes {
         FluidPrototype[] entries = {
             new FluidPrototype(FluidPrototypeId.None, new Vec3f(0, 0, 0), new Vec3f(0.7f, 0.7f, 0.7f)),
 
+            new FluidPrototype(FluidPrototypeId.Spark, new Vec3f(1f, 0.9f, 0.5f)) { emissionMod = 2f },
+            new FluidPrototype(FluidPrototypeId.Light, new Vec3f(0.5f, 0.9f, 1f)),
+            new FluidPrototype(FluidPrototypeId.Index, new Vec3f(10/255f, 0.07f, 189/255f)),
+            new FluidPrototype(FluidPrototypeId.Foam, new Vec3f(1f, 7/255f, 0)) { glassWidth = 0.04f },
+            new FluidPrototype(FluidPrototypeId.Matter, new Vec3f(211/255f, 248/255f, 0)) { glassWidth = 0.04f, fluidTexture = Resources.Load<Texture>("FluidTextures/matter") },
+            new FluidPrototype(FluidPrototypeId.Aether, new Vec3f(39f/255f, 212/255f, 188f/255f)) { glassWidth = 0.04f, emissionMod = 3f },
+            new FluidPrototype(FluidPrototypeId.Wild, new Vec3f(204/255f, 42/255f, 215/255f)) { emissionMod = 1.5f },
+            new FluidPrototype(FluidPrototypeId.Flux, new Vec3f(1f, 137/255f, 0)),
+            new FluidPrototype(FluidPrototypeId.Power, new Vec3f(1f, 183/255f, 47/255f)),
+            new FluidPrototype(FluidPrototypeId.Gravity, new Vec3f(1f, 0.5f, 0.9f)),
+            new FluidPrototype(FluidPrototypeId.Exo, new Vec3f(0, 209/255f, 0.05f)),
+            new FluidPrototype(FluidPrototypeId.FixFoam, new Vec3f(165/255f, 88/255f, 0)) { fluidTexture = Resources.Load<Texture>("FluidTextures/sludge") },
+
             new FluidPrototype(FluidPrototypeId.Sludge, new Vec3f(1f, 1f, 1f)) {
                 glassWidth = 0.04f,
                 fluidTexture = Resources.Load<Texture>("FluidTextures/sludge"),

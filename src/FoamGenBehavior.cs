@@ -66,7 +66,7 @@ public class FoamGenBehavior : AnimatedMachineBehaviour
         for (int i = 0; i < node->connectionPointCount; i++)
         {
             ConnectionPoint* cp = PiperMain.p.game.world.get(node->getConnectionPoint(i));
-            if (cp->connectionType == ConnectionType.pipe)
+            if (cp->connectionType == ConnectionPointType.Input)
             {
                 if (cp->consuming)
                 {

@@ -87,18 +87,18 @@ public static class Constants
 
     public static Dictionary<PropPrototypeId, CollectablePartData[]> multiPartCollectableMap = new()
     {
-        { PropPrototypeId.ConsolidatorEmpty, new CollectablePartData[] {
+        { PropPrototypeId.CollectableObtainiumTank, new CollectablePartData[] {
             new CollectablePartData() { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.FixFoamHarvesting },
             new CollectablePartData() { name = "contents", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = Constants.consolidatorStorage, requiredResearchId = ResearchId.Base },
         }},
-        { PropPrototypeId.Locker, new CollectablePartData[] {
+        { PropPrototypeId.CollectableLocker, new CollectablePartData[] {
             new CollectablePartData() { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvesting },
             new CollectablePartData() { name = "door", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "suit", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.CanisterRecycling },
         }},
-        { PropPrototypeId.StorageContainerBehind, new CollectablePartData[] {
+        { PropPrototypeId.CollectableCanisterCrate, new CollectablePartData[] {
             new CollectablePartData() { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.FixFoamHarvesting },
             new CollectablePartData() { name = "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.CanisterRecycling },
             new CollectablePartData() { name = "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.CanisterRecycling },
@@ -107,25 +107,25 @@ public static class Constants
             new CollectablePartData() { name = "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.CanisterRecycling },
             new CollectablePartData() { name = "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.CanisterRecycling },
         }},
-        { PropPrototypeId.ConsoleNoAmmo, new CollectablePartData[] {
+        { PropPrototypeId.CollectableControlDeskSingle, new CollectablePartData[] {
             new CollectablePartData() { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvesting },
             new CollectablePartData() { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.ConsoleDeconstruction },
             new CollectablePartData() { name = "blades", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.ElectronicsRecycling },
         }},
-        { PropPrototypeId.DoubleConsoleNoAmmo, new CollectablePartData[] {
+        { PropPrototypeId.CollectableControlDeskLong, new CollectablePartData[] {
             new CollectablePartData() { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvesting },
             new CollectablePartData() { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.ConsoleDeconstruction },
             new CollectablePartData() { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.ConsoleDeconstruction },
             new CollectablePartData() { name = "blades", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.ElectronicsRecycling },
             new CollectablePartData() { name = "blades", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.ElectronicsRecycling },
         }},
-        { PropPrototypeId.ConsoleNoCell, new CollectablePartData[] {
+        { PropPrototypeId.CollectableOrbReactor, new CollectablePartData[] {
             new CollectablePartData() { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "orb", obtainedItem = InventoryItemPrototypeId.PowerCell, obtainedAmount = 1, requiredResearchId = ResearchId.OrbProcessing },
             new CollectablePartData() { name = "container", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "controls", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
         }},
-        { PropPrototypeId.ConsoleEmpty, new CollectablePartData[] {
+        { PropPrototypeId.CollectableSlideRack, new CollectablePartData[] {
             new CollectablePartData() { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 25, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "head", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
@@ -133,7 +133,7 @@ public static class Constants
             new CollectablePartData() { name = "tank1", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.CanisterRecycling },
             new CollectablePartData() { name = "tank2", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.CanisterRecycling },
         }},
-        { PropPrototypeId.VendingMachineWeb, new CollectablePartData[] {
+        { PropPrototypeId.CollectableWorkshopTable, new CollectablePartData[] {
             new CollectablePartData() { name = "table", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
@@ -142,16 +142,16 @@ public static class Constants
             new CollectablePartData() { name = "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.CanisterRecycling },
             new CollectablePartData() { name = "carbine", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base },
         }},
-        { PropPrototypeId.FloorTurret, new CollectablePartData[] {
+        { PropPrototypeId.CollectableRifle, new CollectablePartData[] {
             new CollectablePartData() { name = "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Nanites },
             new CollectablePartData() { name = "clip", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "scope", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 1, requiredResearchId = ResearchId.Nanites },
         }},
-        { PropPrototypeId.FloorTurretBehind, new CollectablePartData[] {
+        { PropPrototypeId.CollectableCarbine, new CollectablePartData[] {
             new CollectablePartData() { name = "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 8, requiredResearchId = ResearchId.Nanites },
             new CollectablePartData() { name = "shell", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base },
         }},
-        { PropPrototypeId.MossBot, new CollectablePartData[] {
+        { PropPrototypeId.CollectableDrone, new CollectablePartData[] {
             new CollectablePartData() { name = "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 8, requiredResearchId = ResearchId.Nanites },
             new CollectablePartData() { name = "power cell", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "chassis", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Nanites },
@@ -159,12 +159,12 @@ public static class Constants
             new CollectablePartData() { name = "engine", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "optics", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base },
         }},
-        { PropPrototypeId.CrackedDoublePlug, new CollectablePartData[] {
+        { PropPrototypeId.SourceMultiOperations, new CollectablePartData[] {
             new CollectablePartData() { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 30, requiredResearchId = ResearchId.Base },
             new CollectablePartData() { name = "plate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.AetherHacking, neededItem = InventoryItemPrototypeId.HackSpike },
             new CollectablePartData() { name = "inner plate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.AetherHacking, neededItem = InventoryItemPrototypeId.DisintegratorCharge },
         }},
-        { PropPrototypeId.StorageContainerGridBoxNoBars, new CollectablePartData[] {
+        { PropPrototypeId.SourceSpark, new CollectablePartData[] {
             new CollectablePartData() { name = "top cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base},
             new CollectablePartData() { name = "bottom cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.SparkHacking, neededItem = InventoryItemPrototypeId.DisintegratorCharge},
         }},

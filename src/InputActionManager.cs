@@ -161,7 +161,7 @@ public class InputActionManager
                                 Node* node = world.get(prop->getNode(i));
                                 for (int j = 0; j < node->connectionPointCount; ++j) {
                                     ConnectionPoint* point = world.get(node->getConnectionPoint(j));
-                                    NodeLogic.disconnect(world, point);
+                                    disconnect(world, point);
                                 }
                             }
                             prop->position = box.v.data.moveProp.position;
@@ -190,7 +190,7 @@ public class InputActionManager
                             break;
                         }
                         if (slotIndex < 0 || slotIndex >= prop->data.slotCrafter.slotCount) {
-                            return;
+                            break;
                         }
                         bool hadOutput = prop->data.slotCrafter.getOutput(slotIndex);
                         bool hadInput = prop->data.slotCrafter.getInput(slotIndex);
@@ -252,7 +252,6 @@ public class InputActionManager
                                 }
                                 if (!box.v.data.placePipe.to.isExistingPoint)
                                 {
-                                    SUtil.ReleaseAssert(box.v.data.placePipe.from.isExistingPoint);
                                     Prop* intermediateProp = world.get(world.props.allocate(context));
                                     intermediateProp->prototypeId = PropPrototypeId.IntermediatePipeSphere;
                                     intermediateProp->position = box.v.data.placePipe.to.u.position;
@@ -406,7 +405,7 @@ public class InputActionManager
                         Prop* prop = box.v.data.collectCollectable.prop.tryGet(world);
                         if (prop != null) {
                             if (!world.data.researchData.getUnlocked(prop->data.collectable.requiredId)) {
-                                return;
+                                break;
                             }
                             PropLogic.CollectCollectable(world, prop);
                             deleteProp(world, prop);
@@ -438,6 +437,14 @@ public class InputActionManager
                         world.data.inventory.adjustCount(InventoryItemPrototypeId.Substrate, availableSubstrates);
                         world.data.goalData.substratesClaimed += availableSubstrates;
                         world.data.goalData.researchPointsProduced = 0.0f;
+                    }
+                    break;
+                case InputActionType.InsertMakerInput:
+                    {
+                        Prop* prop = box.v.data.insertMakerInput.prop.tryGet(world);
+                        if (prop != null) {
+                            PropLogic.tryInsertMakerInput(world, prop);
+                        }
                     }
                     break;
                 case InputActionType.CycleGoalSinkInput:
@@ -472,7 +479,7 @@ public class InputActionManager
             if (point == null) {
                 return 0;
             }
-            PointA = world.get(world.get(point->owner)->owner)->position;
+            PointA = point->getPosition(world);
         } else {
             PointA = a.u.position;
         }
@@ -482,7 +489,7 @@ public class InputActionManager
             if (point == null) {
                 return 0;
             }
-            PointB = world.get(world.get(point->owner)->owner)->position;
+            PointB = point->getPosition(world);
         } else {
             PointB = b.u.position;
         }

@@ -67,6 +67,7 @@ public class MainMenu : MonoBehaviour
 
         var btnQuit = new Button();
         btnQuit.text = "Quit";
+        btnQuit.name = "quit";
         btnQuit.RegisterCallback<MouseUpEvent>(evt =>
         {
             Application.Quit();

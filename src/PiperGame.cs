@@ -254,7 +254,7 @@ public class PiperGame : MonoBehaviour
     private void StartHosting()
     {
         networkManager?.Dispose();
-        Server.ListenMode listenMode = default;
+        Server.ListenMode listenMode = Server.ListenMode.SteamNetworkingIP;
         if (SteamManagerStatic.initialized)
         {
             listenMode |= Server.ListenMode.SteamNetworkingP2P;

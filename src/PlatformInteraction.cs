@@ -58,6 +58,72 @@ public class PlatformInteraction : InteractionMode {
         platformHologramEnd.strip.SetActive(false);
     }
 
+    public override bool ObjectOfInterestUnderCursor() {
+        return getPlatformUnderCursor() != null;
+    }
+
+    public override unsafe bool ModeUpdate() {
+        var game = PiperMain.p.game;
+        var world = game.world;
+        var scroll = Input.mouseScrollDelta.y;
+        if (scroll != 0)
+            _currentInteractionRange = Mathf.Clamp(_currentInteractionRange + Mathf.Sign(scroll) * interactionRangeStep,
+                minInteractionRange, maxInteractionRange);
+
+        var targetPlatformBehaviour = getPlatformUnderCursor();
+        Prop* targetPlatform = targetPlatformBehaviour != null ? targetPlatformBehaviour.propHandle.p : null;
+        var attachSurfaceAtCursor = Utils.GetAttachSurfaceAtCursor(currentInteractionRange);
+        var positions = calculateFinalPositions(targetPlatformBehaviour, attachSurfaceAtCursor);
+
+        bool targetPlatformIsInvalidConnectionTarget = targetPlatform != null &&
+            ((world.tryGet(targetPlatform->data.platform.next) != null && world.tryGet(targetPlatform->data.platform.previous) != null) ||
+             (startPosition.isPlatform && startPosition.u.platform.tryGet(world) == targetPlatform));
+        bool segmentTooLong = !startPosition.isInvalid() && positions.end != Utils.INVALID_VECTOR3 &&
+                              (positions.end - positions.start).sqrMagnitude > maxSegmentLength * maxSegmentLength;
+        bool tryingToPlaceSecondFloatingPlatform = !startPosition.isInvalid() && !startPosition.grounded &&
+                                                   !positions.endIdentifier.isPlatform && !positions.endIdentifier.grounded;
+        bool placementError = !startPosition.isInvalid() && (positions.end == Utils.INVALID_VECTOR3 || segmentTooLong ||
+                              tryingToPlaceSecondFloatingPlatform || targetPlatformIsInvalidConnectionTarget);
+
+        updateToolLabels(targetPlatform, targetPlatformIsInvalidConnectionTarget, attachSurfaceAtCursor, segmentTooLong,
+            tryingToPlaceSecondFloatingPlatform);
+        updateHolograms(targetPlatformBehaviour, enabled ? positions.start : Utils.INVALID_VECTOR3,
+            enabled ? positions.end : Utils.INVALID_VECTOR3, placementError);
+
+        bool leftClick = InputFixed.GetKeyDown(KeyCode.Mouse0);
+        bool rightClick = InputFixed.GetKeyDown(KeyCode.Mouse1);
+        if (startPosition.isInvalid()) {
+            if (leftClick && targetPlatform != null && !targetPlatformIsInvalidConnectionTarget) {
+                startPosition = new PlatformPointNetworkIdentifier(targetPlatform);
+                return true;
+            }
+
+            if (leftClick && targetPlatform == null && attachSurfaceAtCursor.valid) {
+                startPosition = new PlatformPointNetworkIdentifier(positions.start, true);
+                return true;
+            }
+
+            if (rightClick && targetPlatform != null)
+                game.inputActionManager.add(new DeletePlatformData { platform = new PropNetworkIdentifier(targetPlatformBehaviour) });
+        }
+        else if (rightClick) {
+            startPosition = PlatformPointNetworkIdentifier.INVALID;
+            finishPlacing();
+        }
+        else if (leftClick && !placementError) {
+            startPosition = game.inputActionManager.addPlacePlatform(startPosition, positions.endIdentifier);
+            if (startPosition.isInvalid()) finishPlacing();
+        }
+
+        return false;
+    }
+
+    private void finishPlacing() {
+        if (!cameFromSuperTool) return;
+        cameFromSuperTool = false;
+        FindFirstObjectByType<InteractionModeSelector>().SkipToMode(0);
+    }
+
     private unsafe void updateToolLabels(Prop* targetPlatform, bool targetPlatformIsInvalidConnectionTarget,
         Utils.PlacementInfo attachSurfaceAtCursor, bool segmentTooLong, bool tryingToPlaceSecondFloatingPlatform) {
         if (startPosition.isInvalid()) {

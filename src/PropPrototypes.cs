@@ -31,6 +31,12 @@ public class PropPrototypes
             return this;
         }
 
+        public Builder item(InventoryItemPrototypeId itemId)
+        {
+            prototype.itemId = itemId;
+            return this;
+        }
+
         public Builder name(String name)
         {
             prototype.name = name;
@@ -267,6 +273,9 @@ public class PropPrototypes
                 .build(),
             new Builder(PropPrototypeId.SourceMultiOperations)
                 .name("Aether source")
+                .upgrade().slot(InventoryItemPrototypeId.Socket).build()
+                .upgrade().slot(InventoryItemPrototypeId.Socket).build()
+                .upgrade().slot(InventoryItemPrototypeId.Socket).build()
                 .build(),
 
 
@@ -310,6 +319,8 @@ public class PropPrototypes
 
             new Builder(PropPrototypeId.SourceSpark)
                 .name("Spark source")
+                .upgrade().slot(InventoryItemPrototypeId.Socket).build()
+                .upgrade().slot(InventoryItemPrototypeId.Socket).build()
                 .build(),
             new Builder(PropPrototypeId.SourceFlux)
                 .build(),
@@ -464,6 +475,7 @@ public class PropPrototypes
 
             new Builder(PropPrototypeId.PlaceableLamp)
                 .name("Lamp")
+                .item(InventoryItemPrototypeId.LightUnit)
                 .costs(10)
                 .build(),
 

@@ -39,7 +39,7 @@ public class SlotCrafterRecipeTooltipProvider : MonoBehaviour, TooltipProvider
 		};
 		label.AddToClassList("hudtext");
 		tooltip.Add(label);
-		PropBehaviour.addFluidOnlyNeedTooltip(slotCrafter, tooltip, addSectionHeader: false);
+		PropBehaviour.addFluidOnlyNeedTooltip(slotCrafter, tooltip, includeHeader: false);
 	}
 
 	public static void updateSlotCrafterRecipeTooltip(PropHandle slotCrafter, TooltipElement tooltip)

@@ -80,7 +80,7 @@ public class TooltipManagerElement : VisualElement
 
     TooltipProvider getTooltipProviderUnderCrosshair()
     {
-        PiperCircuit.Game g = PiperMain.p.game;
+        PiperGame g = PiperMain.p.game;
         FirstPersonController p = g.playerObject;
 
         if (p.raycastHitsCount == 0 || p.raycastHits[0].distance > tipViewDistance)

@@ -176,7 +176,7 @@ public static class Utils
         return null;
     }
 
-    public static List<T> getComponentsInChildrenFixedOrderIncludingDisabled<T>(GameObject obj) where T : class
+    public static List<T> getComponentsInChildrenFixedOrderIncludingDisabled<T>(this GameObject obj) where T : class
     {
         List<T> results = new List<T>();
         void process(GameObject current)

@@ -1,0 +1,6 @@
+public enum ConnectionPointType : byte
+{
+    Input,
+    Output,
+    IntermediateConnection,
+}

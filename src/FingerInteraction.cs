@@ -1,0 +1,136 @@
+using UnityEngine;
+
+// The hand: interacts with the IInteractable under the crosshair, at once on a click or after holding the button for its interactionTime().
+public class FingerInteraction : InteractionMode
+{
+    private IInteractable current;
+    private float heldTime = -1;
+
+    public override ResearchId requiredResearch => ResearchId.Base;
+
+    public override string GetUIID()
+    {
+        return "finger-mode";
+    }
+
+    public override string GetEnglishName()
+    {
+        return "Interaction mode";
+    }
+
+    public override bool ObjectOfInterestUnderCursor()
+    {
+        return interactableUnderCursor() != null;
+    }
+
+    public override void DeactivateMode()
+    {
+        select(null);
+        base.DeactivateMode();
+    }
+
+    public override bool ModeUpdate()
+    {
+        select(interactableUnderCursor());
+        if (current == null)
+        {
+            gameHud.ChangeLeftClickPrompt("", true);
+            return false;
+        }
+
+        current.GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage);
+        gameHud.ChangeLeftClickPrompt(actionEnabled ? "LMB: " + text : errorMessage == "" ? text : errorMessage, actionEnabled);
+        if (!actionEnabled || !Input.GetKey(KeyCode.Mouse0))
+        {
+            cancelHold();
+            return false;
+        }
+
+        float holdFor = current.interactionTime();
+        if (holdFor <= 0)
+        {
+            if (InputFixed.GetKeyDown(KeyCode.Mouse0))
+            {
+                current.Interact(this);
+            }
+            return false;
+        }
+
+        if (heldTime < 0 && InputFixed.GetKeyDown(KeyCode.Mouse0))
+        {
+            heldTime = 0;
+            current.StartVisuals();
+        }
+        if (heldTime >= 0)
+        {
+            heldTime += Time.fixedDeltaTime;
+            current.UpdateVisuals();
+            if (heldTime >= holdFor)
+            {
+                heldTime = -1;
+                current.EndVisuals();
+                current.Interact(this);
+            }
+        }
+        return false;
+    }
+
+    private IInteractable interactableUnderCursor()
+    {
+        var player = PiperMain.p.game.playerObject;
+        if (player.raycastHitsCount == 0 || player.raycastHits[0].distance > interactDistance)
+        {
+            return null;
+        }
+        var interactable = player.raycastHits[0].collider.GetComponent<IInteractable>();
+        if (interactable == null || !interactable.IsInteractable(this))
+        {
+            return null;
+        }
+        return interactable;
+    }
+
+    private void select(IInteractable interactable)
+    {
+        if (interactable == current)
+        {
+            return;
+        }
+        cancelHold();
+        if (current as Object != null)
+        {
+            highlight(false);
+        }
+        current = interactable;
+        if (current != null)
+        {
+            highlight(true);
+        }
+    }
+
+    private void highlight(bool on)
+    {
+        var highlighted = (current as Component).GetComponent<IGetHighlighted>();
+        if (highlighted == null || !current.IsHighlightable(this))
+        {
+            return;
+        }
+        if (on)
+        {
+            highlighted.HighlightOn();
+        }
+        else
+        {
+            highlighted.HighlightOff();
+        }
+    }
+
+    private void cancelHold()
+    {
+        if (heldTime >= 0)
+        {
+            heldTime = -1;
+            current.ResetVisuals();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+public enum GameState
+{
+    MainMenu,
+    Main,
+    Local,
+    LocalLoad,
+    Join,
+    PlayReplay,
+}

@@ -1,0 +1,5 @@
+public struct NodeNetworkIdentifier
+{
+    public PropNetworkIdentifier propNetworkIdentifier;
+    public int nodeIndex;
+}

@@ -1,0 +1,142 @@
+using UnityEngine;
+
+// Places currentlyPlacing (set by PlacementModeTrigger / the debug menu) where the crosshair meets a surface, and moves
+// or removes movable props (the super tool reaches them through their SuperGrabZone).
+public class ObjectPlacerInteraction : InteractionMode {
+    public PropPrototypeId currentlyPlacing;
+    public float rotationStep = 45f;
+
+    private PropNetworkIdentifier? movingProp = null;
+    private float yaw;
+    private PlatformHologram placementPreview;
+
+    public override ResearchId requiredResearch => ResearchId.Base;
+
+    public override string GetUIID() {
+        return "placer-mode";
+    }
+
+    public override string GetEnglishName() {
+        return "Object placement mode";
+    }
+
+    public override void SetupMode(UnityEngine.UIElements.VisualElement root) {
+        base.SetupMode(root);
+        placementPreview = Instantiate(Resources.Load<PlatformHologram>("PlacementHologram"));
+        placementPreview.gameObject.SetActive(false);
+    }
+
+    public override void DeactivateMode() {
+        base.DeactivateMode();
+        movingProp = null;
+        cameFromSuperTool = false;
+        placementPreview.gameObject.SetActive(false);
+    }
+
+    public override bool ObjectOfInterestUnderCursor() {
+        return GetMovableUnderCursor() != null;
+    }
+
+    public override bool ModeUpdate() {
+        if (enabled && (currentlyPlacing != 0 || movingProp != null))
+            return PlacementUpdate();
+
+        var movable = GetMovableUnderCursor();
+        var prop = movable != null ? Utils.getPropBehaviour(movable.GetGameObject().transform) : null;
+        if (prop == null) {
+            gameHud.ChangeLeftClickPrompt("", true);
+            gameHud.ChangeRightClickPrompt("", true);
+            return false;
+        }
+
+        var prototype = PropPrototypes.instance[prop.PropPrototypeId];
+        bool removable = prototype.craftCost > 0 || prototype.itemId != InventoryItemPrototypeId.None;
+        gameHud.ChangeLeftClickPrompt($"LMB: move {prototype.name}", true);
+        gameHud.ChangeRightClickPrompt(removable ? $"RMB: remove {prototype.name}" : "", true);
+
+        if (InputFixed.GetKeyDown(KeyCode.Mouse0)) {
+            movingProp = new PropNetworkIdentifier(prop);
+            yaw = prop.transform.eulerAngles.y;
+            return true;
+        }
+
+        if (removable && InputFixed.GetKeyDown(KeyCode.Mouse1)) {
+            PiperMain.p.game.inputActionManager.add(new RemovePropWithCraftCostRefundData { prop = new PropNetworkIdentifier(prop) });
+        }
+
+        return false;
+    }
+
+    private bool PlacementUpdate() {
+        var world = PiperMain.p.game.world;
+        var placing = movingProp != null ? movingProp.Value.propPrototypeId : currentlyPlacing;
+        var prototype = PropPrototypes.instance[placing];
+
+        var scroll = Input.mouseScrollDelta.y;
+        if (scroll != 0) yaw += Mathf.Sign(scroll) * rotationStep;
+
+        var needed = PlacementTargetProvider.PlacementTypes.Buildings;
+        var placeable = prototype.prefab.GetComponent<PlaceableObject>();
+        if (placeable != null) needed = placeable.placedOn;
+
+        var surface = Utils.GetAttachSurfaceAtCursor(interactDistance);
+        string error = "";
+        if (!surface.valid || (surface.placeTypes & needed) == 0)
+            error = "Aim at a surface";
+        else if (movingProp == null && prototype.itemId != InventoryItemPrototypeId.None) {
+            if (world.data.inventory.getCount(prototype.itemId) < 1)
+                error = $"Need a {InventoryItemPrototypes.instance[prototype.itemId].name}";
+        }
+        else if (movingProp == null && world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium) < prototype.craftCost)
+            error = $"Need {prototype.craftCost - world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium)} more Obtainium";
+
+        var rotation = new Vector3(0, yaw, 0);
+        placementPreview.gameObject.SetActive(surface.valid);
+        if (surface.valid) {
+            placementPreview.transform.position = surface.position;
+            placementPreview.transform.rotation = Quaternion.Euler(rotation);
+            var bounds = prototype.bounds;
+            placementPreview.landing.transform.localPosition = new Vector3((bounds.xMin + bounds.xMax) / 2, (bounds.yMin + bounds.yMax) / 2, (bounds.zMin + bounds.zMax) / 2);
+            placementPreview.landing.transform.localScale = new Vector3(bounds.xMax - bounds.xMin, bounds.yMax - bounds.yMin, bounds.zMax - bounds.zMin);
+            placementPreview.setError(error != "");
+        }
+
+        var verb = movingProp != null ? "move" : "place";
+        gameHud.ChangeLeftClickPrompt(error != "" ? error : $"LMB: {verb} {prototype.name}", true);
+        gameHud.ChangeRightClickPrompt("RMB: cancel", true);
+
+        if (InputFixed.GetKeyDown(KeyCode.Mouse1)) {
+            FinishPlacing();
+        }
+        else if (error == "" && InputFixed.GetKeyDown(KeyCode.Mouse0)) {
+            if (movingProp != null)
+                PiperMain.p.game.inputActionManager.add(new MovePropData { prop = movingProp.Value, position = surface.position, eulerRotation = rotation });
+            else if (prototype.itemId != InventoryItemPrototypeId.None)
+                PiperMain.p.game.inputActionManager.add(new PlacePropUsingItemData { propPrototypeId = placing, position = surface.position, eulerRotation = rotation });
+            else if (prototype.craftCost > 0)
+                PiperMain.p.game.inputActionManager.add(new PlacePropWithCostData { propPrototypeId = placing, position = surface.position, eulerRotation = rotation });
+            else
+                PiperMain.p.game.inputActionManager.add(new PlacePropData { propPrototypeId = placing, position = surface.position, eulerRotation = rotation });
+            FinishPlacing();
+        }
+
+        return false;
+    }
+
+    private void FinishPlacing() {
+        currentlyPlacing = 0;
+        movingProp = null;
+        placementPreview.gameObject.SetActive(false);
+        if (cameFromSuperTool)
+            FindFirstObjectByType<InteractionModeSelector>().SkipToMode(0);
+    }
+
+    private IAmMovable GetMovableUnderCursor() {
+        var soul = PiperMain.p.game.playerObject;
+        if (soul.raycastHitsCount == 0 || soul.raycastHits[0].distance > interactDistance) return null;
+        if (!PiperMain.p.game.world.data.researchData.getUnlocked(ResearchId.SpatialConfiguration)) return null;
+        var movable = soul.raycastHits[0].collider.GetComponentInParent<IAmMovable>();
+        if (movable == null || (!enabled && !movable.isSuperAccessable())) return null;
+        return movable;
+    }
+}

@@ -1,0 +1,7 @@
+public enum PipeType : byte
+{
+    Standard,
+    Micro,
+    Normal = Standard,
+    Small = Micro,
+}

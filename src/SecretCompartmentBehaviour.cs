@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SecretCompartmentBehaviour : PropBehaviour
+{
+    public SecretCompartmentBehaviour() : base(PropPrototypeId.SecretCompartment)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+[System.Flags]
+public enum TooltipVisibilityFlags
+{
+    Normal = 1,
+    PipeView = 2,
+}

@@ -1,0 +1,5 @@
+public class UpgradeSlotPrototype
+{
+    public InventoryItemPrototypeId itemType;
+    public int group;
+}

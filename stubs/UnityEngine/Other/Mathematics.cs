@@ -1,0 +1,21 @@
+// Stand-in for Unity.Mathematics (Unity is not available here): float3 as the spline API hands it out.
+namespace Unity.Mathematics
+{
+    public struct float3
+    {
+        public float x;
+        public float y;
+        public float z;
+
+        public float3(float x, float y, float z)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
+
+        public static implicit operator float3(UnityEngine.Vector3 v) => new float3(v.x, v.y, v.z);
+        public static implicit operator UnityEngine.Vector3(float3 v) => new UnityEngine.Vector3(v.x, v.y, v.z);
+        public override string ToString() => $"float3({x}f, {y}f, {z}f)";
+    }
+}

@@ -1,0 +1,239 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+// Issue 8: the HUD, ship screens, music and cameras, as the player sees them: a new game driven by input commands,
+// read back from the printed screen (ScreenDriver) and the elements GameHud drives.
+public unsafe class HudTests
+{
+    static PiperGame game => GameHarness.game;
+    static World world => game.world;
+
+    static void run(params string[] commands)
+    {
+        GameHarness.Run(commands);
+    }
+
+    static T place<T>(PropPrototypeId id, float x, float z) where T : PropBehaviour
+    {
+        var position = new Vector3(x, 0, z);
+        game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = position, eulerRotation = new Vector3(0, 180, 0) });
+        T placed = null;
+        GameHarness.runUntil(() => (placed = game.syncer.propSyncer.liveObjects.Values.OfType<T>().FirstOrDefault(b => (b.transform.position - position).sqrMagnitude < 0.01f)) != null, id + " to appear");
+        return placed;
+    }
+
+    // turns the camera onto the target with the mouse
+    static void aimAt(Vector3 target)
+    {
+        var player = game.playerObject;
+        Vector3 d = target - player.characterCamera.transform.position;
+        float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
+        float pitch = -Mathf.Asin(d.y / d.magnitude) * Mathf.Rad2Deg;
+        float currentPitch = -Mathf.Asin(player.characterCamera.transform.forward.y) * Mathf.Rad2Deg;
+        float dyaw = ((yaw - player.transform.eulerAngles.y) % 360 + 540) % 360 - 180;
+        run(FormattableString.Invariant($"look {dyaw / player.lookSensitivity} {(currentPitch - pitch) / player.lookSensitivity}"), "frames 2");
+    }
+
+    static void hackDoors(int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 4 * i - 4, 3);
+            world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, 1);
+            aimAt(door.transform.position + Vector3.up);
+            run("mouse 0", "frames 3");
+            Assert.True(world.tryGet(door.propHandle)->getUpgraded(0));
+        }
+    }
+
+    static AudioSource audio(string name)
+    {
+        return UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).Single(a => a.name == name);
+    }
+
+    static VisualElement hud => game.hud.GetComponent<UIDocument>().rootVisualElement.Q("hud");
+
+    [Fact]
+    public void E1_TooltipShowsThePropUnderTheCrosshairWithItsStatuses()
+    {
+        GameHarness.NewGame();
+        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 3);
+        aimAt(vat.transform.position + Vector3.up);
+        string screen = GameHarness.Screen();
+        Assert.Contains("StatusElement #satisfied", screen);
+        Assert.Contains("Label #status \"Inactive\"", screen);
+        Assert.Contains("\"Not Connected\"", screen);
+
+        aimAt(new Vector3(0, 30, -3));
+        Assert.DoesNotContain("StatusElement #satisfied", GameHarness.Screen());
+    }
+
+    [Fact]
+    public void E2_ObjectivesFollowTheQuestChain()
+    {
+        GameHarness.NewGame();
+        run("frames 2");
+        Assert.Contains("Label #quest-heading \"EXIT THE CRYO STORAGE CHAMBER\"", GameHarness.Screen());
+        Assert.Contains("\"Pick up a hack spike <b>", GameHarness.Screen());
+
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, 1);
+        run("frames 2");
+        Assert.Contains("\"<s>Pick up a hack spike</s>", GameHarness.Screen());
+
+        hackDoors(2);
+        run("frames 120");
+        string screen = GameHarness.Screen();
+        Assert.Contains("Label #quest-heading \"REPAIR LOCAL ACCESS\"", screen);
+        Assert.Contains("\"Remove broken pipes <b>", screen);
+        Assert.DoesNotContain("hack spike", screen);
+    }
+
+    [Fact]
+    public void E3_CompassTurnsWithThePlayerAndLocationsToastIn()
+    {
+        GameHarness.NewGame();
+        var zone = new GameObject("CryoZone");
+        zone.transform.position = game.playerObject.transform.position;
+        zone.AddComponent<BoxCollider>().size = new Vector3(10, 10, 10);
+        zone.AddComponent<TrackedLocation>().locationName = "Cryo Storage";
+        UnityEngine.Object.FindFirstObjectByType<LocationChangeTracker>().Setup();
+
+        aimAt(game.playerObject.transform.position + new Vector3(10, 1.7f, 10));
+        var forward = hud.Q<CompassElement>().Q<Label>(null, "compass-dir");
+        Assert.Equal(100f, forward.style.left.value.value, 1);
+        Assert.Contains("Label \"S\"", GameHarness.Screen());
+        Assert.DoesNotContain("Label \"A\"", GameHarness.Screen());
+        aimAt(game.playerObject.transform.position + new Vector3(0, 1.7f, -10));
+        Assert.Contains("Label \"A\"", GameHarness.Screen());
+        Assert.DoesNotContain("Label \"F\"", GameHarness.Screen());
+
+        var location = hud.Q<LocationDisplayElement>();
+        Assert.Contains("Label #location \"Cryo Storage\"", GameHarness.Screen());
+        Assert.False(location.ClassListContains("toast"));
+        run("frames 130");
+        Assert.True(location.ClassListContains("toast"));
+    }
+
+    [Fact]
+    public void E4_InventoryListsCountsGoingUpAndDown()
+    {
+        GameHarness.NewGame();
+        Assert.DoesNotContain("\"INVENTORY\"", GameHarness.Screen());
+        run("key F1", "frames 1", "click give_items", "frames 3", "key F1", "frames 1");
+        var spikes = hud.Q<InventoryItemElement>("item-HackSpike");
+        Assert.Contains("\"INVENTORY\"", GameHarness.Screen());
+        Assert.Equal(9999, spikes.quantity);
+        Assert.Equal(InventoryItemPrototypes.instance[InventoryItemPrototypeId.HackSpike].name, spikes.title);
+        Assert.True(spikes.ClassListContains("up"));
+        run("frames 60");
+        Assert.False(spikes.ClassListContains("up"));
+
+        hackDoors(1);
+        Assert.Equal(9998, spikes.quantity);
+        Assert.True(spikes.ClassListContains("down"));
+
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, -9998);
+        run("frames 2");
+        Assert.Null(hud.Q<InventoryItemElement>("item-HackSpike"));
+    }
+
+    [Fact]
+    public void E5_PromptsShowTheToolsMouseActions()
+    {
+        GameHarness.NewGame();
+        Assert.DoesNotContain("left-click-prompt", GameHarness.Screen());
+        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, 3);
+        aimAt(door.transform.position + Vector3.up);
+        string withoutSpike = hud.Q<InteractionPromptElement>("left-click-prompt").Q<Label>("action").text;
+        Assert.Contains("InteractionPromptElement #left-click-prompt", GameHarness.Screen());
+
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, 1);
+        run("frames 2");
+        Assert.Contains("Label #action \"LMB: ", GameHarness.Screen());
+        Assert.NotEqual(withoutSpike, hud.Q<InteractionPromptElement>("left-click-prompt").Q<Label>("action").text);
+
+        aimAt(new Vector3(0, 30, -3));
+        Assert.DoesNotContain("left-click-prompt", GameHarness.Screen());
+    }
+
+    [Fact]
+    public void E6_ShipScreensShowTheVoyageFigures()
+    {
+        GameHarness.NewGame();
+        foreach (var type in new[] { typeof(CrewScreen), typeof(CryogenicsScreen), typeof(EngineScreen), typeof(JourneyScreen), typeof(LifeSupportScreen) })
+        {
+            var screenObject = new GameObject(type.Name);
+            screenObject.AddComponent<UIDocument>();
+            screenObject.AddComponent(type);
+        }
+        run("frames 2");
+        string screen = GameHarness.Screen();
+        Assert.Contains("Label \"Dr. Erik Johansson\"", screen);
+        Assert.Contains("Label \"Humans in storage\"", screen);
+        Assert.Contains("Label #accelRate \"0.0490 m/s/s\"", screen);
+
+        var journey = UnityEngine.Object.FindFirstObjectByType<JourneyScreen>().GetComponent<UIDocument>().rootVisualElement;
+        float total = new[] { "prior", "accel", "cruise", "decel" }.Sum(n => journey.Q(n).style.width.value.value);
+        Assert.Equal(100f, total, 2);
+        string arrival = journey.Q<Label>("arrivalTime").text;
+        run("frames 120");
+        Assert.NotEqual(arrival, journey.Q<Label>("arrivalTime").text);
+
+        var warning = UnityEngine.Object.FindFirstObjectByType<EngineScreen>().GetComponent<UIDocument>().rootVisualElement.Q<Label>("accelWarning");
+        var colours = Enumerable.Range(0, 40).Select(_ => { run("frames 1"); return warning.style.color.value; }).Distinct().ToList();
+        Assert.Equal(new[] { Color.lawnGreen, Color.darkGreen }.OrderBy(c => c.g), colours.OrderBy(c => c.g));
+    }
+
+    [Fact]
+    public void E7_MusicStartsWithTheThirdHackedDoorAndDucksTheAmbience()
+    {
+        GameHarness.NewGame();
+        run("frames 2");
+        Assert.False(audio("MusicAudioSource").isPlaying);
+        Assert.True(audio("AmbientAudioSource").isPlaying);
+        Assert.Equal(1f, audio("AmbientAudioSource").volume, 3);
+
+        hackDoors(3);
+        var music = audio("MusicAudioSource");
+        Assert.True(music.isPlaying);
+        Assert.Equal("Music/MyVeryOwnDeadShip", music.clip.name);
+        Assert.Equal(SoundEffect.decibelToLinear(-7), music.volume, 3);
+        Assert.Equal(SoundEffect.decibelToLinear(-10), audio("AmbientAudioSource").volume, 3);
+    }
+
+    [Fact]
+    public void G1_CutsceneCamerasCycleTurnOffAndShowPipeVision()
+    {
+        GameHarness.NewGame();
+        var cameras = UnityEngine.Object.FindObjectsByType<CutsceneCamera>(FindObjectsSortMode.None).OrderBy(c => c.index).ToArray();
+        run("key L", "frames 1");
+        Assert.Equal(new[] { false, true, false, false, false }, cameras.Select(c => c.GetComponent<Camera>().enabled));
+        run("key L", "frames 1");
+        Assert.True(cameras[2].GetComponent<Camera>().enabled);
+        run("key B", "frames 1");
+        Assert.True(cameras[2].GetComponent<PipeVision>().enabled);
+        run("key K", "frames 1");
+        Assert.DoesNotContain(cameras, c => c.GetComponent<Camera>().enabled);
+
+        PiperMain.p.goToReplay("LoadingScene", null, 3, 2f);
+        GameHarness.runUntil(() => game != null && game.hud != null && !game.hud.visible, "the replay scene");
+        var replayCamera = UnityEngine.Object.FindObjectsByType<CutsceneCamera>(FindObjectsSortMode.None).Single(c => c.GetComponent<Camera>().enabled);
+        Assert.Equal(3, replayCamera.index);
+        Assert.Equal(2f, ((SingleplayerNetworkManager)game.networkManager).updateRate);
+    }
+
+    [Fact]
+    public void G2_PropVisualsFollowTheWorld()
+    {
+        GameHarness.NewGame();
+        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 3);
+        var animator = vat.GetComponent<Animator>();
+        Assert.True(animator.GetBool("constructed"));
+
+        game.inputActionManager.add(new DeletePropData { prop = new PropNetworkIdentifier(vat) });
+        GameHarness.runUntil(() => vat == null, "the prop to despawn");
+    }
+}

@@ -1,0 +1,370 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 6: props in the world, handled as the player does it: a new game, props placed by InputActions, the player's
+// camera turned onto a prop with the mouse and the left button clicked or held.
+public unsafe class PropsTests
+{
+    static PiperGame game => GameHarness.game;
+    static World world => game.world;
+
+    static void run(params string[] commands)
+    {
+        GameHarness.Run(commands);
+    }
+
+    static int count(InventoryItemPrototypeId item)
+    {
+        return world.data.inventory.getCount(item);
+    }
+
+    static void give(InventoryItemPrototypeId item, int amount)
+    {
+        world.data.inventory.adjustCount(item, amount);
+    }
+
+    static T place<T>(PropPrototypeId id, float x, float z, float yaw = 180) where T : PropBehaviour
+    {
+        var position = new Vector3(x, 0, z);
+        game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = position, eulerRotation = new Vector3(0, yaw, 0) });
+        T placed = null;
+        GameHarness.runUntil(() => (placed = liveAt<T>(position)) != null, id + " to appear");
+        return placed;
+    }
+
+    static T liveAt<T>(Vector3 position) where T : PropBehaviour
+    {
+        return game.syncer.propSyncer.liveObjects.Values.OfType<T>().FirstOrDefault(b => (b.transform.position - position).sqrMagnitude < 0.01f);
+    }
+
+    static Prop* prop(PropBehaviour behaviour)
+    {
+        return world.tryGet(behaviour.propHandle);
+    }
+
+    // turns the camera onto the target with the mouse ("look"), then lets a frame apply it
+    static void aimAt(Vector3 target)
+    {
+        var player = game.playerObject;
+        Vector3 d = target - player.characterCamera.transform.position;
+        float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
+        float pitch = -Mathf.Asin(d.y / d.magnitude) * Mathf.Rad2Deg;
+        float dyaw = ((yaw - player.transform.eulerAngles.y) % 360 + 540) % 360 - 180;
+        float currentPitch = (player.characterCamera.transform.localEulerAngles.x + 180) % 360 - 180;
+        run(FormattableString.Invariant($"look {dyaw / player.lookSensitivity} {(currentPitch - pitch) / player.lookSensitivity}"), "frames 1");
+    }
+
+    static void aimAt(Component target)
+    {
+        aimAt(target.transform.position);
+    }
+
+    static void click(Component target)
+    {
+        aimAt(target);
+        run("mouse 0", "frames 3");
+    }
+
+    static void hold(Component target, float seconds)
+    {
+        aimAt(target);
+        run("holdmouse 0 " + Mathf.CeilToInt(seconds * 60 + 2), "frames 3");
+    }
+
+    static T part<T>(PropBehaviour owner, int index = 0) where T : Component
+    {
+        return owner.GetComponentsInChildren<T>(true)[index];
+    }
+
+    // a pipe from the source's output point to the machine's input point, as the pipe tool sends it
+    static void pipe(PropBehaviour source, int output, PropBehaviour machine, int input)
+    {
+        ConnectionPoint* from = source.myNodeBodies[0].myConnectionPointBodies[output].getConnectionPoint();
+        ConnectionPoint* to = machine.myNodeBodies[0].myConnectionPointBodies[input].getConnectionPoint();
+        game.inputActionManager.addPipe(from, to);
+        GameHarness.runUntil(() => from->connectedTo != null, "the pipe to connect");
+    }
+
+    static void feed(PropBehaviour machine, FluidPrototypeId fluid, float x, float z)
+    {
+        var source = place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, x, z);
+        source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint()->setStaticItemType(world, fluid);
+        pipe(source, 0, machine, 0);
+        GameHarness.runUntil(() => world.get(machine.propHandle.p->getNode(0))->satisfied, "the machine to be fed");
+    }
+
+    [Fact]
+    public void FabricatorChangesRecipeTakesInputsAndCraftsWhileFed()
+    {
+        GameHarness.NewGame();
+        var fabricator = place<TransmuterBehavior>(PropPrototypeId.Fabricator, 0, 3);
+        feed(fabricator, FluidPrototypeId.Matter, 3, 3);
+        var first = prop(fabricator)->data.slotCrafter.recipe;
+
+        click(part<SlotCrafterRecipeButton>(fabricator));
+        Assert.NotEqual(first, prop(fabricator)->data.slotCrafter.recipe);
+        click(part<SlotCrafterRecipeButton>(fabricator));
+        click(part<SlotCrafterRecipeButton>(fabricator));
+        Assert.Equal(first, prop(fabricator)->data.slotCrafter.recipe);
+
+        var recipe = Constants.fabricatorRecipes[first];
+        give(recipe.inputId, recipe.inputAmount);
+        click(part<SlotCrafterSlot>(fabricator));
+        Assert.True(prop(fabricator)->data.slotCrafter.getInput(0));
+        Assert.Equal(0, count(recipe.inputId));
+
+        GameHarness.runUntil(() => prop(fabricator)->data.slotCrafter.getOutput(0), "the craft", recipe.craftTime + 60);
+        int before = count(recipe.outputId);
+        click(part<SlotCrafterSlot>(fabricator));
+        Assert.Equal(before + recipe.outputAmount, count(recipe.outputId));
+    }
+
+    [Fact]
+    public void ConsolidatorMakesScrapWhileFedAndHandsItOver()
+    {
+        GameHarness.NewGame();
+        var consolidator = place<ConsolidatorBehaviour>(PropPrototypeId.Consolidator, 0, 3);
+        feed(consolidator, FluidPrototypeId.FixFoam, 3, 3);
+        GameHarness.runUntil(() => prop(consolidator)->data.itemMaker.storedCount > 0, "scrap", 1500);
+
+        int stored = prop(consolidator)->data.itemMaker.storedCount;
+        int before = count(InventoryItemPrototypeId.Obtainium);
+        click(part<StackOutputSlotContinuous>(consolidator));
+        Assert.True(count(InventoryItemPrototypeId.Obtainium) >= before + stored);
+    }
+
+    [Fact]
+    public void VendingMachineSellsOnlyResearchedItemsForObtainium()
+    {
+        GameHarness.NewGame();
+        var vending = place<VendingMachineBehaviour>(PropPrototypeId.VendingMachine, 0, 3);
+        var selector = part<RecipeSelector>(vending);
+        var recipe = InventoryItemPrototypes.instance[selector.recipeToSet].recipe;
+        give(InventoryItemPrototypeId.Obtainium, recipe.cost - count(InventoryItemPrototypeId.Obtainium));
+        world.data.researchData.setUnlocked(recipe.requiredResearch, true);
+
+        click(selector);
+        Assert.Equal(InventoryItemPrototypes.instance[selector.recipeToSet].stackMod, count(selector.recipeToSet));
+        Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium));
+    }
+
+    [Fact]
+    public void CollectablesAndPartsOfMultiPartPropsAreTaken()
+    {
+        GameHarness.NewGame();
+        var spike = place<CollectableHackSpikeBehavior>(PropPrototypeId.CollectableHackSpike, 0, 2);
+        prop(spike)->data.collectable.givenItem = InventoryItemPrototypeId.HackSpike;
+        prop(spike)->data.collectable.amount = 1;
+        click(spike);
+        Assert.Equal(1, count(InventoryItemPrototypeId.HackSpike));
+        Assert.Null(liveAt<CollectableHackSpikeBehavior>(new Vector3(0, 0, 2)));
+
+        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, 3);
+        var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
+        var data = Constants.multiPartCollectableMap[PropPrototypeId.CollectableLocker][1];
+        int before = count(data.obtainedItem);
+        hold(door, door.interactionTime());
+        Assert.True(prop(locker)->data.multiPart.getCollected(1));
+        Assert.Equal(before + data.obtainedAmount, count(data.obtainedItem));
+        Assert.False(door.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void RefreshableRackIsPulledAndRefills()
+    {
+        GameHarness.NewGame();
+        var rack = place<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, 3);
+        var refreshable = &prop(rack)->data.refreshable;
+        refreshable->givenItem = InventoryItemPrototypeId.Obtainium;
+        refreshable->amountPerPull = 2;
+        refreshable->maxAmount = 1;
+        refreshable->setCollected(0, true);
+        int before = count(InventoryItemPrototypeId.Obtainium);
+
+        var loot = part<LootablePart>(rack);
+        hold(loot, 0.25f);
+        Assert.Equal(before + 2, count(InventoryItemPrototypeId.Obtainium));
+        Assert.False(refreshable->getCollected(0));
+        GameHarness.runUntil(() => refreshable->getCollected(0), "the refill", Constants.respawnTicksPerScrap * 2 + 10);
+    }
+
+    [Fact]
+    public void DisintegratingJunkPaysItsItemAndGivesItsLoot()
+    {
+        GameHarness.NewGame();
+        var junk = place<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, 3);
+        prop(junk)->data.junk.neededItem = InventoryItemPrototypeId.DisintegratorCharge;
+        prop(junk)->data.junk.givenItem = InventoryItemPrototypeId.PowerCell;
+        IDisintegrate target = junk;
+        Assert.False(target.CanBeDisintegrated(game.playerObject.GetComponent<FingerInteraction>()));
+
+        give(InventoryItemPrototypeId.DisintegratorCharge, 1);
+        Assert.True(target.CanBeDisintegrated(game.playerObject.GetComponent<FingerInteraction>()));
+        target.Disintegrate(game.playerObject.GetComponent<FingerInteraction>());
+        run("frames 3");
+        Assert.Equal(0, count(InventoryItemPrototypeId.DisintegratorCharge));
+        Assert.Equal(1, count(InventoryItemPrototypeId.PowerCell));
+        Assert.Null(liveAt<JunkObjectBehavior>(new Vector3(0, 0, 3)));
+    }
+
+    [Fact]
+    public void SocketTakesAndGivesBackAPowerCell()
+    {
+        GameHarness.NewGame();
+        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, 3);
+        var socket = sink.myItemSockets[0];
+        click(socket);
+        Assert.False(prop(sink)->getUpgraded(0));
+
+        give(InventoryItemPrototypeId.PowerCell, 1);
+        click(socket);
+        Assert.True(prop(sink)->getUpgraded(0));
+        Assert.Equal(0, count(InventoryItemPrototypeId.PowerCell));
+        click(socket);
+        Assert.False(prop(sink)->getUpgraded(0));
+        Assert.Equal(1, count(InventoryItemPrototypeId.PowerCell));
+    }
+
+    [Fact]
+    public void DoorIsHackedWithAHackSpikeAndOpens()
+    {
+        GameHarness.NewGame();
+        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, 3);
+        click(door);
+        Assert.False(prop(door)->getUpgraded(0));
+
+        give(InventoryItemPrototypeId.HackSpike, 1);
+        click(door);
+        Assert.True(prop(door)->getUpgraded(0));
+        Assert.Equal(0, count(InventoryItemPrototypeId.HackSpike));
+    }
+
+    [Fact]
+    public void ResearchNodeUnlocksItsResearchWhenFedAndGivenASubstrate()
+    {
+        GameHarness.NewGame();
+        var node = place<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 0, 3);
+        prop(node)->data.researchNode.researchId = ResearchId.Nanites;
+        Node* n = world.get(prop(node)->getNode(0));
+        for (int i = 1; i < n->connectionPointCount; i++)
+        {
+            world.get(n->getConnectionPoint(i))->setStaticItemType(world, FluidPrototypeId.None);
+        }
+        feed(node, world.get(n->getConnectionPoint(0))->staticItemType, 3, 3);
+
+        give(InventoryItemPrototypeId.Substrate, 1);
+        click(node.myItemSockets[0]);
+        run("frames 3");
+        Assert.True(world.data.researchData.getUnlocked(ResearchId.Nanites));
+    }
+
+    [Fact]
+    public void OverclockerTurnsItsFluidIntoEffortAndCyclesItsInput()
+    {
+        GameHarness.NewGame();
+        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, 3);
+        ConnectionPoint* input = world.get(world.get(prop(sink)->getNode(0))->getConnectionPoint(0));
+        var first = input->staticItemType;
+        click(part<CycleRecipeButton>(sink));
+        Assert.NotEqual(first, input->staticItemType);
+
+        feed(sink, input->staticItemType, 3, 3);
+        world.data.goalData.researchPointsProduced = 0;
+        run("frames 60");
+        Assert.True(world.data.goalData.researchPointsProduced > 0);
+    }
+
+    [Fact]
+    public void SubstrateMakerHandsOverTheSubstratesThePointsMade()
+    {
+        GameHarness.NewGame();
+        var maker = place<SubstrateMakerBehaviour>(PropPrototypeId.SubstrateMaker, 0, 3);
+        world.data.goalData.researchPointsProduced = 0;
+        click(maker);
+        Assert.Equal(0, count(InventoryItemPrototypeId.Substrate));
+
+        world.data.goalData.researchPointsProduced = Constants.juicePerSubstrate * 1.5f;
+        click(maker);
+        Assert.Equal(1, count(InventoryItemPrototypeId.Substrate));
+        Assert.Equal(0, PropLogic.getAvailableSubstrates(world));
+    }
+
+    [Fact]
+    public void SourceGetsASocketAndLosesItsCover()
+    {
+        GameHarness.NewGame();
+        var source = place<SourceSparkBehaviour>(PropPrototypeId.SourceSpark, 0, 3);
+        var socketPart = part<SourceSocketPart>(source);
+        give(InventoryItemPrototypeId.Socket, 1);
+        hold(socketPart, socketPart.interactionTime());
+        Assert.True(prop(source)->getUpgraded(socketPart.outputIndex));
+        Assert.NotEqual(FluidPrototypeId.None, world.get(world.get(prop(source)->getNode(0))->getConnectionPoint(socketPart.outputIndex))->staticItemType);
+
+        var cover = part<SourceRemovablePart>(source);
+        hold(cover, cover.interactionTime());
+        Assert.True(prop(source)->data.multiPart.getCollected(cover.partIndex));
+    }
+
+    [Fact]
+    public void FedTeleportPadSendsThePlayerToTheOtherPad()
+    {
+        GameHarness.NewGame();
+        var pad = place<TeleportPadBehavior>(PropPrototypeId.TeleportPad, 0, 3);
+        var other = place<TeleportPadBehavior>(PropPrototypeId.TeleportPad, 30, 30);
+        click(pad);
+        Assert.Equal(Vector3.zero, game.playerObject.transform.position);
+
+        feed(pad, world.get(world.get(prop(pad)->getNode(0))->getConnectionPoint(0))->staticItemType, 3, 3);
+        click(pad);
+        Assert.Equal(other.transform.position, game.playerObject.transform.position);
+    }
+
+    [Fact]
+    public void HoldingIsCancelledByLettingGoEarly()
+    {
+        GameHarness.NewGame();
+        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, 3);
+        var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
+        aimAt(door);
+        Assert.Contains("Disassemble", GameHarness.Screen());
+        run("holdmouse 0 5", "frames 30");
+        Assert.False(prop(locker)->data.multiPart.getCollected(1));
+        Assert.False(((IInteractable)door).IsBeingInteractedWith());
+    }
+
+    [Fact]
+    public void TooltipOfThePropUnderTheCrosshairIsShown()
+    {
+        GameHarness.NewGame();
+        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, 3);
+        aimAt(sink.transform.position + Vector3.up);
+        run("frames 2");
+        Assert.Contains(PropPrototypes.instance[PropPrototypeId.EndGoalSink].name, GameHarness.Screen());
+    }
+
+    [Fact]
+    public void PropsAndPipesSpawnNearThePlayerAndDespawnFarOrFreed()
+    {
+        GameHarness.NewGame();
+        var machine = place<CauldronBehaviour>(PropPrototypeId.Cauldron, 0, 80);
+        feed(machine, world.get(world.get(prop(machine)->getNode(0))->getConnectionPoint(0))->staticItemType, 3, 80);
+        Assert.True(machine.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint() == machine.myNodeBodies[0].getNode()->getConnectionPoint(0).p);
+        Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
+
+        game.playerObject.teleport(new Vector3(0, 0, -200));
+        run("frames 2");
+        Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, 80)));
+        Assert.Empty(game.syncer.propSyncer.liveObjects);
+
+        game.playerObject.teleport(Vector3.zero);
+        run("frames 2");
+        var again = liveAt<CauldronBehaviour>(new Vector3(0, 0, 80));
+        Assert.NotNull(again);
+
+        game.inputActionManager.add(new RemovePropWithCraftCostRefundData { prop = new PropNetworkIdentifier(again) });
+        run("frames 3");
+        Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, 80)));
+    }
+}

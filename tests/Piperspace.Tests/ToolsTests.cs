@@ -1,0 +1,345 @@
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+// The tools as the InteractionModeSelector runs them in a new game, driven by the stand-in's input.
+public unsafe class ToolsTests
+{
+    static PiperGame game => GameHarness.game;
+    static World world => game.world;
+    static InteractionModeSelector selector => game.interactionModeSelector;
+
+    static void run(params string[] commands) => GameHarness.Run(commands);
+
+    static T mode<T>() where T : InteractionMode => selector.allModes.OfType<T>().First();
+
+    static InteractionMode current => selector.allModes.Single(m => m.enabled);
+
+    static void pick<T>() where T : InteractionMode
+    {
+        run($"key Alpha{(selector.allModes.IndexOf(mode<T>()) + 1) % 10}", "frames 1");
+    }
+
+    static void seesPrompt(string text) => Assert.Contains(text, GameHarness.Screen());
+
+    static int obtainium => world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium);
+
+    // a new game on a floor that props can stand on, with Obtainium to spend
+    static void newGame(int obtainiumGiven = 200, params ResearchId[] research)
+    {
+        GameHarness.NewGame();
+        var floor = new GameObject("TestFloor");
+        floor.transform.position = new Vector3(0, -0.5f, 0);
+        floor.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+        floor.AddComponent<PlacementTargetProvider>().AllowedPlacementTypes =
+            PlacementTargetProvider.PlacementTypes.Buildings | PlacementTargetProvider.PlacementTypes.Pipes;
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, obtainiumGiven);
+        foreach (var id in research)
+            world.data.researchData.setUnlocked(id, true);
+        game.playerObject.teleport(Vector3.zero);
+        GameHarness.Frames(2);
+    }
+
+    // turns the player (mouse movement) so that the crosshair points at target, then lets the ray follow
+    static void aimAt(Vector3 target)
+    {
+        var player = game.playerObject;
+        var d = target - player.characterCamera.transform.position;
+        float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
+        float pitch = -Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
+        float dx = Mathf.DeltaAngle(player.transform.eulerAngles.y, yaw) / player.lookSensitivity;
+        float dy = Mathf.DeltaAngle(pitch, player.characterCamera.transform.localEulerAngles.x) / player.lookSensitivity;
+        run(string.Format(CultureInfo.InvariantCulture, "look {0} {1}", dx, dy), "frames 2");
+    }
+
+    static Prop*[] props(PropPrototypeId id)
+    {
+        int count = 0;
+        for (int pass = 0; pass < 2; pass++)
+        {
+            var found = pass == 1 ? new Prop*[count] : null;
+            count = 0;
+            for (int i = 0; i < world.props.slabs.size; i++)
+            {
+                var prop = world.props.slabs.get(i);
+                if (prop->slabHeader.allocated && prop->prototypeId == id)
+                {
+                    if (found != null) found[count] = prop;
+                    count++;
+                }
+            }
+            if (found != null) return found;
+        }
+        return null;
+    }
+
+    static void place(PropPrototypeId id, Vector3 position)
+    {
+        game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = position, eulerRotation = Vector3.zero });
+        GameHarness.Frames(3);
+    }
+
+    static ConnectionPoint* point(Prop* prop, int node, int index) => world.get(world.get(prop->getNode(node))->getConnectionPoint(index));
+
+    [Fact]
+    public void D1_ToolbarPicksToolsByNumberAndV()
+    {
+        newGame();
+        var toolbar = GameHarness.Screen();
+        Assert.Contains("mode-toolbar", toolbar);
+        Assert.IsType<SuperTool>(current);
+
+        pick<PipeInteraction>();
+        Assert.IsType<PipeInteraction>(current);
+        var icon = selector.uiRoot.rootVisualElement.Q<VisualElement>("icon-pipe-mode");
+        Assert.True(icon.ClassListContains("selected"));
+
+        run("key V", "frames 1");
+        Assert.IsType<PipeVisionInteractionMode>(current);
+        run("key V", "frames 1");
+        Assert.IsType<SuperTool>(current);
+
+        // the platform tool waits for its research
+        var platformIcon = selector.uiRoot.rootVisualElement.Q<VisualElement>("icon-platform-mode");
+        Assert.Equal(DisplayStyle.None, platformIcon.style.display.value);
+        pick<PlatformInteraction>();
+        Assert.IsType<SuperTool>(current);
+        world.data.researchData.setUnlocked(ResearchId.Platforms, true);
+        GameHarness.Frames(1);
+        Assert.Equal(DisplayStyle.Flex, platformIcon.style.display.value);
+        pick<PlatformInteraction>();
+        Assert.IsType<PlatformInteraction>(current);
+
+        // a tool whose research is lost falls back to the super tool
+        world.data.researchData.setUnlocked(ResearchId.Platforms, false);
+        GameHarness.Frames(1);
+        Assert.IsType<SuperTool>(current);
+    }
+
+    [Fact]
+    public void D2_SuperToolHandsOverToThePipeToolAndBack()
+    {
+        newGame();
+        place(PropPrototypeId.SourceSingle, new Vector3(0, 0, 3));
+        var source = props(PropPrototypeId.SourceSingle)[0];
+        aimAt(point(source, 0, 0)->getPosition(world));
+        seesPrompt("LMB: start pipe");
+        Assert.IsType<SuperTool>(current);
+
+        run("mouse 0", "frames 1");
+        Assert.IsType<PipeInteraction>(current);
+        Assert.True(current.cameFromSuperTool);
+        seesPrompt("RMB: cancel pipe");
+
+        run("mouse 1", "frames 1");
+        Assert.IsType<SuperTool>(current);
+        aimAt(new Vector3(0, 0, -3));
+        Assert.DoesNotContain("LMB:", GameHarness.Screen());
+    }
+
+    static PlacementModeTrigger trigger(PropPrototypeId what, Vector3 position)
+    {
+        var trigger = new GameObject("Trigger" + what);
+        trigger.transform.position = position;
+        trigger.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+        var placement = trigger.AddComponent<PlacementModeTrigger>();
+        placement.whatToPlace = what;
+        return placement;
+    }
+
+    [Fact]
+    public void D3_InteractWithWhatIsUnderTheCrosshair()
+    {
+        newGame();
+        var button = trigger(PropPrototypeId.PlaceableLamp, new Vector3(0, 1.5f, 2));
+        button.enablingResearch = ResearchId.Platforms;
+        pick<FingerInteraction>();
+        aimAt(button.transform.position);
+        Assert.DoesNotContain("LMB: Start Placing", GameHarness.Screen());
+        run("mouse 0", "frames 1");
+        Assert.IsType<FingerInteraction>(current);
+
+        world.data.researchData.setUnlocked(ResearchId.Platforms, true);
+        GameHarness.Frames(1);
+        seesPrompt("LMB: Start Placing");
+        run("mouse 0", "frames 1");
+        Assert.IsType<ObjectPlacerInteraction>(current);
+        Assert.Equal(PropPrototypeId.PlaceableLamp, mode<ObjectPlacerInteraction>().currentlyPlacing);
+    }
+
+    [Fact]
+    public void D4_PipeFromSourceThroughAPointToAMachine()
+    {
+        newGame(100);
+        place(PropPrototypeId.SourceSingle, new Vector3(0, 0, 3));
+        place(PropPrototypeId.EndGoalSink, new Vector3(4, 0, 3));
+        var output = point(props(PropPrototypeId.SourceSingle)[0], 0, 0);
+        var input = point(props(PropPrototypeId.EndGoalSink)[0], 0, 0);
+        input->setStaticItemType(world, output->staticItemType);
+        pick<PipeInteraction>();
+
+        aimAt(output->getPosition(world));
+        seesPrompt("LMB: start pipe");
+        run("mouse 0", "frames 1");
+        var bend = new Vector3(2, 0, 2);
+        aimAt(bend);
+        seesPrompt("LMB: place pipe");
+        int cost = Mathf.CeilToInt(Vector3.Distance(output->getPosition(world), bend));
+        run("mouse 0", "frames 2");
+        Assert.Equal(100 - cost, obtainium);
+        var sphere = props(PropPrototypeId.IntermediatePipeSphere);
+        Assert.Single(sphere);
+
+        aimAt(input->getPosition(world));
+        seesPrompt("LMB: connect pipe");
+        run("mouse 0", "frames 2");
+        Assert.True(input->connectedTo != null);
+        GameHarness.Frames(30);
+        Assert.True(world.get(props(PropPrototypeId.EndGoalSink)[0]->getNode(0))->satisfied);
+        Assert.IsType<PipeInteraction>(current);
+
+        // the pipe between the sphere and the machine, disconnected with its refund; the sphere stays for the other pipe
+        int before = obtainium;
+        var middle = (point(sphere[0], 0, 0)->getPosition(world) + input->getPosition(world)) / 2;
+        aimAt(middle);
+        seesPrompt("RMB: disconnect pipe");
+        run("mouse 1", "frames 2");
+        Assert.True(input->connectedTo == null);
+        Assert.True(obtainium > before);
+    }
+
+    [Fact]
+    public void D4_RefusalsShowCanPlacePipesError()
+    {
+        newGame(2);
+        place(PropPrototypeId.SourceSingle, new Vector3(0, 0, 3));
+        var output = point(props(PropPrototypeId.SourceSingle)[0], 0, 0);
+        pick<PipeInteraction>();
+        aimAt(output->getPosition(world));
+        run("mouse 0", "frames 1");
+
+        aimAt(new Vector3(-3, 0, 0));
+        seesPrompt("more Obtainium");
+        run("mouse 0", "frames 2");
+        Assert.Empty(props(PropPrototypeId.IntermediatePipeSphere));
+
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 100);
+        game.playerObject.teleport(new Vector3(0, 0, 24));
+        aimAt(new Vector3(0, 0, 26));
+        seesPrompt("Pipe segment too long");
+
+        run("mouse 1", "frames 1");
+        Assert.DoesNotContain("RMB: cancel pipe", GameHarness.Screen());
+        Assert.Empty(props(PropPrototypeId.IntermediatePipeSphere));
+    }
+
+    [Fact]
+    public void D5_PlatformChainBuiltAndDeleted()
+    {
+        newGame(0, ResearchId.Platforms);
+        pick<PlatformInteraction>();
+        aimAt(new Vector3(0, 0, 3));
+        seesPrompt("LMB: start platform");
+        run("mouse 0", "frames 1");
+        aimAt(new Vector3(0, 0, 25));
+        seesPrompt("Segment too long");
+        aimAt(new Vector3(0, 0, 9));
+        seesPrompt("LMB: place platform");
+        run("mouse 0", "frames 2");
+        aimAt(new Vector3(5, 0, 9));
+        run("mouse 0", "frames 2");
+        Assert.Equal(3, props(PropPrototypeId.Platform).Length);
+        run("mouse 1", "frames 1");
+
+        aimAt(new Vector3(0, 0.1f, 3));
+        seesPrompt("RMB: delete platform");
+        run("mouse 1", "frames 2");
+        Assert.Equal(2, props(PropPrototypeId.Platform).Length);
+    }
+
+    [Fact]
+    public void D6_ObjectPlacerPlacesWithCostAndReturnsToTheSuperTool()
+    {
+        newGame(30);
+        var lamp = trigger(PropPrototypeId.PlaceableLamp, new Vector3(0, 1.5f, 2));
+        aimAt(lamp.transform.position);
+        run("mouse 0", "frames 1");
+        Assert.IsType<ObjectPlacerInteraction>(current);
+        aimAt(new Vector3(2, 0, 3));
+        seesPrompt("LMB: place Lamp");
+        run("mouse 0", "frames 2");
+        Assert.IsType<SuperTool>(current);
+        Assert.Equal(20, obtainium);
+        var placed = props(PropPrototypeId.PlaceableLamp);
+        Assert.Single(placed);
+        Assert.Equal(new Vector3(2, 0, 3), (Vector3)placed[0]->position);
+
+        var fabricator = trigger(PropPrototypeId.Fabricator, new Vector3(0, 1.5f, 2));
+        Object.Destroy(lamp.gameObject);
+        aimAt(fabricator.transform.position);
+        run("mouse 0", "frames 1");
+        aimAt(new Vector3(-2, 0, 3));
+        seesPrompt("Need 30 more Obtainium");
+        run("mouse 0", "frames 2");
+        Assert.Empty(props(PropPrototypeId.Fabricator));
+        run("mouse 1", "frames 1");
+        Assert.IsType<SuperTool>(current);
+    }
+
+    [Fact]
+    public void D7_MoveRemoveAndDisintegrate()
+    {
+        newGame(0, ResearchId.SpatialConfiguration, ResearchId.DisintegrationTool);
+        place(PropPrototypeId.PlaceableLamp, new Vector3(0, 0, 3));
+        pick<ObjectPlacerInteraction>();
+        aimAt(new Vector3(0, 0.3f, 3));
+        seesPrompt("LMB: move Lamp");
+        run("mouse 0", "frames 1");
+        aimAt(new Vector3(2, 0, 3));
+        run("mouse 0", "frames 2");
+        Assert.Equal(new Vector3(2, 0, 3), (Vector3)props(PropPrototypeId.PlaceableLamp)[0]->position);
+
+        aimAt(new Vector3(2, 0.3f, 3));
+        seesPrompt("RMB: remove Lamp");
+        run("mouse 1", "frames 2");
+        Assert.Empty(props(PropPrototypeId.PlaceableLamp));
+        Assert.Equal(10, obtainium);
+
+        place(PropPrototypeId.PlaceableLamp, new Vector3(0, 0, 3));
+        pick<DisintegrateInteraction>();
+        aimAt(new Vector3(0, 0.3f, 3));
+        seesPrompt("LMB: disintegrate");
+        run("mouse 0", "frames 2");
+        Assert.Empty(props(PropPrototypeId.PlaceableLamp));
+    }
+
+    [Fact]
+    public void D8_PipeVisionFreezesThePlayerAndRunsItsPass()
+    {
+        newGame();
+        var player = game.playerObject;
+        var start = player.transform.position;
+        run("key V", "frames 1");
+        var vision = Object.FindFirstObjectByType<PipeVision>(FindObjectsInactive.Include);
+        Assert.True(vision.enabled);
+        Assert.True(player.noclip);
+        run("hold W 30");
+        Assert.NotEqual(start, player.transform.position);
+        run("key V", "frames 1");
+        Assert.False(vision.enabled);
+        Assert.Equal(start, player.transform.position);
+    }
+
+    [Fact]
+    public void D9_PaintToolIsSelectableAndDoesNothing()
+    {
+        newGame();
+        pick<PipePaintTool>();
+        Assert.IsType<PipePaintTool>(current);
+        run("mouse 0", "mouse 1", "frames 1");
+        Assert.Empty(game.inputActionManager.myInputActions);
+        Assert.IsType<PipePaintTool>(current);
+    }
+}
