@@ -78,16 +78,28 @@ public class FingerInteraction : InteractionMode
     private IInteractable interactableUnderCursor()
     {
         var player = PiperMain.p.game.playerObject;
-        if (player.raycastHitsCount == 0 || player.raycastHits[0].distance > interactDistance)
+        PropBehaviour firstProp = null;
+        for (int i = 0; i < player.raycastHitsCount && player.raycastHits[i].distance <= interactDistance; i++)
         {
-            return null;
+            var collider = player.raycastHits[i].collider;
+            var prop = collider.GetComponentInParent<PropBehaviour>();
+            // the other colliders of a prop (its body, its connection points) do not hide the parts it carries
+            if (i > 0 && (prop == null || prop != firstProp))
+            {
+                return null;
+            }
+            var interactable = collider.GetComponentInParent<IInteractable>();
+            if (interactable != null)
+            {
+                return interactable.IsInteractable(this) ? interactable : null;
+            }
+            if (prop == null)
+            {
+                return null;
+            }
+            firstProp = prop;
         }
-        var interactable = player.raycastHits[0].collider.GetComponent<IInteractable>();
-        if (interactable == null || !interactable.IsInteractable(this))
-        {
-            return null;
-        }
-        return interactable;
+        return null;
     }
 
     private void select(IInteractable interactable)

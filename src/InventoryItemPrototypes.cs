@@ -139,9 +139,13 @@ public class InventoryItemPrototypes
             new InventoryItemPrototypes.Builder(InventoryItemPrototypeId.Substrate, InventoryItemCategory.UpgradeSlate, "Tech Substrate")
                 .description("A crystalline structure that serves as both Processor and Memory for modern computing.")
                 .build(),
+
+            new InventoryItemPrototypes.Builder(InventoryItemPrototypeId.IndexProcessor, InventoryItemCategory.UpgradeSlate, "Index Processor").build(),
+            new InventoryItemPrototypes.Builder(InventoryItemPrototypeId.EnduranceProcessor, InventoryItemCategory.UpgradeSlate, "Endurance Processor").build(),
+            new InventoryItemPrototypes.Builder(InventoryItemPrototypeId.GoalProcessor, InventoryItemCategory.UpgradeSlate, "Goal Processor").build(),
         };
 
-        byte length = 25;
+        byte length = (byte)InventoryItemPrototypeId.MAX_VALUE;
         itemPrototypes = new InventoryItemPrototype[length];
 
         foreach (var entry in entries) {

@@ -1,7 +1,8 @@
 using UnityEngine;
 
-// Places currentlyPlacing (set by PlacementModeTrigger / the debug menu) where the crosshair meets a surface, and moves
-// or removes movable props (the super tool reaches them through their SuperGrabZone).
+// Places currentlyPlacing (set by PlacementModeTrigger / the debug menu) where the crosshair meets a surface, by its item
+// if the player has one, else for its craft cost. Moves or removes (refunding the craft cost) the movable prop whose body
+// is under the crosshair: a SuperGrabZone always, any other once SpatialConfiguration is researched.
 public class ObjectPlacerInteraction : InteractionMode {
     public PropPrototypeId currentlyPlacing;
     public float rotationStep = 45f;
@@ -80,15 +81,13 @@ public class ObjectPlacerInteraction : InteractionMode {
         if (placeable != null) needed = placeable.placedOn;
 
         var surface = Utils.GetAttachSurfaceAtCursor(interactDistance);
+        bool useItem = prototype.itemId != InventoryItemPrototypeId.None && world.data.inventory.getCount(prototype.itemId) > 0;
+        int obtainium = world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium);
         string error = "";
         if (!surface.valid || (surface.placeTypes & needed) == 0)
             error = "Aim at a surface";
-        else if (movingProp == null && prototype.itemId != InventoryItemPrototypeId.None) {
-            if (world.data.inventory.getCount(prototype.itemId) < 1)
-                error = $"Need a {InventoryItemPrototypes.instance[prototype.itemId].name}";
-        }
-        else if (movingProp == null && world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium) < prototype.craftCost)
-            error = $"Need {prototype.craftCost - world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium)} more Obtainium";
+        else if (movingProp == null && !useItem && obtainium < prototype.craftCost)
+            error = $"Need {prototype.craftCost - obtainium} more Obtainium";
 
         var rotation = new Vector3(0, yaw, 0);
         placementPreview.gameObject.SetActive(surface.valid);
@@ -111,7 +110,7 @@ public class ObjectPlacerInteraction : InteractionMode {
         else if (error == "" && InputFixed.GetKeyDown(KeyCode.Mouse0)) {
             if (movingProp != null)
                 PiperMain.p.game.inputActionManager.add(new MovePropData { prop = movingProp.Value, position = surface.position, eulerRotation = rotation });
-            else if (prototype.itemId != InventoryItemPrototypeId.None)
+            else if (useItem)
                 PiperMain.p.game.inputActionManager.add(new PlacePropUsingItemData { propPrototypeId = placing, position = surface.position, eulerRotation = rotation });
             else if (prototype.craftCost > 0)
                 PiperMain.p.game.inputActionManager.add(new PlacePropWithCostData { propPrototypeId = placing, position = surface.position, eulerRotation = rotation });
@@ -134,9 +133,9 @@ public class ObjectPlacerInteraction : InteractionMode {
     private IAmMovable GetMovableUnderCursor() {
         var soul = PiperMain.p.game.playerObject;
         if (soul.raycastHitsCount == 0 || soul.raycastHits[0].distance > interactDistance) return null;
-        if (!PiperMain.p.game.world.data.researchData.getUnlocked(ResearchId.SpatialConfiguration)) return null;
-        var movable = soul.raycastHits[0].collider.GetComponentInParent<IAmMovable>();
-        if (movable == null || (!enabled && !movable.isSuperAccessable())) return null;
+        var movable = soul.raycastHits[0].collider.GetComponent<IAmMovable>();
+        if (movable == null) return null;
+        if (!movable.isSuperAccessable() && !PiperMain.p.game.world.data.researchData.getUnlocked(ResearchId.SpatialConfiguration)) return null;
         return movable;
     }
 }

@@ -31,13 +31,6 @@ public static class PropLogic
             case PropPrototypeId.VendingMachine:
                 prop->data.itemMaker.maxInput = vendingMachineMaxInput;
                 break;
-            case PropPrototypeId.ToolRack:
-            case PropPrototypeId.CanisterRack:
-            case PropPrototypeId.OverheadLocker:
-            case PropPrototypeId.OxyRack:
-            case PropPrototypeId.LootablePanel:
-                prop->data.refreshable.nextRefreshTick = ulong.MaxValue;
-                break;
         }
     }
 

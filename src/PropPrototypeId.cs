@@ -12,5 +12,4 @@ public enum PropPrototypeId : byte
     CollectableControlDeskSingle, CollectableControlDeskLong, CollectableScreen, CollectableKeyboard, CollectableCanisterCrate,
     CollectableLocker, CollectablePlasmaCell, JunkObject, PlaceableLamp, SubstrateMaker, LifeSupport, ResearchNode, Consolidator,
     SecretCompartment,
-    Multimeter = VendingMachine,
 }

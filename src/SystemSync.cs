@@ -44,6 +44,7 @@ public class SystemSync
         allocator.data.playerIndex = Constants.SPECTATOR_PLAYER_INDEX;
 
         world.data.goalData.researchPointsProduced = 6000f;
+        world.data.goalData.lifeSupportPointsRemaining = Constants.lifeSupportInitialTimeRemaining;
 
 
         var props = UnityEngine.Object.FindObjectsOfType<PropBehaviour>();

@@ -15,7 +15,7 @@ public class VendingMachineBehaviour : PropBehaviour, IAmMovable
 
         World world = PiperMain.p.game.world;
 
-        if (world.tryGet(propHandle, PropPrototypeId.Multimeter) == null) return;
+        if (world.tryGet(propHandle, PropPrototypeId.VendingMachine) == null) return;
         
         foreach (RecipeSelector recipeButton in recipeButtons)
         {

@@ -1,5 +1,4 @@
-// Stand-in for DOTween's static API and extension methods (DOTween is not available here): starts tweens on values,
-// transforms and lights, and advances them once a frame from UnityEngine.StandInPlayer.lateFrame.
+// Stand-in for DOTween's static API and extension methods (DOTween is not available here): starts tweens on values, transforms and lights and advances them once a frame from UnityEngine.StandInPlayer.lateFrame.
 using System;
 using System.Collections.Generic;
 using DG.Tweening.Core;

@@ -1,5 +1,4 @@
-// Stand-in for DOTween's Tween, Tweener and Sequence (DOTween is not available here): tweens advance by the frame time
-// from the stand-in player loop, with loops, easing and sequence callbacks as the game's files use them.
+// Stand-in for DOTween's Tween, Tweener and Sequence (DOTween is not available here): tweens advance by the frame time of the stand-in player loop, with the loops, easings and sequence callbacks the game's files use.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +9,6 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Unset,
         Linear,
         InQuad,
         OutQuad,

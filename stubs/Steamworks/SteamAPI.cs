@@ -1,5 +1,4 @@
-// Stand-in for Steamworks.NET's SteamAPI and callbacks (Steam is not available here): no Steam client runs, so Init answers
-// false; callbacks posted by the stand-in (the networking sockets) are dispatched by RunCallbacks as in Steam.
+// Stand-in for Steamworks.NET's SteamAPI and Callback<T> (Steam is not available here): Init answers false (no Steam client runs); RunCallbacks dispatches the callbacks the stand-in posts.
 using System;
 using System.Collections.Generic;
 

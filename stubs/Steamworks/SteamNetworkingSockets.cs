@@ -1,6 +1,4 @@
-// Stand-in for Steamworks.NET's ISteamNetworkingSockets (Steam is not available here): IP connections are TCP connections
-// on this machine carrying whole messages behind a length prefix, with status changes posted as Steam callbacks; P2P
-// through Steam's relay needs a signed-in Steam client and is refused.
+// Stand-in for Steamworks.NET's SteamNetworkingSockets (Steam is not available here): IP connections are TCP connections on this machine carrying whole length-prefixed messages, with status changes posted as callbacks; P2P through Steam's relay needs a signed-in Steam client and is refused.
 using System;
 using System.Collections.Generic;
 using System.Net;

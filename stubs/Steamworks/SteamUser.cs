@@ -1,5 +1,4 @@
-// Stand-in for Steamworks.NET's user, friends and apps interfaces (Steam is not available here): they answer as Steam
-// does with no user signed in.
+// Stand-in for Steamworks.NET's SteamUser, SteamFriends, SteamApps and CSteamID (Steam is not available here): they answer as Steam does with no user signed in.
 namespace Steamworks
 {
     public struct CSteamID

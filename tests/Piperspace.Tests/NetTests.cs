@@ -100,7 +100,7 @@ public class NetTests
             GameHarness.Boot();
             File.Delete(settingsPath);
             using var host = new GameProcess();
-            host.Send("click newGame", "frames 30", "key Escape", "click host", "key Escape");
+            host.Send("frames 5", "click newGame", "frames 30", "key Escape", "frames 2", "click host");
             host.WaitFor("Hosting at steamNetIp://127.0.0.1:" + Server.port);
 
             GameHarness.Run("type ip steamNetIp://127.0.0.1:" + Server.port, "click join");
@@ -129,13 +129,13 @@ public class NetTests
                 new PlatformPointNetworkIdentifier(new Vector3(42, 0, 40), true));
             GameHarness.Frames(1);
             Assert.Equal(2, countProps(game.world, PropPrototypeId.Platform, 1));
-            for (int i = 0; i < 60; i++)
+            for (int i = 0; i < 100; i++)
             {
                 host.Send("frames 2");
                 Thread.Sleep(10);
                 GameHarness.Frames(1);
             }
-            host.Send("key Escape", "click save");
+            host.Send("click save");
             host.WaitFor("Saving to save file");
             host.Send("click stophosting", "frames 2");
             GameHarness.runUntil(() =>
@@ -153,6 +153,10 @@ public class NetTests
             if (settingsBefore != null)
             {
                 File.WriteAllBytes(settingsPath, settingsBefore);
+            }
+            else
+            {
+                File.Delete(settingsPath);
             }
             if (saveBefore != null)
             {

@@ -25,7 +25,7 @@ public unsafe class PropsTests
         world.data.inventory.adjustCount(item, amount);
     }
 
-    static T place<T>(PropPrototypeId id, float x, float z, float yaw = 180) where T : PropBehaviour
+    static T place<T>(PropPrototypeId id, float x, float z, float yaw = 0) where T : PropBehaviour
     {
         var position = new Vector3(x, 0, z);
         game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = position, eulerRotation = new Vector3(0, yaw, 0) });
@@ -83,6 +83,7 @@ public unsafe class PropsTests
     {
         ConnectionPoint* from = source.myNodeBodies[0].myConnectionPointBodies[output].getConnectionPoint();
         ConnectionPoint* to = machine.myNodeBodies[0].myConnectionPointBodies[input].getConnectionPoint();
+        give(InventoryItemPrototypeId.Obtainium, 10);
         game.inputActionManager.addPipe(from, to);
         GameHarness.runUntil(() => from->connectedTo != null, "the pipe to connect");
     }
@@ -99,8 +100,8 @@ public unsafe class PropsTests
     public void FabricatorChangesRecipeTakesInputsAndCraftsWhileFed()
     {
         GameHarness.NewGame();
-        var fabricator = place<TransmuterBehavior>(PropPrototypeId.Fabricator, 0, 3);
-        feed(fabricator, FluidPrototypeId.Matter, 3, 3);
+        var fabricator = place<TransmuterBehavior>(PropPrototypeId.Fabricator, 0, -3);
+        feed(fabricator, FluidPrototypeId.Matter, 3, -3);
         var first = prop(fabricator)->data.slotCrafter.recipe;
 
         click(part<SlotCrafterRecipeButton>(fabricator));
@@ -111,9 +112,10 @@ public unsafe class PropsTests
 
         var recipe = Constants.fabricatorRecipes[first];
         give(recipe.inputId, recipe.inputAmount);
+        int owned = count(recipe.inputId);
         click(part<SlotCrafterSlot>(fabricator));
         Assert.True(prop(fabricator)->data.slotCrafter.getInput(0));
-        Assert.Equal(0, count(recipe.inputId));
+        Assert.Equal(owned - recipe.inputAmount, count(recipe.inputId));
 
         GameHarness.runUntil(() => prop(fabricator)->data.slotCrafter.getOutput(0), "the craft", recipe.craftTime + 60);
         int before = count(recipe.outputId);
@@ -125,13 +127,14 @@ public unsafe class PropsTests
     public void ConsolidatorMakesScrapWhileFedAndHandsItOver()
     {
         GameHarness.NewGame();
-        var consolidator = place<ConsolidatorBehaviour>(PropPrototypeId.Consolidator, 0, 3);
-        feed(consolidator, FluidPrototypeId.FixFoam, 3, 3);
-        GameHarness.runUntil(() => prop(consolidator)->data.itemMaker.storedCount > 0, "scrap", 1500);
+        var consolidator = place<ConsolidatorBehaviour>(PropPrototypeId.Consolidator, 0, -3);
+        feed(consolidator, FluidPrototypeId.FixFoam, 3, -3);
+        var output = part<StackOutputSlotContinuous>(consolidator);
+        GameHarness.runUntil(() => output.amount > 0, "scrap in the output slot", 1500);
 
         int stored = prop(consolidator)->data.itemMaker.storedCount;
         int before = count(InventoryItemPrototypeId.Obtainium);
-        click(part<StackOutputSlotContinuous>(consolidator));
+        click(output);
         Assert.True(count(InventoryItemPrototypeId.Obtainium) >= before + stored);
     }
 
@@ -139,12 +142,14 @@ public unsafe class PropsTests
     public void VendingMachineSellsOnlyResearchedItemsForObtainium()
     {
         GameHarness.NewGame();
-        var vending = place<VendingMachineBehaviour>(PropPrototypeId.VendingMachine, 0, 3);
-        var selector = part<RecipeSelector>(vending);
+        var vending = place<VendingMachineBehaviour>(PropPrototypeId.VendingMachine, 0, -3);
+        var selector = vending.recipeButtons.First(r => r.recipeToSet == InventoryItemPrototypeId.HackSpike);
         var recipe = InventoryItemPrototypes.instance[selector.recipeToSet].recipe;
         give(InventoryItemPrototypeId.Obtainium, recipe.cost - count(InventoryItemPrototypeId.Obtainium));
-        world.data.researchData.setUnlocked(recipe.requiredResearch, true);
+        click(selector);
+        Assert.Equal(0, count(selector.recipeToSet));
 
+        world.data.researchData.setUnlocked(recipe.requiredResearch, true);
         click(selector);
         Assert.Equal(InventoryItemPrototypes.instance[selector.recipeToSet].stackMod, count(selector.recipeToSet));
         Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium));
@@ -154,14 +159,14 @@ public unsafe class PropsTests
     public void CollectablesAndPartsOfMultiPartPropsAreTaken()
     {
         GameHarness.NewGame();
-        var spike = place<CollectableHackSpikeBehavior>(PropPrototypeId.CollectableHackSpike, 0, 2);
+        var spike = place<CollectableHackSpikeBehavior>(PropPrototypeId.CollectableHackSpike, 0, -2);
         prop(spike)->data.collectable.givenItem = InventoryItemPrototypeId.HackSpike;
         prop(spike)->data.collectable.amount = 1;
         click(spike);
         Assert.Equal(1, count(InventoryItemPrototypeId.HackSpike));
-        Assert.Null(liveAt<CollectableHackSpikeBehavior>(new Vector3(0, 0, 2)));
+        Assert.Null(liveAt<CollectableHackSpikeBehavior>(new Vector3(0, 0, -2)));
 
-        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, 3);
+        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, -3);
         var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
         var data = Constants.multiPartCollectableMap[PropPrototypeId.CollectableLocker][1];
         int before = count(data.obtainedItem);
@@ -175,7 +180,7 @@ public unsafe class PropsTests
     public void RefreshableRackIsPulledAndRefills()
     {
         GameHarness.NewGame();
-        var rack = place<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, 3);
+        var rack = place<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, -3);
         var refreshable = &prop(rack)->data.refreshable;
         refreshable->givenItem = InventoryItemPrototypeId.Obtainium;
         refreshable->amountPerPull = 2;
@@ -194,26 +199,26 @@ public unsafe class PropsTests
     public void DisintegratingJunkPaysItsItemAndGivesItsLoot()
     {
         GameHarness.NewGame();
-        var junk = place<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, 3);
+        world.data.researchData.setUnlocked(ResearchId.DisintegrationTool, true);
+        run("key Alpha4");
+        var junk = place<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, -3);
         prop(junk)->data.junk.neededItem = InventoryItemPrototypeId.DisintegratorCharge;
         prop(junk)->data.junk.givenItem = InventoryItemPrototypeId.PowerCell;
-        IDisintegrate target = junk;
-        Assert.False(target.CanBeDisintegrated(game.playerObject.GetComponent<FingerInteraction>()));
+        click(junk);
+        Assert.NotNull(liveAt<JunkObjectBehavior>(new Vector3(0, 0, -3)));
 
         give(InventoryItemPrototypeId.DisintegratorCharge, 1);
-        Assert.True(target.CanBeDisintegrated(game.playerObject.GetComponent<FingerInteraction>()));
-        target.Disintegrate(game.playerObject.GetComponent<FingerInteraction>());
-        run("frames 3");
+        click(junk);
         Assert.Equal(0, count(InventoryItemPrototypeId.DisintegratorCharge));
         Assert.Equal(1, count(InventoryItemPrototypeId.PowerCell));
-        Assert.Null(liveAt<JunkObjectBehavior>(new Vector3(0, 0, 3)));
+        Assert.Null(liveAt<JunkObjectBehavior>(new Vector3(0, 0, -3)));
     }
 
     [Fact]
     public void SocketTakesAndGivesBackAPowerCell()
     {
         GameHarness.NewGame();
-        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, 3);
+        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
         var socket = sink.myItemSockets[0];
         click(socket);
         Assert.False(prop(sink)->getUpgraded(0));
@@ -231,7 +236,7 @@ public unsafe class PropsTests
     public void DoorIsHackedWithAHackSpikeAndOpens()
     {
         GameHarness.NewGame();
-        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, 3);
+        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, -3);
         click(door);
         Assert.False(prop(door)->getUpgraded(0));
 
@@ -245,14 +250,14 @@ public unsafe class PropsTests
     public void ResearchNodeUnlocksItsResearchWhenFedAndGivenASubstrate()
     {
         GameHarness.NewGame();
-        var node = place<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 0, 3);
+        var node = place<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 0, -3);
         prop(node)->data.researchNode.researchId = ResearchId.Nanites;
         Node* n = world.get(prop(node)->getNode(0));
         for (int i = 1; i < n->connectionPointCount; i++)
         {
             world.get(n->getConnectionPoint(i))->setStaticItemType(world, FluidPrototypeId.None);
         }
-        feed(node, world.get(n->getConnectionPoint(0))->staticItemType, 3, 3);
+        feed(node, world.get(n->getConnectionPoint(0))->staticItemType, 3, -3);
 
         give(InventoryItemPrototypeId.Substrate, 1);
         click(node.myItemSockets[0]);
@@ -264,13 +269,13 @@ public unsafe class PropsTests
     public void OverclockerTurnsItsFluidIntoEffortAndCyclesItsInput()
     {
         GameHarness.NewGame();
-        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, 3);
+        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
         ConnectionPoint* input = world.get(world.get(prop(sink)->getNode(0))->getConnectionPoint(0));
         var first = input->staticItemType;
         click(part<CycleRecipeButton>(sink));
         Assert.NotEqual(first, input->staticItemType);
 
-        feed(sink, input->staticItemType, 3, 3);
+        feed(sink, input->staticItemType, 3, -3);
         world.data.goalData.researchPointsProduced = 0;
         run("frames 60");
         Assert.True(world.data.goalData.researchPointsProduced > 0);
@@ -280,7 +285,7 @@ public unsafe class PropsTests
     public void SubstrateMakerHandsOverTheSubstratesThePointsMade()
     {
         GameHarness.NewGame();
-        var maker = place<SubstrateMakerBehaviour>(PropPrototypeId.SubstrateMaker, 0, 3);
+        var maker = place<SubstrateMakerBehaviour>(PropPrototypeId.SubstrateMaker, 0, -3);
         world.data.goalData.researchPointsProduced = 0;
         click(maker);
         Assert.Equal(0, count(InventoryItemPrototypeId.Substrate));
@@ -295,28 +300,29 @@ public unsafe class PropsTests
     public void SourceGetsASocketAndLosesItsCover()
     {
         GameHarness.NewGame();
-        var source = place<SourceSparkBehaviour>(PropPrototypeId.SourceSpark, 0, 3);
-        var socketPart = part<SourceSocketPart>(source);
-        give(InventoryItemPrototypeId.Socket, 1);
-        hold(socketPart, socketPart.interactionTime());
-        Assert.True(prop(source)->getUpgraded(socketPart.outputIndex));
-        Assert.NotEqual(FluidPrototypeId.None, world.get(world.get(prop(source)->getNode(0))->getConnectionPoint(socketPart.outputIndex))->staticItemType);
-
+        var source = place<SourceSparkBehaviour>(PropPrototypeId.SourceSpark, 0, -3, -90);
         var cover = part<SourceRemovablePart>(source);
         hold(cover, cover.interactionTime());
         Assert.True(prop(source)->data.multiPart.getCollected(cover.partIndex));
+
+        var socketPart = part<SourceSocketPart>(source);
+        give(InventoryItemPrototypeId.Socket, 1);
+        aimAt(socketPart.transform.position + Vector3.down * 0.15f); // below the other output's cover
+        run("holdmouse 0 62", "frames 3");
+        Assert.True(prop(source)->getUpgraded(socketPart.outputIndex));
+        Assert.NotEqual(FluidPrototypeId.None, world.get(world.get(prop(source)->getNode(0))->getConnectionPoint(socketPart.outputIndex))->staticItemType);
     }
 
     [Fact]
     public void FedTeleportPadSendsThePlayerToTheOtherPad()
     {
         GameHarness.NewGame();
-        var pad = place<TeleportPadBehavior>(PropPrototypeId.TeleportPad, 0, 3);
-        var other = place<TeleportPadBehavior>(PropPrototypeId.TeleportPad, 30, 30);
+        var pad = place<TeleportPadBehavior>(PropPrototypeId.TeleportPad, 0, -3);
+        var other = place<TeleportPadBehavior>(PropPrototypeId.TeleportPad, 30, -30);
         click(pad);
         Assert.Equal(Vector3.zero, game.playerObject.transform.position);
 
-        feed(pad, world.get(world.get(prop(pad)->getNode(0))->getConnectionPoint(0))->staticItemType, 3, 3);
+        feed(pad, world.get(world.get(prop(pad)->getNode(0))->getConnectionPoint(0))->staticItemType, 3, -3);
         click(pad);
         Assert.Equal(other.transform.position, game.playerObject.transform.position);
     }
@@ -325,7 +331,7 @@ public unsafe class PropsTests
     public void HoldingIsCancelledByLettingGoEarly()
     {
         GameHarness.NewGame();
-        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, 3);
+        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, -3);
         var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
         aimAt(door);
         Assert.Contains("Disassemble", GameHarness.Screen());
@@ -338,7 +344,7 @@ public unsafe class PropsTests
     public void TooltipOfThePropUnderTheCrosshairIsShown()
     {
         GameHarness.NewGame();
-        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, 3);
+        var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
         aimAt(sink.transform.position + Vector3.up);
         run("frames 2");
         Assert.Contains(PropPrototypes.instance[PropPrototypeId.EndGoalSink].name, GameHarness.Screen());
@@ -348,23 +354,23 @@ public unsafe class PropsTests
     public void PropsAndPipesSpawnNearThePlayerAndDespawnFarOrFreed()
     {
         GameHarness.NewGame();
-        var machine = place<CauldronBehaviour>(PropPrototypeId.Cauldron, 0, 80);
-        feed(machine, world.get(world.get(prop(machine)->getNode(0))->getConnectionPoint(0))->staticItemType, 3, 80);
+        var machine = place<CauldronBehaviour>(PropPrototypeId.Cauldron, 0, -80);
+        pipe(place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 3, -80), 0, machine, 0);
         Assert.True(machine.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint() == machine.myNodeBodies[0].getNode()->getConnectionPoint(0).p);
         Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
-        game.playerObject.teleport(new Vector3(0, 0, -200));
+        game.playerObject.teleport(new Vector3(0, 0, 200));
         run("frames 2");
-        Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, 80)));
+        Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
         Assert.Empty(game.syncer.propSyncer.liveObjects);
 
         game.playerObject.teleport(Vector3.zero);
         run("frames 2");
-        var again = liveAt<CauldronBehaviour>(new Vector3(0, 0, 80));
+        var again = liveAt<CauldronBehaviour>(new Vector3(0, 0, -80));
         Assert.NotNull(again);
 
         game.inputActionManager.add(new RemovePropWithCraftCostRefundData { prop = new PropNetworkIdentifier(again) });
         run("frames 3");
-        Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, 80)));
+        Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
     }
 }

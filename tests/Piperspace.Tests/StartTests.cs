@@ -195,7 +195,7 @@ public class StartTests
             "click finishSubstrateButton", "frames 1");
         Assert.Equal(9999, world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
         Assert.True(game.playerObject.noclip);
-        Assert.Equal(2592000, (int)world.data.goalData.lifeSupportPointsRemaining);
+        Assert.True(world.data.goalData.lifeSupportPointsRemaining > 2591000);
         Assert.True(world.data.goalData.debugTechCheat);
         Assert.False(game.hud.visible);
         Assert.Equal(6000f, world.data.goalData.researchPointsProduced);

@@ -22,7 +22,7 @@ public unsafe class ToolsTests
         run($"key Alpha{(selector.allModes.IndexOf(mode<T>()) + 1) % 10}", "frames 1");
     }
 
-    static void seesPrompt(string text) => Assert.Contains(text, GameHarness.Screen());
+    static void seesPrompt(string text) => Assert.True(GameHarness.Screen().Contains(text), GameHarness.Screen() + current);
 
     static int obtainium => world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium);
 
@@ -122,7 +122,7 @@ public unsafe class ToolsTests
     public void D2_SuperToolHandsOverToThePipeToolAndBack()
     {
         newGame();
-        place(PropPrototypeId.SourceSingle, new Vector3(0, 0, 3));
+        place(PropPrototypeId.SourceSingle, new Vector3(-3, 0, 3));
         var source = props(PropPrototypeId.SourceSingle)[0];
         aimAt(point(source, 0, 0)->getPosition(world));
         seesPrompt("LMB: start pipe");
@@ -153,51 +153,50 @@ public unsafe class ToolsTests
     public void D3_InteractWithWhatIsUnderTheCrosshair()
     {
         newGame();
-        var button = trigger(PropPrototypeId.PlaceableLamp, new Vector3(0, 1.5f, 2));
+        var button = trigger(PropPrototypeId.Fabricator, new Vector3(0, 1.5f, 2));
         button.enablingResearch = ResearchId.Platforms;
-        pick<FingerInteraction>();
         aimAt(button.transform.position);
         Assert.DoesNotContain("LMB: Start Placing", GameHarness.Screen());
         run("mouse 0", "frames 1");
-        Assert.IsType<FingerInteraction>(current);
+        Assert.IsType<SuperTool>(current);
 
         world.data.researchData.setUnlocked(ResearchId.Platforms, true);
         GameHarness.Frames(1);
         seesPrompt("LMB: Start Placing");
         run("mouse 0", "frames 1");
         Assert.IsType<ObjectPlacerInteraction>(current);
-        Assert.Equal(PropPrototypeId.PlaceableLamp, mode<ObjectPlacerInteraction>().currentlyPlacing);
+        Assert.Equal(PropPrototypeId.Fabricator, mode<ObjectPlacerInteraction>().currentlyPlacing);
     }
 
     [Fact]
     public void D4_PipeFromSourceThroughAPointToAMachine()
     {
         newGame(100);
-        place(PropPrototypeId.SourceSingle, new Vector3(0, 0, 3));
-        place(PropPrototypeId.EndGoalSink, new Vector3(4, 0, 3));
+        place(PropPrototypeId.SourceSingle, new Vector3(-3, 0, 3));
+        place(PropPrototypeId.FoamGen, new Vector3(3, 0, 3));
         var output = point(props(PropPrototypeId.SourceSingle)[0], 0, 0);
-        var input = point(props(PropPrototypeId.EndGoalSink)[0], 0, 0);
-        input->setStaticItemType(world, output->staticItemType);
+        var input = point(props(PropPrototypeId.FoamGen)[0], 0, 0);
         pick<PipeInteraction>();
 
         aimAt(output->getPosition(world));
         seesPrompt("LMB: start pipe");
         run("mouse 0", "frames 1");
-        var bend = new Vector3(2, 0, 2);
-        aimAt(bend);
+        // nothing within reach: the pipe ends 3 m ahead
+        aimAt(new Vector3(0, 4, 3));
+        var bend = game.playerObject.characterCamera.transform.position + game.playerObject.characterCamera.transform.forward * 3;
         seesPrompt("LMB: place pipe");
         int cost = Mathf.CeilToInt(Vector3.Distance(output->getPosition(world), bend));
         run("mouse 0", "frames 2");
         Assert.Equal(100 - cost, obtainium);
         var sphere = props(PropPrototypeId.IntermediatePipeSphere);
-        Assert.Single(sphere);
+        Assert.Equal(1, sphere.Length);
 
         aimAt(input->getPosition(world));
         seesPrompt("LMB: connect pipe");
         run("mouse 0", "frames 2");
         Assert.True(input->connectedTo != null);
         GameHarness.Frames(30);
-        Assert.True(world.get(props(PropPrototypeId.EndGoalSink)[0]->getNode(0))->satisfied);
+        Assert.True(world.get(props(PropPrototypeId.FoamGen)[0]->getNode(0))->satisfied);
         Assert.IsType<PipeInteraction>(current);
 
         // the pipe between the sphere and the machine, disconnected with its refund; the sphere stays for the other pipe
@@ -214,20 +213,20 @@ public unsafe class ToolsTests
     public void D4_RefusalsShowCanPlacePipesError()
     {
         newGame(2);
-        place(PropPrototypeId.SourceSingle, new Vector3(0, 0, 3));
+        place(PropPrototypeId.SourceSingle, new Vector3(-3, 0, 3));
         var output = point(props(PropPrototypeId.SourceSingle)[0], 0, 0);
         pick<PipeInteraction>();
         aimAt(output->getPosition(world));
         run("mouse 0", "frames 1");
 
-        aimAt(new Vector3(-3, 0, 0));
+        aimAt(new Vector3(0, 4, 3));
         seesPrompt("more Obtainium");
         run("mouse 0", "frames 2");
         Assert.Empty(props(PropPrototypeId.IntermediatePipeSphere));
 
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 100);
         game.playerObject.teleport(new Vector3(0, 0, 24));
-        aimAt(new Vector3(0, 0, 26));
+        aimAt(new Vector3(0, 4, 27));
         seesPrompt("Pipe segment too long");
 
         run("mouse 1", "frames 1");
@@ -260,59 +259,73 @@ public unsafe class ToolsTests
     }
 
     [Fact]
-    public void D6_ObjectPlacerPlacesWithCostAndReturnsToTheSuperTool()
+    public void D6_ObjectPlacerPlacesForCostOrItemAndReturnsToTheSuperTool()
     {
-        newGame(30);
-        var lamp = trigger(PropPrototypeId.PlaceableLamp, new Vector3(0, 1.5f, 2));
-        aimAt(lamp.transform.position);
-        run("mouse 0", "frames 1");
-        Assert.IsType<ObjectPlacerInteraction>(current);
-        aimAt(new Vector3(2, 0, 3));
-        seesPrompt("LMB: place Lamp");
-        run("mouse 0", "frames 2");
-        Assert.IsType<SuperTool>(current);
-        Assert.Equal(20, obtainium);
-        var placed = props(PropPrototypeId.PlaceableLamp);
-        Assert.Single(placed);
-        Assert.Equal(new Vector3(2, 0, 3), (Vector3)placed[0]->position);
-
+        newGame(60);
         var fabricator = trigger(PropPrototypeId.Fabricator, new Vector3(0, 1.5f, 2));
-        Object.Destroy(lamp.gameObject);
         aimAt(fabricator.transform.position);
         run("mouse 0", "frames 1");
-        aimAt(new Vector3(-2, 0, 3));
-        seesPrompt("Need 30 more Obtainium");
+        aimAt(new Vector3(2, 0, 3));
+        seesPrompt("LMB: place Fabricator");
         run("mouse 0", "frames 2");
-        Assert.Empty(props(PropPrototypeId.Fabricator));
-        run("mouse 1", "frames 1");
+        Assert.IsType<SuperTool>(current);
+        Assert.Equal(10, obtainium);
+        var placed = props(PropPrototypeId.Fabricator);
+        Assert.Equal(1, placed.Length);
+        Assert.True(Vector3.Distance(new Vector3(2, 0, 3), placed[0]->position) < 0.01f);
+
+        // the lamp costs 10 Obtainium, or a Light Unit when the player has one
+        Object.Destroy(fabricator.gameObject);
+        var lamp = trigger(PropPrototypeId.PlaceableLamp, new Vector3(-1, 1.5f, 2));
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, -5);
+        aimAt(lamp.transform.position);
+        run("mouse 0", "frames 1");
+        aimAt(new Vector3(-2, 0, 3));
+        seesPrompt("Need 5 more Obtainium");
+        run("mouse 0", "frames 2");
+        Assert.Equal(0, props(PropPrototypeId.PlaceableLamp).Length);
+
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.LightUnit, 1);
+        GameHarness.Frames(1);
+        seesPrompt("LMB: place Lamp");
+        run("mouse 0", "frames 2");
+        Assert.Equal(1, props(PropPrototypeId.PlaceableLamp).Length);
+        Assert.Equal(0, world.data.inventory.getCount(InventoryItemPrototypeId.LightUnit));
+        Assert.Equal(5, obtainium);
         Assert.IsType<SuperTool>(current);
     }
 
     [Fact]
     public void D7_MoveRemoveAndDisintegrate()
     {
-        newGame(0, ResearchId.SpatialConfiguration, ResearchId.DisintegrationTool);
+        newGame(0);
         place(PropPrototypeId.PlaceableLamp, new Vector3(0, 0, 3));
-        pick<ObjectPlacerInteraction>();
         aimAt(new Vector3(0, 0.3f, 3));
+        Assert.DoesNotContain("LMB: move Lamp", GameHarness.Screen());
+
+        world.data.researchData.setUnlocked(ResearchId.SpatialConfiguration, true);
+        GameHarness.Frames(1);
         seesPrompt("LMB: move Lamp");
         run("mouse 0", "frames 1");
+        Assert.IsType<ObjectPlacerInteraction>(current);
         aimAt(new Vector3(2, 0, 3));
         run("mouse 0", "frames 2");
-        Assert.Equal(new Vector3(2, 0, 3), (Vector3)props(PropPrototypeId.PlaceableLamp)[0]->position);
+        Assert.IsType<SuperTool>(current);
+        Assert.True(Vector3.Distance(new Vector3(2, 0, 3), props(PropPrototypeId.PlaceableLamp)[0]->position) < 0.01f);
 
         aimAt(new Vector3(2, 0.3f, 3));
         seesPrompt("RMB: remove Lamp");
         run("mouse 1", "frames 2");
-        Assert.Empty(props(PropPrototypeId.PlaceableLamp));
+        Assert.Equal(0, props(PropPrototypeId.PlaceableLamp).Length);
         Assert.Equal(10, obtainium);
 
         place(PropPrototypeId.PlaceableLamp, new Vector3(0, 0, 3));
+        world.data.researchData.setUnlocked(ResearchId.DisintegrationTool, true);
         pick<DisintegrateInteraction>();
         aimAt(new Vector3(0, 0.3f, 3));
         seesPrompt("LMB: disintegrate");
         run("mouse 0", "frames 2");
-        Assert.Empty(props(PropPrototypeId.PlaceableLamp));
+        Assert.Equal(0, props(PropPrototypeId.PlaceableLamp).Length);
     }
 
     [Fact]
