@@ -201,6 +201,7 @@ public class DebugMenu : MonoBehaviour
                 var blockIndex = i;
                 blockButton = new Button();
                 blockButton.text = blockIndex.ToString();
+                blockButton.name = replay.Name + "-" + blockIndex;
                 blockButton.RegisterCallback<MouseUpEvent>(_ =>
                 {
                     string[] replaySceneArgs = null;

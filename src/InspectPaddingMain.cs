@@ -18,9 +18,16 @@ public static class InspectPaddingMain
         // the world's data and the elements of its slab allocators
         foreach (var field in typeof(World).GetFields(instanceFields))
         {
+            if (field.FieldType.IsValueType && !field.FieldType.IsPrimitive)
+            {
+                types.Add(field.FieldType);
+            }
             for (var t = field.FieldType; t != null; t = t.BaseType)
             {
-                types.AddRange((t.IsGenericType ? t.GetGenericArguments() : new[] { t }).Where(a => a.IsValueType && !a.IsPrimitive && !a.IsEnum));
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(SlabAllocator<>))
+                {
+                    types.AddRange(t.GetGenericArguments());
+                }
             }
         }
         foreach (var type in types.Distinct())
@@ -67,12 +74,17 @@ public static class InspectPaddingMain
 
     static void collect(Type type, int baseOffset, string prefix, List<(int, int, string, Type)> leaves)
     {
+        var inlineArray = type.GetCustomAttribute<InlineArrayAttribute>();
         foreach (var field in type.GetFields(instanceFields))
         {
             var fieldType = field.FieldType;
             int offset = baseOffset + offsetOf(field);
             string name = prefix + field.Name;
-            if (fieldType.IsPrimitive || fieldType.IsEnum || fieldType.IsPointer || !fieldType.IsValueType
+            if (inlineArray != null)
+            {
+                leaves.Add((offset, sizeOf(fieldType) * inlineArray.Length, $"{name}[{inlineArray.Length}]", fieldType));
+            }
+            else if (fieldType.IsPrimitive || fieldType.IsEnum || fieldType.IsPointer || !fieldType.IsValueType
                 || field.IsDefined(typeof(FixedBufferAttribute)) || fieldType.GetFields(instanceFields).Length == 0)
             {
                 leaves.Add((offset, sizeOf(fieldType), name, fieldType));

@@ -1,11 +1,9 @@
 using UnityEngine;
 
-public partial class PipeInteraction
-{
+public partial class PipeInteraction {
     private ConnectionPointBody arrowShownOn;
 
-    private unsafe bool InnerUpdate()
-    {
+    private unsafe bool InnerUpdate() {
         var game = PiperMain.p.game;
         var world = game.world;
         var soul = game.playerObject;
@@ -13,10 +11,9 @@ public partial class PipeInteraction
         bool rightClick = InputFixed.GetKeyDown(KeyCode.Mouse1);
 
         var endUnderCursor = CheckPipeEndUnderCursor();
-        showArrow(endUnderCursor);
+        ShowArrow(endUnderCursor);
 
-        if (buildingFromHandle == null)
-        {
+        if (buildingFromHandle == null) {
             temporaryPipeBody.invalidate();
             placementMarker.localScale = new Vector3(0, 0, 0);
             gameHud.ChangeLeftClickPrompt(endUnderCursor ? "LMB: start pipe" : "", true);
@@ -33,18 +30,15 @@ public partial class PipeInteraction
             else
                 gameHud.ChangeRightClickPrompt("", true);
 
-            if (leftClick && endUnderCursor)
-            {
+            if (leftClick && endUnderCursor) {
                 buildingFromHandle = new ConnectionPointNetworkIdentifier(world, endUnderCursor.getConnectionPoint());
                 return true;
             }
 
-            if (rightClick && pipeHit.actual)
-            {
+            if (rightClick && pipeHit.actual) {
                 game.inputActionManager.addDisconnectPipe(world, pipeHit.closest.p);
             }
-            else if (rightClick && brokenPipe != null)
-            {
+            else if (rightClick && brokenPipe != null) {
                 game.inputActionManager.add(new DeletePropData { prop = new PropNetworkIdentifier(brokenPipe) });
             }
 
@@ -52,16 +46,14 @@ public partial class PipeInteraction
         }
 
         gameHud.ChangeRightClickPrompt("RMB: cancel pipe", true);
-        if (rightClick)
-        {
+        if (rightClick) {
             StopBuilding();
             return false;
         }
 
         // Right after a segment is placed its new pipe sphere exists only once the action has been applied.
         var from = buildingFromHandle.Value.tryGet(world);
-        if (from == null || from->connectedTo != null)
-        {
+        if (from == null || from->connectedTo != null) {
             temporaryPipeBody.invalidate();
             gameHud.ChangeLeftClickPrompt("", true);
             return false;
@@ -71,14 +63,12 @@ public partial class PipeInteraction
         var playerPos = mainCamera.transform.position;
         CanPlacePipeResult result;
         ConnectionPoint* to = null;
-        if (endUnderCursor && endUnderCursor.getConnectionPoint() != from && endUnderCursor.CanConnectTo(from->body()))
-        {
+        if (endUnderCursor && endUnderCursor.getConnectionPoint() != from && endUnderCursor.CanConnectTo(from->body())) {
             to = endUnderCursor.getConnectionPoint();
             temporaryPipeBody.toPos = to->getPosition(world);
             result = CanPlacePipe.Check(from, to, playerPos, interactDistance, maxPipeLength);
         }
-        else
-        {
+        else {
             UpdateCurrentPipeEndpoint();
             result = CanPlacePipe.Check(from, temporaryPipeBody.toPos, playerPos, interactDistance, maxPipeLength);
         }
@@ -91,15 +81,12 @@ public partial class PipeInteraction
         else
             gameHud.ChangeLeftClickPrompt(to != null ? "LMB: connect pipe" : "LMB: place pipe", true);
 
-        if (leftClick && result.canPlace)
-        {
-            if (to != null)
-            {
+        if (leftClick && result.canPlace) {
+            if (to != null) {
                 game.inputActionManager.addPipe(from, to);
                 StopBuilding();
             }
-            else
-            {
+            else {
                 buildingFromHandle = game.inputActionManager.addPipe(from, temporaryPipeBody.toPos);
             }
         }
@@ -107,8 +94,7 @@ public partial class PipeInteraction
         return false;
     }
 
-    private void StopBuilding()
-    {
+    private void StopBuilding() {
         buildingFromHandle = null;
         temporaryPipeBody.invalidate();
         placementMarker.localScale = new Vector3(0, 0, 0);
@@ -116,8 +102,7 @@ public partial class PipeInteraction
             FindFirstObjectByType<InteractionModeSelector>().SkipToMode(0);
     }
 
-    private void showArrow(ConnectionPointBody body)
-    {
+    private void ShowArrow(ConnectionPointBody body) {
         if (arrowShownOn == body) return;
         if (arrowShownOn) arrowShownOn.SetArrowVisability(false);
         if (body) body.SetArrowVisability(true);

@@ -31,6 +31,12 @@ public static class PropLogic
             case PropPrototypeId.VendingMachine:
                 prop->data.itemMaker.maxInput = vendingMachineMaxInput;
                 break;
+            default:
+                if (isRefreshable(prop->prototypeId))
+                {
+                    prop->data.refreshable.nextRefreshTick = ulong.MaxValue;
+                }
+                break;
         }
     }
 

@@ -37,12 +37,12 @@ public unsafe class HudTests
         run(FormattableString.Invariant($"look {dyaw / player.lookSensitivity} {(currentPitch - pitch) / player.lookSensitivity}"), "frames 2");
     }
 
-    static void hackDoors(int n)
+    static void hackDoors(int n, bool giveSpikes = true)
     {
         for (int i = 0; i < n; i++)
         {
             var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 4 * i - 4, 3);
-            world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, 1);
+            world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, giveSpikes ? 1 : 0);
             aimAt(door.transform.position + Vector3.up);
             run("mouse 0", "frames 3");
             Assert.True(world.tryGet(door.propHandle)->getUpgraded(0));
@@ -68,6 +68,16 @@ public unsafe class HudTests
         Assert.Contains("\"Not Connected\"", screen);
 
         aimAt(new Vector3(0, 30, -3));
+        Assert.DoesNotContain("StatusElement #satisfied", GameHarness.Screen());
+    }
+
+    [Fact]
+    public void TooltipNeedsThePropWithinTheToolsReach()
+    {
+        GameHarness.NewGame();
+        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 9);
+        aimAt(vat.transform.position + Vector3.up);
+        Assert.True(game.playerObject.raycastHitsCount > 0);
         Assert.DoesNotContain("StatusElement #satisfied", GameHarness.Screen());
     }
 
@@ -118,11 +128,14 @@ public unsafe class HudTests
     }
 
     [Fact]
-    public void E4_InventoryListsCountsGoingUpAndDown()
+    public void E4_InventoryListsCountsGoingUpAndDownAndToggleUiHidesTheHud()
     {
         GameHarness.NewGame();
         Assert.DoesNotContain("\"INVENTORY\"", GameHarness.Screen());
-        run("key F1", "frames 1", "click give_items", "frames 3", "key F1", "frames 1");
+        run("key F1", "frames 1", "click give_items", "click toggleUi", "frames 3");
+        Assert.DoesNotContain("#hud", GameHarness.Screen());
+        run("click toggleUi", "key F1", "frames 1");
+        Assert.Contains("#hud", GameHarness.Screen());
         var spikes = hud.Q<InventoryItemElement>("item-HackSpike");
         Assert.Contains("\"INVENTORY\"", GameHarness.Screen());
         Assert.Equal(9999, spikes.quantity);
@@ -131,7 +144,7 @@ public unsafe class HudTests
         run("frames 60");
         Assert.False(spikes.ClassListContains("up"));
 
-        hackDoors(1);
+        hackDoors(1, false);
         Assert.Equal(9998, spikes.quantity);
         Assert.True(spikes.ClassListContains("down"));
 
@@ -197,6 +210,7 @@ public unsafe class HudTests
         Assert.Equal(1f, audio("AmbientAudioSource").volume, 3);
 
         hackDoors(3);
+        run("frames 120");
         var music = audio("MusicAudioSource");
         Assert.True(music.isPlaying);
         Assert.Equal("Music/MyVeryOwnDeadShip", music.clip.name);
@@ -211,6 +225,9 @@ public unsafe class HudTests
         var cameras = UnityEngine.Object.FindObjectsByType<CutsceneCamera>(FindObjectsSortMode.None).OrderBy(c => c.index).ToArray();
         run("key L", "frames 1");
         Assert.Equal(new[] { false, true, false, false, false }, cameras.Select(c => c.GetComponent<Camera>().enabled));
+        Vector3 start = cameras[1].transform.position;
+        run("frames 60");
+        Assert.NotEqual(start, cameras[1].transform.position);
         run("key L", "frames 1");
         Assert.True(cameras[2].GetComponent<Camera>().enabled);
         run("key B", "frames 1");
@@ -232,8 +249,19 @@ public unsafe class HudTests
         var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 3);
         var animator = vat.GetComponent<Animator>();
         Assert.True(animator.GetBool("constructed"));
+        Assert.False(animator.GetBool("connected"));
+
+        var source = place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 3, 3);
+        ConnectionPoint* input = vat.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint();
+        ConnectionPoint* output = source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint();
+        output->setStaticItemType(world, input->staticItemType);
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 100);
+        game.inputActionManager.addPipe(output, input);
+        GameHarness.runUntil(() => animator.GetBool("connected"), "the vat to be fed");
+        var tube = UnityEngine.Object.FindObjectsByType<PipeSplineBehaviour>(FindObjectsSortMode.None).Single(p => p.gameObject.activeInHierarchy);
+        Assert.NotEmpty(tube.GetComponent<MeshFilter>().mesh.vertices);
 
         game.inputActionManager.add(new DeletePropData { prop = new PropNetworkIdentifier(vat) });
-        GameHarness.runUntil(() => vat == null, "the prop to despawn");
+        GameHarness.runUntil(() => !vat.gameObject.activeSelf, "the prop to despawn");
     }
 }

@@ -97,7 +97,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void FabricatorChangesRecipeTakesInputsAndCraftsWhileFed()
+    public void C6_FabricatorChangesRecipeTakesInputsAndCraftsWhileFed()
     {
         GameHarness.NewGame();
         var fabricator = place<TransmuterBehavior>(PropPrototypeId.Fabricator, 0, -3);
@@ -124,7 +124,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void ConsolidatorMakesScrapWhileFedAndHandsItOver()
+    public void C7_ConsolidatorMakesScrapWhileFedAndHandsItOver()
     {
         GameHarness.NewGame();
         var consolidator = place<ConsolidatorBehaviour>(PropPrototypeId.Consolidator, 0, -3);
@@ -139,7 +139,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void VendingMachineSellsOnlyResearchedItemsForObtainium()
+    public void C8_VendingMachineSellsOnlyResearchedItemsForObtainium()
     {
         GameHarness.NewGame();
         var vending = place<VendingMachineBehaviour>(PropPrototypeId.VendingMachine, 0, -3);
@@ -156,7 +156,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void CollectablesAndPartsOfMultiPartPropsAreTaken()
+    public void C9_CollectablesAndPartsOfMultiPartPropsAreTaken()
     {
         GameHarness.NewGame();
         var spike = place<CollectableHackSpikeBehavior>(PropPrototypeId.CollectableHackSpike, 0, -2);
@@ -177,7 +177,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void RefreshableRackIsPulledAndRefills()
+    public void C10_RefreshableRackIsPulledAndRefills()
     {
         GameHarness.NewGame();
         var rack = place<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, -3);
@@ -196,7 +196,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void DisintegratingJunkPaysItsItemAndGivesItsLoot()
+    public void C11_DisintegratingJunkPaysItsItemAndGivesItsLoot()
     {
         GameHarness.NewGame();
         world.data.researchData.setUnlocked(ResearchId.DisintegrationTool, true);
@@ -215,7 +215,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void SocketTakesAndGivesBackAPowerCell()
+    public void C12_SocketTakesAndGivesBackAPowerCell()
     {
         GameHarness.NewGame();
         var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
@@ -233,7 +233,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void DoorIsHackedWithAHackSpikeAndOpens()
+    public void C13_DoorIsHackedWithAHackSpikeAndOpens()
     {
         GameHarness.NewGame();
         var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, -3);
@@ -247,7 +247,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void ResearchNodeUnlocksItsResearchWhenFedAndGivenASubstrate()
+    public void C14_ResearchNodeUnlocksItsResearchWhenFedAndGivenASubstrate()
     {
         GameHarness.NewGame();
         var node = place<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 0, -3);
@@ -266,7 +266,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void OverclockerTurnsItsFluidIntoEffortAndCyclesItsInput()
+    public void C15_OverclockerTurnsItsFluidIntoEffortAndCyclesItsInput()
     {
         GameHarness.NewGame();
         var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
@@ -282,7 +282,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void SubstrateMakerHandsOverTheSubstratesThePointsMade()
+    public void C16_SubstrateMakerHandsOverTheSubstratesThePointsMade()
     {
         GameHarness.NewGame();
         var maker = place<SubstrateMakerBehaviour>(PropPrototypeId.SubstrateMaker, 0, -3);
@@ -297,7 +297,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void SourceGetsASocketAndLosesItsCover()
+    public void C17_SourceGetsASocketAndLosesItsCover()
     {
         GameHarness.NewGame();
         var source = place<SourceSparkBehaviour>(PropPrototypeId.SourceSpark, 0, -3, -90);
@@ -314,7 +314,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void FedTeleportPadSendsThePlayerToTheOtherPad()
+    public void C18_FedTeleportPadSendsThePlayerToTheOtherPad()
     {
         GameHarness.NewGame();
         var pad = place<TeleportPadBehavior>(PropPrototypeId.TeleportPad, 0, -3);
@@ -328,7 +328,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void HoldingIsCancelledByLettingGoEarly()
+    public void D3_HoldingIsCancelledByLettingGoEarly()
     {
         GameHarness.NewGame();
         var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, -3);
@@ -341,7 +341,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void TooltipOfThePropUnderTheCrosshairIsShown()
+    public void E1_TooltipOfThePropUnderTheCrosshairIsShown()
     {
         GameHarness.NewGame();
         var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
@@ -351,7 +351,7 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void PropsAndPipesSpawnNearThePlayerAndDespawnFarOrFreed()
+    public void G2_PropsAndPipesSpawnNearThePlayerAndDespawnFarOrFreed()
     {
         GameHarness.NewGame();
         var machine = place<CauldronBehaviour>(PropPrototypeId.Cauldron, 0, -80);

@@ -282,7 +282,9 @@ public unsafe class RulesTests
         rack->data.refreshable.setCollected(1, true);
         act(part(rack, 0), part(rack, 0));
         Assert.Equal(3, count(InventoryItemPrototypeId.Obtainium));
-        tick(2 + 1800 * 3);
+        tick(1800 * 3);
+        Assert.False(rack->data.refreshable.getCollected(0));
+        tick(2);
         Assert.True(rack->data.refreshable.getCollected(0));
         Assert.Equal(ulong.MaxValue, rack->data.refreshable.nextRefreshTick);
 

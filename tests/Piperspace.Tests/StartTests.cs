@@ -236,6 +236,27 @@ public class StartTests
         }
     }
 
+    // the props (kind and place) and the pipe connections of a world
+    static unsafe string layout(World world)
+    {
+        var text = new System.Text.StringBuilder();
+        for (int i = 0; i < world.props.slabs.size; i++)
+        {
+            var prop = world.props.slabs.get(i);
+            if (prop->slabHeader.allocated)
+            {
+                text.AppendLine($"{prop->prototypeId} {(Vector3)prop->position}");
+            }
+        }
+        int connected = 0;
+        for (int i = 0; i < world.connectionPoints.slabs.size; i++)
+        {
+            var point = world.connectionPoints.slabs.get(i);
+            connected += point->slabHeader.allocated && point->connectedTo != null ? 1 : 0;
+        }
+        return text + "connected points: " + connected;
+    }
+
     [Fact]
     public unsafe void B5_SaveThenLoadRestoresTheGame()
     {
@@ -245,6 +266,13 @@ public class StartTests
             GameHarness.NewGame();
             GameHarness.Run("key F1", "frames 1", "click give_items", "click unlockTechs", "key F1", "hold W 20", "frames 5");
             var game = GameHarness.game;
+            // a source with a pipe from its output to a new pipe sphere, as the object placer and the pipe tool send them
+            game.inputActionManager.add(new PlacePropData { propPrototypeId = PropPrototypeId.SourceSingle, position = new Vector3(3, 0, 3) });
+            GameHarness.Frames(1);
+            var props = game.world.props.slabs;
+            var source = Enumerable.Range(0, props.size).Single(i => props.get(i)->slabHeader.allocated && props.get(i)->prototypeId == PropPrototypeId.SourceSingle);
+            game.inputActionManager.addPipe(game.world.get(game.world.get(props.get(source)->getNode(0))->getConnectionPoint(0)), new Vector3(3, 0, 6));
+            GameHarness.Frames(1);
             var position = game.playerObject.transform.position;
             GameHarness.Run("key Escape", "frames 1", "click save", "frames 1");
             var saved = new World();
@@ -257,10 +285,11 @@ public class StartTests
             GameHarness.runUntil(() => GameHarness.game?.world.data.currentTick >= tick, "the save to load");
             var world = GameHarness.game.world;
             Assert.Equal(tick + 1, world.data.currentTick);
-            Assert.Equal(9999, world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
+            Assert.True(saved.data.inventory.getCount(InventoryItemPrototypeId.Obtainium) > 9000);
+            Assert.Equal(saved.data.inventory.getCount(InventoryItemPrototypeId.Obtainium), world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
             Assert.True(world.data.goalData.debugTechCheat);
             Assert.True((position - GameHarness.game.playerObject.transform.position).magnitude < 0.001f);
-            Assert.Equal(saved.props.slabs.size, world.props.slabs.size);
+            Assert.Equal(layout(saved), layout(world));
         }
         finally
         {
@@ -293,6 +322,17 @@ public class StartTests
             var player = game.world.data.players.get(0);
             Assert.Equal(PiperMain.p.settings.playerId, player.id);
             Assert.True(((Vector3)player.position - recordedPosition).magnitude < 0.001f);
+
+            // from the replay list: the demo scene, cutscene camera 2, double speed
+            GameHarness.Run("key F1", "frames 1", "type speed 2", $"click {Path.GetFileName(file)}-2");
+            GameHarness.runUntil(() => GameHarness.game?.playerObject != null, "the replay in the demo scene");
+            game = GameHarness.game;
+            Assert.Equal("AnimationTestScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(2f, ((SingleplayerNetworkManager)game.networkManager).updateRate);
+            Assert.False(game.hud.visible);
+            var camera = UnityEngine.Object.FindObjectsByType<CutsceneCamera>(FindObjectsSortMode.None).Single(c => c.index == 2);
+            Assert.True(camera.GetComponent<Camera>().enabled);
+            Assert.Equal(camera.transform.position, game.playerObject.transform.position);
         }
         finally
         {

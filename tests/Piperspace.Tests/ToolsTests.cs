@@ -235,6 +235,19 @@ public unsafe class ToolsTests
     }
 
     [Fact]
+    public void D4_BrokenPipeRemovedForObtainiumFromTheSuperTool()
+    {
+        newGame(0);
+        place(PropPrototypeId.BrokenPipe, new Vector3(0, 0, 3));
+        aimAt(new Vector3(0, 0.5f, 3));
+        seesPrompt("RMB: remove broken pipe");
+        run("mouse 1", "frames 2");
+        Assert.Equal(0, props(PropPrototypeId.BrokenPipe).Length);
+        Assert.Equal(7, obtainium);
+        Assert.IsType<SuperTool>(current);
+    }
+
+    [Fact]
     public void D5_PlatformChainBuiltAndDeleted()
     {
         newGame(0, ResearchId.Platforms);

@@ -13,17 +13,12 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool isPlaying { get; private set; }
 
-        public void Play()
-        {
-            isPlaying = true;
-        }
+        public void Play() => isPlaying = true;
 
         public void Stop()
         {
             isPlaying = false;
             time = 0;
         }
-
-        public void Pause() => isPlaying = false;
     }
 }

@@ -67,9 +67,6 @@ namespace UnityEngine
             set => System.Array.Resize(ref positions, value);
         }
 
-        public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public void SetPositions(Vector3[] newPositions) => positions = (Vector3[])newPositions.Clone();
-
         public int GetPositions(Vector3[] result)
         {
             int n = System.Math.Min(result.Length, positions.Length);

@@ -13,16 +13,11 @@ namespace UnityEngine.UIElements
 
     public class Label : TextElement
     {
-        public Label() { }
-        public Label(string text) { this.text = text; }
     }
 
     public class Button : TextElement
     {
         public event Action clicked;
-
-        public Button() { }
-        public Button(Action clickEvent) { clicked += clickEvent; }
 
         internal void click() => clicked?.Invoke();
     }
@@ -30,7 +25,6 @@ namespace UnityEngine.UIElements
     public abstract class BaseField<TValueType> : VisualElement
     {
         TValueType _value;
-        public string label { get; set; }
 
         public virtual TValueType value
         {
@@ -59,11 +53,5 @@ namespace UnityEngine.UIElements
     public class DropdownField : BaseField<string>
     {
         public List<string> choices { get; set; } = new List<string>();
-
-        public int index
-        {
-            get => choices.IndexOf(value);
-            set => this.value = choices[value];
-        }
     }
 }

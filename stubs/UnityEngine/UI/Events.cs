@@ -6,9 +6,6 @@ namespace UnityEngine.UIElements
     public abstract class EventBase
     {
         public VisualElement target { get; internal set; }
-        public VisualElement currentTarget { get; internal set; }
-        public bool isPropagationStopped { get; private set; }
-        public void StopPropagation() => isPropagationStopped = true;
     }
 
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()

@@ -23,9 +23,6 @@ namespace UnityEngine.UIElements
             this.unit = unit;
         }
 
-        public static Length Percent(float value) => new Length(value, LengthUnit.Percent);
-        public static implicit operator Length(float value) => new Length(value);
-        public override string ToString() => unit == LengthUnit.Percent ? value + "%" : value + "px";
     }
 
     public struct StyleEnum<T> where T : struct, IConvertible
@@ -58,7 +55,6 @@ namespace UnityEngine.UIElements
         }
 
         public static implicit operator StyleLength(float v) => new StyleLength(new Length(v));
-        public static implicit operator StyleLength(Length v) => new StyleLength(v);
     }
 
     public struct StyleFloat

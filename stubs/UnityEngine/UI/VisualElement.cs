@@ -105,11 +105,10 @@ namespace UnityEngine.UIElements
         public void SendEvent(EventBase evt)
         {
             evt.target = this;
-            for (VisualElement e = this; e != null && !evt.isPropagationStopped; e = e.parent)
+            for (VisualElement e = this; e != null; e = e.parent)
             {
                 if (e.callbacks != null && e.callbacks.TryGetValue(evt.GetType(), out List<Delegate> list))
                 {
-                    evt.currentTarget = e;
                     foreach (Delegate d in list.ToArray())
                     {
                         d.DynamicInvoke(evt);
@@ -134,10 +133,7 @@ namespace UnityEngine.UIElements
     public class VisualElementStyleSheetSet
     {
         readonly List<StyleSheet> sheets = new List<StyleSheet>();
-        public int count => sheets.Count;
         public void Add(StyleSheet styleSheet) => sheets.Add(styleSheet);
-        public bool Remove(StyleSheet styleSheet) => sheets.Remove(styleSheet);
-        public bool Contains(StyleSheet styleSheet) => sheets.Contains(styleSheet);
     }
 
     // Stand-in for a USS style sheet asset: a blank placeholder, no rules are read.
