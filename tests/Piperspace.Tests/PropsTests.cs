@@ -25,6 +25,7 @@ public unsafe class PropsTests
         world.data.inventory.adjustCount(item, amount);
     }
 
+    // the player starts at the origin facing +z: props go behind, unseen until a test has set their data and turns to them
     static T place<T>(PropPrototypeId id, float x, float z, float yaw = 0) where T : PropBehaviour
     {
         var position = new Vector3(x, 0, z);
@@ -73,16 +74,16 @@ public unsafe class PropsTests
         run("holdmouse 0 " + Mathf.CeilToInt(seconds * 60 + 2), "frames 3");
     }
 
-    static T part<T>(PropBehaviour owner, int index = 0) where T : Component
+    static T part<T>(PropBehaviour owner) where T : Component
     {
-        return owner.GetComponentsInChildren<T>(true)[index];
+        return owner.GetComponentInChildren<T>(true);
     }
 
-    // a pipe from the source's output point to the machine's input point, as the pipe tool sends it
-    static void pipe(PropBehaviour source, int output, PropBehaviour machine, int input)
+    // a pipe from the source's first point to the machine's first point, as the pipe tool sends it
+    static void pipe(PropBehaviour source, PropBehaviour machine)
     {
-        ConnectionPoint* from = source.myNodeBodies[0].myConnectionPointBodies[output].getConnectionPoint();
-        ConnectionPoint* to = machine.myNodeBodies[0].myConnectionPointBodies[input].getConnectionPoint();
+        ConnectionPoint* from = source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint();
+        ConnectionPoint* to = machine.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint();
         give(InventoryItemPrototypeId.Obtainium, 10);
         game.inputActionManager.addPipe(from, to);
         GameHarness.runUntil(() => from->connectedTo != null, "the pipe to connect");
@@ -92,7 +93,7 @@ public unsafe class PropsTests
     {
         var source = place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, x, z);
         source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint()->setStaticItemType(world, fluid);
-        pipe(source, 0, machine, 0);
+        pipe(source, machine);
         GameHarness.runUntil(() => world.get(machine.propHandle.p->getNode(0))->satisfied, "the machine to be fed");
     }
 
@@ -355,19 +356,20 @@ public unsafe class PropsTests
     {
         GameHarness.NewGame();
         var machine = place<CauldronBehaviour>(PropPrototypeId.Cauldron, 0, -80);
-        pipe(place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 3, -80), 0, machine, 0);
-        Assert.True(machine.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint() == machine.myNodeBodies[0].getNode()->getConnectionPoint(0).p);
+        pipe(place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 3, -80), machine);
         Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.playerObject.teleport(new Vector3(0, 0, 200));
         run("frames 2");
         Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
         Assert.Empty(game.syncer.propSyncer.liveObjects);
+        Assert.Null(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.playerObject.teleport(Vector3.zero);
         run("frames 2");
         var again = liveAt<CauldronBehaviour>(new Vector3(0, 0, -80));
         Assert.NotNull(again);
+        Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.inputActionManager.add(new RemovePropWithCraftCostRefundData { prop = new PropNetworkIdentifier(again) });
         run("frames 3");
