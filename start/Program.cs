@@ -23,7 +23,6 @@ public static class Program
     public static void buildScene(string sceneName)
     {
         var respawn = new GameObject("Respawn").AddComponent<RespawnTransform>();
-        respawn.transform.position = new Vector3(0, 0, 0);
 
         var ui = new GameObject("UI");
         var document = ui.AddComponent<UIDocument>();

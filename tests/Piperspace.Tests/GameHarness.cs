@@ -8,11 +8,11 @@ using UnityEngine.UIElements;
 // Errors the game logs are collected instead of ending the process (ErrorHandler is unhooked) and fail the next Run.
 public static class GameHarness
 {
-    public static readonly List<string> errors = new();
+    static readonly List<string> errors = new();
 
     public static PiperGame game => PiperMain.p?.game;
 
-    public static void Boot(string scene = "LoadingScene")
+    public static void Boot()
     {
         Application.logMessageReceivedThreaded -= record;
         if (PiperMain.p != null)
@@ -23,7 +23,7 @@ public static class GameHarness
         PiperMain.p = null;
         errors.Clear();
         SceneManager.sceneBuilder = Program.buildScene;
-        SceneManager.LoadScene(scene);
+        SceneManager.LoadScene("LoadingScene");
         ErrorHandler.teardown();
         Application.logMessageReceivedThreaded += record;
         runUntil(() => game != null && game.mainMenu != null, "the game to start");

@@ -347,8 +347,15 @@ public unsafe class PropsTests
         GameHarness.NewGame();
         var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
         aimAt(sink.transform.position + Vector3.up);
-        run("frames 2");
-        Assert.Contains(PropPrototypes.instance[PropPrototypeId.EndGoalSink].name, GameHarness.Screen());
+        string screen = GameHarness.Screen();
+        Assert.Contains(PropPrototypes.instance[PropPrototypeId.EndGoalSink].name, screen);
+        Assert.Contains("Not Connected", screen);
+        Assert.Contains("Would contribute 0.15 effort", screen); // Matter: 150 / 1000
+
+        var cell = place<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 3, 0);
+        prop(cell)->data.collectable.givenItem = InventoryItemPrototypeId.PowerCell;
+        aimAt(cell);
+        Assert.Contains(InventoryItemPrototypes.instance[InventoryItemPrototypeId.PowerCell].name, GameHarness.Screen());
     }
 
     [Fact]

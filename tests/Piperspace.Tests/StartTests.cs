@@ -55,6 +55,7 @@ public class StartTests
         Assert.Equal(GameState.MainMenu, PiperMain.p.gameState);
         Assert.True(game.mainMenuMode);
         Assert.NotNull(PiperMain.p.settings);
+        Assert.NotNull(PropPrototypes.instance);
         Assert.NotNull(GameObject.Find("MainMenuRoom(Clone)"));
         var screen = GameHarness.Screen();
         foreach (var button in new[] { "newGame", "demoScene", "load", "join", "ip" })
@@ -151,6 +152,11 @@ public class StartTests
         GameHarness.runUntil(() => GameHarness.game?.playerObject != null, "the demo scene");
         Assert.Equal("AnimationTestScene", SceneManager.GetActiveScene().name);
         Assert.Null(GameObject.Find("SpawnArea(Clone)"));
+
+        GameHarness.Boot();
+        int frame = Time.frameCount;
+        GameHarness.Run("click quit", "frames 1");
+        Assert.Equal(frame, Time.frameCount);
     }
 
     [Fact]

@@ -64,6 +64,7 @@ namespace UnityEngine
                 try
                 {
                     lateFrame?.Invoke();
+                    Rendering.RenderPipelineManager.RenderCameras();
                 }
                 finally
                 {

@@ -1,6 +1,7 @@
 // Stand-in for Unity's render pipeline API (Unity is not available here): URP passes, RenderGraph and command buffers are recorded types that draw nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Unity.Collections;
 using UnityEngine.Rendering.RenderGraphModule;
 using UnityEngine.Rendering.Universal;
@@ -60,6 +61,18 @@ namespace UnityEngine.Rendering
     public static class RenderPipelineManager
     {
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
+
+        // The player loop renders each enabled camera after LateUpdate, as Unity does.
+        internal static void RenderCameras()
+        {
+            foreach (Camera camera in SceneRegistry.Find<Camera>(false).ToList())
+            {
+                if (!camera.enabled) continue;
+                beginCameraRendering?.Invoke(new ScriptableRenderContext(), camera);
+                var data = camera.GetComponent<UniversalAdditionalCameraData>();
+                if (data != null) data.scriptableRenderer.Render(camera);
+            }
+        }
     }
 
     public class RTHandle
@@ -115,8 +128,8 @@ namespace UnityEngine.Rendering
     public class RasterCommandBuffer
     {
         public void ClearRenderTarget(RTClearFlags clearFlags, Color backgroundColor) { }
-        public void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, int shaderPass, GraphicsBuffer bufferWithArgs, int argsOffset = 0) { }
-        public void DrawProceduralIndirect(Matrix4x4 matrix, Material material, int shaderPass, MeshTopology topology, GraphicsBuffer bufferWithArgs) { }
+        public void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, int shaderPass, GraphicsBuffer bufferWithArgs, int argsOffset = 0) { Console.WriteLine("H9DBG mesh " + ((GraphicsBuffer.IndirectDrawIndexedArgs[])bufferWithArgs.data)[0].instanceCount); }
+        public void DrawProceduralIndirect(Matrix4x4 matrix, Material material, int shaderPass, MeshTopology topology, GraphicsBuffer bufferWithArgs) { Console.WriteLine("H9DBG lines"); }
     }
 }
 
@@ -151,14 +164,19 @@ namespace UnityEngine.Rendering.RenderGraphModule
         void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new();
     }
 
+    // Records each pass's render func and runs it once with a plain context when the graph executes.
     public class RenderGraph
     {
+        readonly List<Action> renderFuncs = new List<Action>();
+
         class Builder : IRasterRenderGraphBuilder
         {
+            public RenderGraph graph;
+            public object passData;
             public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write) { }
             public void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags = AccessFlags.Write) { }
             public void UseTexture(TextureHandle input, AccessFlags flags = AccessFlags.Read) { }
-            public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new() { }
+            public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new() => graph.renderFuncs.Add(() => renderFunc((PassData)passData, new RasterGraphContext()));
             public void Dispose() { }
         }
 
@@ -167,7 +185,12 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public IRasterRenderGraphBuilder AddRasterRenderPass<PassData>(string passName, out PassData passData) where PassData : class, new()
         {
             passData = new PassData();
-            return new Builder();
+            return new Builder { graph = this, passData = passData };
+        }
+
+        internal void Execute()
+        {
+            foreach (Action renderFunc in renderFuncs) renderFunc(); Console.WriteLine("H9DBG funcs " + renderFuncs.Count + " frame " + Time.frameCount);
         }
     }
 }
@@ -186,6 +209,20 @@ namespace UnityEngine.Rendering.Universal
     {
         public readonly List<ScriptableRenderPass> queuedPasses = new List<ScriptableRenderPass>();
         public void EnqueuePass(ScriptableRenderPass pass) => queuedPasses.Add(pass);
+
+        internal void Render(Camera camera)
+        {
+            var passes = queuedPasses.OrderBy(p => p.renderPassEvent).ToList();
+            queuedPasses.Clear();
+            var frameData = new ContextContainer();
+            frameData.Get<UniversalCameraData>().camera = camera;
+            var resources = frameData.Get<UniversalResourceData>();
+            var target = new TextureHandle { desc = new TextureDesc { width = camera.pixelWidth, height = camera.pixelHeight } };
+            resources.cameraDepthTexture = resources.activeDepthTexture = resources.activeColorTexture = target;
+            var renderGraph = new RenderGraph();
+            foreach (ScriptableRenderPass pass in passes) pass.RecordRenderGraph(renderGraph, frameData);
+            renderGraph.Execute();
+        }
     }
 
     public class UniversalAdditionalCameraData : MonoBehaviour
