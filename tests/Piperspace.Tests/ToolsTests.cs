@@ -345,6 +345,9 @@ public unsafe class ToolsTests
     public void D8_PipeVisionFreezesThePlayerAndRunsItsPass()
     {
         newGame();
+        place(PropPrototypeId.SourceSingle, new Vector3(-2, 0, 3));
+        place(PropPrototypeId.FoamGen, new Vector3(2, 0, 3));
+        game.inputActionManager.add(new PlacePipeData { from = point(props(PropPrototypeId.SourceSingle)[0], 0, 0), to = point(props(PropPrototypeId.FoamGen)[0], 0, 0) });
         var player = game.playerObject;
         var start = player.transform.position;
         run("key V", "frames 1");

@@ -128,8 +128,8 @@ namespace UnityEngine.Rendering
     public class RasterCommandBuffer
     {
         public void ClearRenderTarget(RTClearFlags clearFlags, Color backgroundColor) { }
-        public void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, int shaderPass, GraphicsBuffer bufferWithArgs, int argsOffset = 0) { Console.WriteLine("H9DBG mesh " + ((GraphicsBuffer.IndirectDrawIndexedArgs[])bufferWithArgs.data)[0].instanceCount); }
-        public void DrawProceduralIndirect(Matrix4x4 matrix, Material material, int shaderPass, MeshTopology topology, GraphicsBuffer bufferWithArgs) { Console.WriteLine("H9DBG lines"); }
+        public void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, int shaderPass, GraphicsBuffer bufferWithArgs, int argsOffset = 0) { }
+        public void DrawProceduralIndirect(Matrix4x4 matrix, Material material, int shaderPass, MeshTopology topology, GraphicsBuffer bufferWithArgs) { }
     }
 }
 
@@ -190,7 +190,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
 
         internal void Execute()
         {
-            foreach (Action renderFunc in renderFuncs) renderFunc(); Console.WriteLine("H9DBG funcs " + renderFuncs.Count + " frame " + Time.frameCount);
+            foreach (Action renderFunc in renderFuncs) renderFunc();
         }
     }
 }
