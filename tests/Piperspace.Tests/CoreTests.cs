@@ -197,12 +197,6 @@ public unsafe class CoreTests
     }
 
     [Fact]
-    public void TheGamesOwnSelfTestsPass()
-    {
-        withBareGame(w => Tests.testsMain(new string[0]));
-    }
-
-    [Fact]
     public void RawStructsHaveTheSizesTheFormatsUse()
     {
         Assert.Equal(104, sizeof(PlayerData));

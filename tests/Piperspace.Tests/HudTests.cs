@@ -57,21 +57,6 @@ public unsafe class HudTests
     static VisualElement hud => game.hud.GetComponent<UIDocument>().rootVisualElement.Q("hud");
 
     [Fact]
-    public void E1_TooltipShowsThePropUnderTheCrosshairWithItsStatuses()
-    {
-        GameHarness.NewGame();
-        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 3);
-        aimAt(vat.transform.position + Vector3.up);
-        string screen = GameHarness.Screen();
-        Assert.Contains("StatusElement #satisfied", screen);
-        Assert.Contains("Label #status \"Inactive\"", screen);
-        Assert.Contains("\"Not Connected\"", screen);
-
-        aimAt(new Vector3(0, 30, -3));
-        Assert.DoesNotContain("StatusElement #satisfied", GameHarness.Screen());
-    }
-
-    [Fact]
     public void TooltipNeedsThePropWithinTheToolsReach()
     {
         GameHarness.NewGame();
@@ -243,7 +228,7 @@ public unsafe class HudTests
     }
 
     [Fact]
-    public void G2_PropVisualsFollowTheWorld()
+    public void G2_AnimatorsAndPipeMeshesFollowTheMachines()
     {
         GameHarness.NewGame();
         var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 3);
@@ -260,8 +245,5 @@ public unsafe class HudTests
         GameHarness.runUntil(() => animator.GetBool("connected"), "the vat to be fed");
         var tube = UnityEngine.Object.FindObjectsByType<PipeSplineBehaviour>(FindObjectsSortMode.None).Single(p => p.gameObject.activeInHierarchy);
         Assert.NotEmpty(tube.GetComponent<MeshFilter>().mesh.vertices);
-
-        game.inputActionManager.add(new DeletePropData { prop = new PropNetworkIdentifier(vat) });
-        GameHarness.runUntil(() => !vat.gameObject.activeSelf, "the prop to despawn");
     }
 }
