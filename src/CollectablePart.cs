@@ -168,14 +168,14 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
 
         var proof = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
         var partData = Constants.multiPartCollectableMap[proof][partIndex];
-        if (partData.neededItem != InventoryItemPrototypeId.Null)
+        if (partData.neededItem != InventoryItemPrototypeId.None)
         {
             var text = new Label();
             text.text = $"Requires 1x {partData.neededItem} to remove";
             text.AddToClassList("hudtext");
             element.Add(text);
         }
-        if (partData.obtainedItem != InventoryItemPrototypeId.Null)
+        if (partData.obtainedItem != InventoryItemPrototypeId.None)
         {
             var text = new Label();
             text.text = $"Gives {partData.obtainedAmount}x {partData.obtainedItem} when removed";

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class DisintegrateInteraction : InteractionMode {
-    public override ResearchId requiredResearch => ResearchId.DisintegrationTool;
+    public override ResearchId requiredResearch => ResearchId.CanisterRecycling;
 
     public override string GetUIID() {
         return "disintegrate-mode";

@@ -84,12 +84,12 @@ public abstract class DoorBehaviour : PropBehaviour, IInteractable, IGetHighligh
             
             InventoryItemPrototypeId neededItem = PropPrototypes.instance[propHandle.p->prototypeId].upgradeSlots[0].itemType;
             string neededItemName = "";
-            if (neededItem != InventoryItemPrototypeId.INVALID)
+            if (neededItem != InventoryItemPrototypeId.None)
             {
                 neededItemName = InventoryItemPrototypes.instance[neededItem].name;
             }
 
-            if (neededItem != InventoryItemPrototypeId.INVALID && PiperMain.p.game.world.data.inventory.getCount(neededItem) == 0)
+            if (neededItem != InventoryItemPrototypeId.None && PiperMain.p.game.world.data.inventory.getCount(neededItem) == 0)
             {
                 return $"Requires 1x {neededItemName}";
             }

@@ -30,8 +30,7 @@ public class FirstPersonController : MonoBehaviour
     private RaycastHit[] groundHits = new RaycastHit[8];
     private static readonly RaycastHitComparer hitComparer = new RaycastHitComparer();
 
-    // all layers but Unity's "Ignore Raycast"
-    const int raycastMask = ~(1 << 2);
+    const int raycastMask = ~Constants.LAYER_IGNORE_RAYCAST;
 
     public void Setup()
     {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 public interface IAmMovable
 {
-    PropHandle GetHandle();
     GameObject GetGameObject();
 
     // can be grabbed by the super tool

@@ -67,7 +67,7 @@ public class InventoryItemPrototypes
                 .stackMod(5)
                 .recipe(new ItemRecipePrototype {
                     cost = 1,
-                    requiredResearch = ResearchId.Pipes,
+                    requiredResearch = ResearchId.PipeInfrastructure,
                 })
                 .build(),
 
@@ -75,7 +75,7 @@ public class InventoryItemPrototypes
                 .stackMod(5)
                 .recipe(new ItemRecipePrototype {
                     cost = 1,
-                    requiredResearch = ResearchId.Platforms,
+                    requiredResearch = ResearchId.PipeDecking,
                 })
                 .build(),
 
@@ -83,7 +83,7 @@ public class InventoryItemPrototypes
                 .description("A placeable and self powered emergency lighting solution.")
                 .recipe(new ItemRecipePrototype {
                     cost = 5,
-                    requiredResearch = ResearchId.Lights,
+                    requiredResearch = ResearchId.IlluminationInfrastructure,
                 })
                 .build(),
 
@@ -94,7 +94,7 @@ public class InventoryItemPrototypes
                 .description("Gives access to the fluid inside.")
                 .recipe(new ItemRecipePrototype {
                     cost = 100,
-                    requiredResearch = ResearchId.WorkshopAccess,
+                    requiredResearch = ResearchId.WildSpark,
                 })
                 .build(),
 
@@ -102,7 +102,7 @@ public class InventoryItemPrototypes
                 .description("A hacking tool for opening high security things.")
                 .recipe(new ItemRecipePrototype  {
                     cost = 100,
-                    requiredResearch = ResearchId.OverrideModules,
+                    requiredResearch = ResearchId.AetherHacking,
                 })
                 .build(),
 
@@ -110,7 +110,7 @@ public class InventoryItemPrototypes
                 .description("A simple hacking tool for opening locked things.")
                 .recipe(new ItemRecipePrototype {
                     cost = 60,
-                    requiredResearch = ResearchId.HackSpikes,
+                    requiredResearch = ResearchId.AdvancedVending,
                 })
                 .build(),
 
@@ -118,7 +118,7 @@ public class InventoryItemPrototypes
                 .description("Used to upgrade machines.")
                 .recipe(new ItemRecipePrototype {
                     cost = 100,
-                    requiredResearch = ResearchId.PowerCellManufacture,
+                    requiredResearch = ResearchId.SparkHacking,
                 })
                 .build(),
 
@@ -129,7 +129,7 @@ public class InventoryItemPrototypes
                 .description("Packaged nanites which can recycle objects made of Obtainium instantly.")
                 .recipe(new ItemRecipePrototype {
                     cost = 10,
-                    requiredResearch = ResearchId.DisintegrationTool,
+                    requiredResearch = ResearchId.CanisterRecycling,
                 })
                 .build(),
 
@@ -145,7 +145,7 @@ public class InventoryItemPrototypes
             new InventoryItemPrototypes.Builder(InventoryItemPrototypeId.GoalProcessor, InventoryItemCategory.UpgradeSlate, "Goal Processor").build(),
         };
 
-        byte length = (byte)InventoryItemPrototypeId.MAX_VALUE;
+        byte length = 25;
         itemPrototypes = new InventoryItemPrototype[length];
 
         foreach (var entry in entries) {

@@ -24,7 +24,7 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted
         var itemType = PropPrototypes.instance[prop->prototypeId].upgradeSlots[upgradeIndex].itemType;
         
         string itemType2 = "";
-        if (itemType != InventoryItemPrototypeId.Null)
+        if (itemType != InventoryItemPrototypeId.None)
         {
             itemType2 = InventoryItemPrototypes.instance[itemType].name;
         }
@@ -35,7 +35,7 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted
         {
             text = customInsertText.Replace("{itemName}", itemType2);
         }
-        if (itemType == InventoryItemPrototypeId.Null)
+        if (itemType == InventoryItemPrototypeId.None)
         {
             text = customInsertText;
         }
@@ -47,7 +47,7 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted
         }
 
         // Can't load the item if we don't have it
-        if (!upgraded && itemType != InventoryItemPrototypeId.Null && PiperMain.p.game.world.data.inventory.getCount(itemType) == 0)
+        if (!upgraded && itemType != InventoryItemPrototypeId.None && PiperMain.p.game.world.data.inventory.getCount(itemType) == 0)
         {
             actionEnabled = false;
             errorMessage = $"Not enough {itemType2}";
@@ -137,7 +137,7 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted
         hasItem = prop->getUpgraded(upgradeIndex);
         filledIndicator.SetState(hasItem);
 
-        if (couldPutIndicator != null && itemType != InventoryItemPrototypeId.Null)
+        if (couldPutIndicator != null && itemType != InventoryItemPrototypeId.None)
         {
             couldPutIndicator.SetState(hasItem || PiperMain.p.game.world.data.inventory.getCount(itemType) > 0);
         }

@@ -28,7 +28,7 @@ public class JunkObjectBehavior : PropBehaviour, IDisintegrate
         unsafe
         {
             InventoryItemPrototypeId neededItem = propHandle.p->data.junk.neededItem;
-            return neededItem == InventoryItemPrototypeId.INVALID || PiperMain.p.game.world.data.inventory.getCount(neededItem) > 0;
+            return neededItem == InventoryItemPrototypeId.None || PiperMain.p.game.world.data.inventory.getCount(neededItem) > 0;
         }
     }
 

@@ -305,11 +305,11 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                         float nodeSphereRadius = 0f;
                         int nodeSphereMinRadiusPx = 0;
                         switch (connectionPoint.p->pipeType) {
-                            case PipeType.Normal:
+                            case PipeType.Standard:
                                 nodeSphereRadius = mediumConnectionPointRadiusInMetres;
                                 nodeSphereMinRadiusPx = mediumConnectionPointMinRadiusInPx;
                                 break;
-                            case PipeType.Small:
+                            case PipeType.Micro:
                                 nodeSphereRadius = smallConnectionPointRadiusInMetres;
                                 nodeSphereMinRadiusPx = smallConnectionPointMinRadiusInPx;
                                 break;

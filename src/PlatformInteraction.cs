@@ -39,7 +39,7 @@ public class PlatformInteraction : InteractionMode {
         platformHologramEnd.strip.SetActive(false);
     }
 
-    public override ResearchId requiredResearch => ResearchId.Platforms;
+    public override ResearchId requiredResearch => ResearchId.PipeDecking;
 
     public override string GetUIID() {
         return "platform-mode";

@@ -175,7 +175,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 			if(cpType==ConnectionPointType.Input)
 			{
 				FluidPrototypeId requiredFluid=cp->staticItemType;
-				if(requiredFluid!=FluidPrototypeId.Empty)
+				if(requiredFluid!=FluidPrototypeId.None)
 				{
 					bool connected=cp->connectedTo!=null;
 					bool correctFluidConnected=false;
@@ -200,7 +200,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 		for(int cpIndex=0;cpIndex<node->connectionPointCount;cpIndex++)
 		{
 			ConnectionPoint* cp=PiperMain.p.game.world.get(node->getConnectionPoint(cpIndex));
-			if(cp->connectionType==ConnectionPointType.Output&&cp->staticItemType!=FluidPrototypeId.Empty)
+			if(cp->connectionType==ConnectionPointType.Output&&cp->staticItemType!=FluidPrototypeId.None)
 			{
 				hasOutputs=true;
 				break;
@@ -225,7 +225,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 				{
 					bool outputOn=PropLogic.outputPointSatisfied(PiperMain.p.game.world,cp);
 					FluidPrototypeId outputItem=cp->staticItemType;
-					if(outputItem!=FluidPrototypeId.Empty)
+					if(outputItem!=FluidPrototypeId.None)
 					{
 						ConnectionPointStatusElement outputStatus=new ConnectionPointStatusElement();
 						outputStatus.AddToClassList("tooltip-output-item");
@@ -245,7 +245,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 		for(int cpIndex=0;cpIndex<node->connectionPointCount;cpIndex++)
 		{
 			ConnectionPoint* cp=PiperMain.p.game.world.get(node->getConnectionPoint(cpIndex));
-			if(cp->connectionType==ConnectionPointType.Input&&cp->staticItemType!=FluidPrototypeId.Empty)
+			if(cp->connectionType==ConnectionPointType.Input&&cp->staticItemType!=FluidPrototypeId.None)
 			{
 				if(cp->connectedTo==null)
 				{
@@ -274,14 +274,14 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 			if(cpType==ConnectionPointType.Input)
 			{
 				FluidPrototypeId requiredFluid=cp->staticItemType;
-				if(requiredFluid!=FluidPrototypeId.Empty)   //Input.
+				if(requiredFluid!=FluidPrototypeId.None)   //Input.
 				{
 					string statusString="Not Connected";
 					bool connected=cp->connectedTo!=null;
 					bool correctFluidConnected=false;
 					if(connected)
 					{
-						if(requiredFluid!=FluidPrototypeId.Empty)   //Input.
+						if(requiredFluid!=FluidPrototypeId.None)   //Input.
 						{
 							correctFluidConnected=PiperMain.p.game.world.get(cp->connectedTo)->currentItemType==requiredFluid;
 							statusString=correctFluidConnected ? "Connected" : "Wrong Fluid";
@@ -304,7 +304,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 			for(int cpIndex=0;cpIndex<node->connectionPointCount;cpIndex++)
 			{
 				ConnectionPoint* cp=PiperMain.p.game.world.get(node->getConnectionPoint(cpIndex));
-				if(cp->connectionType==ConnectionPointType.Output&&cp->staticItemType!=FluidPrototypeId.Empty)
+				if(cp->connectionType==ConnectionPointType.Output&&cp->staticItemType!=FluidPrototypeId.None)
 				{
 					bool outputOn=PropLogic.outputPointSatisfied(PiperMain.p.game.world,cp);
 					outputStatuses[inputStatusIndex].msg=outputOn ? "Active" : "Inactive";

@@ -138,7 +138,7 @@ public class QuestLogElement : VisualElement
     private bool questGoToSubstrateMaker()
     {
         if (world.data.goalData.hasBeenToSubstrateMaker) {
-            if (world.data.inventory.getCount(InventoryItemPrototypeId.Substrate) > 0 || PiperMain.p.game.world.data.researchData.getUnlocked(ResearchId.MaintenanceAccess))
+            if (world.data.inventory.getCount(InventoryItemPrototypeId.Substrate) > 0 || PiperMain.p.game.world.data.researchData.getUnlocked(ResearchId.InternalNetwork))
             {
                 return false;
             }
@@ -180,14 +180,14 @@ public class QuestLogElement : VisualElement
 
     private bool questExplore()
     {
-        int unlockedHackSpike = getOpenedHackSpikeDoorCount(ResearchId.WorkshopAccess);
+        int unlockedHackSpike = getOpenedHackSpikeDoorCount(ResearchId.WildSpark);
         if (unlockedHackSpike > 0)
         {
             return false;
         }
 
         SetHeading("The second Substrate");
-        addQuestItem("Gain access to the Workshop area", "", world.data.researchData.getUnlocked(ResearchId.MaintenanceAccess));
+        addQuestItem("Gain access to the Workshop area", "", world.data.researchData.getUnlocked(ResearchId.InternalNetwork));
         addQuestItem("Overclock the substrate maker", "Each overclocker that is connected will speed up the process of making a Substrate.", getSatisfiedOverclockers() > 0);
         addQuestItem("Open up the second workshop", "", unlockedHackSpike > 0);
 
@@ -219,7 +219,7 @@ public class QuestLogElement : VisualElement
 
     private bool questUpdateOpenDoor()
     {
-        int unlockedHackSpike = getOpenedHackSpikeDoorCount(ResearchId.LifeSupportAccess);
+        int unlockedHackSpike = getOpenedHackSpikeDoorCount(ResearchId.DeepMaintenance);
         if (unlockedHackSpike > 0 || world.data.goalData.hasBeenToLifeSupport)
         {
             return false;
@@ -227,9 +227,9 @@ public class QuestLogElement : VisualElement
 
         SetHeading("Tackling security");
         addQuestItem("Craft and use a Hack Spike", "Hack Spikes can be made in the Fabricator", getOpenedHackSpikeDoorCount(ResearchId.None) > 5);
-        addQuestItem("Explore the Storage area", "", getOpenedHackSpikeDoorCount(ResearchId.StorageAccess) > 2);
+        addQuestItem("Explore the Storage area", "", getOpenedHackSpikeDoorCount(ResearchId.WildAether) > 2);
         addQuestItem("Get into the Security checkpoint", "", world.data.goalData.hasBeenToSecurity);
-        addQuestItem("Gain access to Life Support", "", getOpenedHackSpikeDoorCount(ResearchId.LifeSupportAccess) > 0);
+        addQuestItem("Gain access to Life Support", "", getOpenedHackSpikeDoorCount(ResearchId.DeepMaintenance) > 0);
 
         return true;
     }

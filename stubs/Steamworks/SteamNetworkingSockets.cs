@@ -34,7 +34,6 @@ namespace Steamworks
     public enum ESteamNetConnectionEnd
     {
         k_ESteamNetConnectionEnd_App_Generic = 1000,
-        k_ESteamNetConnectionEnd_Misc_Generic = 5001,
     }
 
     public struct HSteamNetConnection : IEquatable<HSteamNetConnection>
@@ -69,11 +68,8 @@ namespace Steamworks
 
     public struct SteamNetworkingIdentity
     {
-        ulong steamID64;
-
         public void SetSteamID(CSteamID steamID)
         {
-            steamID64 = steamID.m_SteamID;
         }
     }
 
@@ -124,7 +120,6 @@ namespace Steamworks
         public HSteamListenSocket m_hListenSocket;
         public SteamNetworkingIPAddr m_addrRemote;
         public ESteamNetworkingConnectionState m_eState;
-        public int m_eEndReason;
         public string m_szEndDebug;
     }
 
@@ -132,7 +127,6 @@ namespace Steamworks
     {
         public HSteamNetConnection m_hConn;
         public SteamNetConnectionInfo_t m_info;
-        public ESteamNetworkingConnectionState m_eOldState;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -168,7 +162,6 @@ namespace Steamworks
             public HSteamListenSocket listenSocket;
             public SteamNetworkingIPAddr remote;
             public ESteamNetworkingConnectionState state;
-            public int endReason;
             public string endDebug = "";
             public byte[] input = new byte[64 * 1024];
             public int inputCount;
@@ -250,11 +243,7 @@ namespace Steamworks
             if (connection.connecting == null && (connection.state == ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_Connecting
                 || connection.state == ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_Connected))
             {
-                byte[] debug = Encoding.UTF8.GetBytes(pszDebug ?? "");
-                byte[] payload = new byte[4 + debug.Length];
-                BitConverter.TryWriteBytes(payload, nReason);
-                debug.CopyTo(payload, 4);
-                queue(connection, frameClosed, payload);
+                queue(connection, frameClosed, Encoding.UTF8.GetBytes(pszDebug ?? ""));
                 try
                 {
                     connection.socket.Blocking = true;
@@ -332,18 +321,15 @@ namespace Steamworks
 
         static void setState(Connection connection, ESteamNetworkingConnectionState state)
         {
-            var old = connection.state;
             connection.state = state;
             CallbackDispatcher.pending.Enqueue(new SteamNetConnectionStatusChangedCallback_t
             {
                 m_hConn = connection.handle,
-                m_eOldState = old,
                 m_info = new SteamNetConnectionInfo_t
                 {
                     m_hListenSocket = connection.listenSocket,
                     m_addrRemote = connection.remote,
                     m_eState = state,
-                    m_eEndReason = connection.endReason,
                     m_szEndDebug = connection.endDebug,
                 },
             });
@@ -364,7 +350,6 @@ namespace Steamworks
 
         static void problem(Connection connection, string debug)
         {
-            connection.endReason = (int)ESteamNetConnectionEnd.k_ESteamNetConnectionEnd_Misc_Generic;
             connection.endDebug = debug;
             setState(connection, ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_ProblemDetectedLocally);
         }
@@ -459,8 +444,7 @@ namespace Steamworks
                     }
                     else
                     {
-                        connection.endReason = BitConverter.ToInt32(payload, 0);
-                        connection.endDebug = Encoding.UTF8.GetString(payload, 4, payload.Length - 4);
+                        connection.endDebug = Encoding.UTF8.GetString(payload);
                         setState(connection, ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_ClosedByPeer);
                         return;
                     }

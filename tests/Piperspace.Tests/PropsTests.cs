@@ -200,7 +200,7 @@ public unsafe class PropsTests
     public void C11_DisintegratingJunkPaysItsItemAndGivesItsLoot()
     {
         GameHarness.NewGame();
-        world.data.researchData.setUnlocked(ResearchId.DisintegrationTool, true);
+        world.data.researchData.setUnlocked(ResearchId.CanisterRecycling, true);
         run("key Alpha4");
         var junk = place<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, -3);
         prop(junk)->data.junk.neededItem = InventoryItemPrototypeId.DisintegratorCharge;

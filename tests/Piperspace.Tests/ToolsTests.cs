@@ -106,14 +106,14 @@ public unsafe class ToolsTests
         Assert.Equal(DisplayStyle.None, platformIcon.style.display.value);
         pick<PlatformInteraction>();
         Assert.IsType<SuperTool>(current);
-        world.data.researchData.setUnlocked(ResearchId.Platforms, true);
+        world.data.researchData.setUnlocked(ResearchId.PipeDecking, true);
         GameHarness.Frames(1);
         Assert.Equal(DisplayStyle.Flex, platformIcon.style.display.value);
         pick<PlatformInteraction>();
         Assert.IsType<PlatformInteraction>(current);
 
         // a tool whose research is lost falls back to the super tool
-        world.data.researchData.setUnlocked(ResearchId.Platforms, false);
+        world.data.researchData.setUnlocked(ResearchId.PipeDecking, false);
         GameHarness.Frames(1);
         Assert.IsType<SuperTool>(current);
     }
@@ -154,13 +154,13 @@ public unsafe class ToolsTests
     {
         newGame();
         var button = trigger(PropPrototypeId.Fabricator, new Vector3(0, 1.5f, 2));
-        button.enablingResearch = ResearchId.Platforms;
+        button.enablingResearch = ResearchId.PipeDecking;
         aimAt(button.transform.position);
         Assert.DoesNotContain("LMB: Start Placing", GameHarness.Screen());
         run("mouse 0", "frames 1");
         Assert.IsType<SuperTool>(current);
 
-        world.data.researchData.setUnlocked(ResearchId.Platforms, true);
+        world.data.researchData.setUnlocked(ResearchId.PipeDecking, true);
         GameHarness.Frames(1);
         seesPrompt("LMB: Start Placing");
         run("mouse 0", "frames 1");
@@ -250,7 +250,7 @@ public unsafe class ToolsTests
     [Fact]
     public void D5_PlatformChainBuiltAndDeleted()
     {
-        newGame(0, ResearchId.Platforms);
+        newGame(0, ResearchId.PipeDecking);
         pick<PlatformInteraction>();
         aimAt(new Vector3(0, 0, 3));
         seesPrompt("LMB: start platform");
@@ -333,7 +333,7 @@ public unsafe class ToolsTests
         Assert.Equal(10, obtainium);
 
         place(PropPrototypeId.PlaceableLamp, new Vector3(0, 0, 3));
-        world.data.researchData.setUnlocked(ResearchId.DisintegrationTool, true);
+        world.data.researchData.setUnlocked(ResearchId.CanisterRecycling, true);
         pick<DisintegrateInteraction>();
         aimAt(new Vector3(0, 0.3f, 3));
         seesPrompt("LMB: disintegrate");

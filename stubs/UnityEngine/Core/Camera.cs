@@ -4,7 +4,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
 
         public static Camera main
         {
@@ -20,15 +19,5 @@ namespace UnityEngine
 
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public float aspect => (float)Screen.width / Screen.height;
-
-        public Ray ViewportPointToRay(Vector3 p)
-        {
-            float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            Vector3 local = new Vector3((p.x * 2 - 1) * h * aspect, (p.y * 2 - 1) * h, 1);
-            Vector3 origin = transform.position;
-            return new Ray(origin + transform.TransformDirection(local) * nearClipPlane, transform.TransformDirection(local));
-        }
-        public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(new Vector3(p.x / pixelWidth, p.y / pixelHeight, 0));
     }
 }

@@ -1,13 +1,10 @@
 // Stand-in for Unity's Debug and Application (Unity is not available here): logs go to standard output and to Application.logMessageReceivedThreaded.
 using System;
-using System.IO;
 using System.Linq;
 
 namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-
-    public enum RuntimePlatform { LinuxPlayer = 13, WindowsPlayer = 2, OSXPlayer = 1 }
 
     public static class Debug
     {
@@ -25,11 +22,7 @@ namespace UnityEngine
 
         static string Trace() => Environment.StackTrace;
         public static void Log(object message) => Write(message?.ToString() ?? "Null", Trace(), LogType.Log);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Write(message?.ToString() ?? "Null", Trace(), LogType.Warning);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(message?.ToString() ?? "Null", Trace(), LogType.Error);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception)
         {
             string[] frames = (exception.StackTrace ?? "").Split('\n');
@@ -37,10 +30,6 @@ namespace UnityEngine
             Write(exception.GetType().Name + ": " + exception.Message, trace, LogType.Exception);
         }
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) Write("Assertion failed", Trace(), LogType.Assert); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(message?.ToString() ?? "Assertion failed", Trace(), LogType.Assert); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0, bool depthTest = true) { }
     }
 
     public static class Application
@@ -56,8 +45,6 @@ namespace UnityEngine
         internal static bool quitRequested;
         public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
-        public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        public static string persistentDataPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Galrara", "Piperspace");
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode) => quitRequested = true;
     }

@@ -42,8 +42,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)SceneRegistry.Instantiate(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)SceneRegistry.Instantiate(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)SceneRegistry.Instantiate(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)SceneRegistry.Instantiate(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)SceneRegistry.Instantiate(original, parent, true, position, rotation);
 
         public static void Destroy(Object obj) => SceneRegistry.DestroyLater(obj);
         public static void DestroyImmediate(Object obj) => SceneRegistry.DestroyNow(obj);
@@ -54,7 +52,6 @@ namespace UnityEngine
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => SceneRegistry.Find<T>(false).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => SceneRegistry.Find<T>(inactive == FindObjectsInactive.Include).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => SceneRegistry.Find<T>(false).ToArray();
         public static T FindObjectOfType<T>() where T : Object => SceneRegistry.Find<T>(false).FirstOrDefault();
         public static T FindFirstObjectByType<T>() where T : Object => SceneRegistry.Find<T>(false).FirstOrDefault();
@@ -67,12 +64,10 @@ namespace UnityEngine
         internal GameObject owner;
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
-        public string tag { get => owner.tag; set => owner.tag = value; }
         internal override string GetName() => owner is null ? base.GetName() : owner.name;
         internal override void SetName(string value) { if (owner is null) base.SetName(value); else owner.name = value; }
         public bool CompareTag(string tag) => owner.CompareTag(tag);
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => owner.GetComponentInParent<T>(includeInactive);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics queries (Unity is not available here): ray casts, sphere casts and overlaps against Box/Sphere/Capsule colliders, with layer masks and triggers.
+// Stand-in for Unity's physics queries (Unity is not available here): ray casts, sphere casts and overlaps against Box and Sphere colliders, with layer masks and triggers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,11 +21,8 @@ namespace UnityEngine
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", "Terrain" };
         int mask;
-        public int value { get => mask; set => mask = value; }
-        public static implicit operator int(LayerMask m) => m.mask;
         public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             int m = 0;
@@ -42,7 +39,7 @@ namespace UnityEngine
     {
         bool enabledFlag = true;
         public bool isTrigger;
-        public bool enabled { get => enabledFlag; set => enabledFlag = value; }
+        public bool enabled { set => enabledFlag = value; }
         internal bool Live => enabledFlag && !destroyed && gameObject.inScene && gameObject.activeInHierarchy;
         public abstract Bounds bounds { get; }
 
@@ -152,45 +149,6 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        public float height = 2f;
-        public int direction = 1;
-
-        void Segment(out Vector3 a, out Vector3 b, out float r)
-        {
-            Vector3 s = transform.lossyScale, axis = Vector3.zero;
-            axis[direction] = 1;
-            r = radius * MaxAbs(s[(direction + 1) % 3], s[(direction + 2) % 3]);
-            float half = Mathf.Max(0, height * Mathf.Abs(s[direction]) / 2 - r);
-            Vector3 c = transform.TransformPoint(center), w = transform.TransformDirection(axis);
-            a = c - w * half;
-            b = c + w * half;
-        }
-        public override Bounds bounds
-        {
-            get
-            {
-                Segment(out Vector3 a, out Vector3 b, out float r);
-                Vector3 d = b - a;
-                return new Bounds((a + b) * 0.5f, new Vector3(Mathf.Abs(d.x), Mathf.Abs(d.y), Mathf.Abs(d.z)) + Vector3.one * r * 2);
-            }
-        }
-        internal override Vector3 Closest(Vector3 p)
-        {
-            Segment(out Vector3 a, out Vector3 b, out float r);
-            Vector3 s = Geometry.ClosestOnSegment(a, b, p), d = p - s;
-            return d.magnitude <= r ? p : s + d.normalized * r;
-        }
-        internal override bool Sweep(Vector3 o, Vector3 d, float r, out float t, out Vector3 normal)
-        {
-            Segment(out Vector3 a, out Vector3 b, out float cr);
-            return Geometry.RayCapsule(o, d, a, b, cr + r, out t, out normal);
-        }
-    }
-
     static class Geometry
     {
         // Hits from outside only, as Unity's queries do not report a collider that the query starts inside.
@@ -278,7 +236,7 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool queriesHitTriggers { get; } = true;
 
         static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {
@@ -318,35 +276,13 @@ namespace UnityEngine
             return n;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => CastAll(origin, direction, 0, maxDistance, layerMask, q).Length > 0;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => First(CastAll(origin, direction, 0, maxDistance, layerMask, q), out hitInfo);
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, q);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => CastAll(ray.origin, ray.direction, 0, maxDistance, layerMask, q);
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => CastAll(origin, direction, 0, maxDistance, layerMask, q);
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Copy(CastAll(ray.origin, ray.direction, 0, maxDistance, layerMask, q), results);
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Copy(CastAll(origin, direction, 0, maxDistance, layerMask, q), results);
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => First(CastAll(origin, direction, radius, maxDistance, layerMask, q), out hitInfo);
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, q);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => CastAll(origin, direction, radius, maxDistance, layerMask, q);
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => CastAll(ray.origin, ray.direction, radius, maxDistance, layerMask, q);
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Copy(CastAll(origin, direction, radius, maxDistance, layerMask, q), results);
-        public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Copy(CastAll(ray.origin, ray.direction, radius, maxDistance, layerMask, q), results);
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Candidates(layerMask, q).Where(c => (c.Closest(position) - position).sqrMagnitude <= radius * radius).ToArray();

@@ -15,7 +15,6 @@ namespace UnityEngine
         static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(GameObject));
         public static Object Load(string path, Type type)
         {
             if (type == typeof(Object)) type = typeof(GameObject);

@@ -10,6 +10,5 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => parameters[name] = value;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && (bool)v;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out object v) ? (float)v : 0;
     }
 }

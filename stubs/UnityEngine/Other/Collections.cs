@@ -9,8 +9,7 @@ namespace Unity.Collections
     {
         T[] items;
         public NativeArray(int length, Allocator allocator) { items = new T[length]; }
-        public int Length => items.Length;
-        public T this[int index] { get => items[index]; set => items[index] = value; }
+        public T this[int index] => items[index];
         public void Dispose() => items = null;
     }
 }

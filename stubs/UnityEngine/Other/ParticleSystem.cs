@@ -36,7 +36,7 @@ namespace UnityEngine
         {
             readonly ParticleSystem system;
             internal EmissionModule(ParticleSystem system) { this.system = system; }
-            public MinMaxCurve rateOverTime { get => system.rateOverTime; set => system.rateOverTime = value; }
+            public MinMaxCurve rateOverTime { set => system.rateOverTime = value; }
             public void SetBurst(int index, Burst burst) => system.bursts[index] = burst;
         }
 

@@ -25,14 +25,13 @@ namespace UnityEngine.Splines
     {
         public readonly List<BezierKnot> Knots = new List<BezierKnot>();
         public UpVectorCalcType UpVectorCalcType { get; set; }
-        public int Count => Knots.Count;
         public void Clear() => Knots.Clear();
         public void Add(BezierKnot knot) => Knots.Add(knot);
     }
 
     public class SplineContainer : MonoBehaviour
     {
-        public Spline Spline { get; set; } = new Spline();
+        public Spline Spline { get; } = new Spline();
     }
 
     public class SplineExtrude : MonoBehaviour

@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         readonly List<int[]> subMeshIndices = new List<int[]> { new int[0] };
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get => subMeshIndices[0]; set => subMeshIndices[0] = value; }
+        public int[] triangles => subMeshIndices[0];
 
         public int subMeshCount
         {
@@ -126,9 +126,6 @@ namespace UnityEngine
             public const int size = 20;
             public uint indexCountPerInstance;
             public uint instanceCount;
-            public uint startIndex;
-            public uint baseVertexIndex;
-            public uint startInstance;
         }
 
         public readonly Target target;

@@ -105,7 +105,6 @@ namespace UnityEngine.Rendering
     {
         public int width;
         public int height;
-        public bool done => true;
         public void WaitForCompletion() { }
         public NativeArray<T> GetData<T>(int layer = 0) where T : struct => new NativeArray<T>(width * height, Allocator.Temp);
     }

@@ -11,7 +11,6 @@ namespace UnityEngine
 
         public Material material
         {
-            get => materials.Count > 0 ? materials[0] : null;
             set
             {
                 materials.Clear();
@@ -61,11 +60,7 @@ namespace UnityEngine
     {
         Vector3[] positions = new Vector3[0];
 
-        public int positionCount
-        {
-            get => positions.Length;
-            set => System.Array.Resize(ref positions, value);
-        }
+        public int positionCount => positions.Length;
 
         public int GetPositions(Vector3[] result)
         {

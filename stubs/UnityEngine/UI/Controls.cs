@@ -1,5 +1,4 @@
 // Stand-in for Unity's UIElements controls (Unity is not available here): Label, Button, TextField, DropdownField keep their text and values and send their events.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
@@ -17,9 +16,6 @@ namespace UnityEngine.UIElements
 
     public class Button : TextElement
     {
-        public event Action clicked;
-
-        internal void click() => clicked?.Invoke();
     }
 
     public abstract class BaseField<TValueType> : VisualElement

@@ -5,7 +5,6 @@ namespace UnityEngine.UIElements
 
     public abstract class EventBase
     {
-        public VisualElement target { get; internal set; }
     }
 
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()
@@ -23,13 +22,11 @@ namespace UnityEngine.UIElements
 
     public class ChangeEvent<T> : EventBase<ChangeEvent<T>>
     {
-        public T previousValue { get; private set; }
         public T newValue { get; private set; }
 
         public static ChangeEvent<T> GetPooled(T previousValue, T newValue)
         {
             ChangeEvent<T> evt = GetPooled();
-            evt.previousValue = previousValue;
             evt.newValue = newValue;
             return evt;
         }

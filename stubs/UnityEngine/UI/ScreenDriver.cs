@@ -49,7 +49,6 @@ namespace UnityEngine.UIElements
             }
             e.SendEvent(MouseUpEvent.GetPooled());
             e.SendEvent(ClickEvent.GetPooled());
-            (e as Button)?.click();
             return true;
         }
 

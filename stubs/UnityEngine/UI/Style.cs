@@ -81,8 +81,6 @@ namespace UnityEngine.UIElements
             value = v;
             keyword = StyleKeyword.Undefined;
         }
-
-        public static implicit operator StyleColor(Color v) => new StyleColor(v);
     }
 
     public struct Background

@@ -93,18 +93,9 @@ namespace UnityEngine.UIElements
             list.Add(callback);
         }
 
-        public void UnregisterCallback<TEventType>(EventCallback<TEventType> callback) where TEventType : EventBase
-        {
-            if (callbacks != null && callbacks.TryGetValue(typeof(TEventType), out List<Delegate> list))
-            {
-                list.Remove(callback);
-            }
-        }
-
         // Sends the event to this element, then bubbles it up through the ancestors.
         public void SendEvent(EventBase evt)
         {
-            evt.target = this;
             for (VisualElement e = this; e != null; e = e.parent)
             {
                 if (e.callbacks != null && e.callbacks.TryGetValue(evt.GetType(), out List<Delegate> list))
@@ -147,7 +138,6 @@ namespace UnityEngine.UIElements
 
     public class UxmlFactory<TCreatedType, TTraits> where TCreatedType : VisualElement, new() where TTraits : UxmlTraits, new()
     {
-        public TCreatedType Create() => new TCreatedType();
     }
 
     public class UxmlFactory<TCreatedType> : UxmlFactory<TCreatedType, VisualElement.UxmlTraits> where TCreatedType : VisualElement, new()
