@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
@@ -66,6 +68,33 @@ public static class GameHarness
     public static string Screen()
     {
         return ScreenDriver.Print();
+    }
+
+    // places a prop as the object placer sends it and waits for its view to spawn
+    public static T place<T>(PropPrototypeId id, float x, float z, float yaw = 0) where T : PropBehaviour
+    {
+        var position = new Vector3(x, 0, z);
+        game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = position, eulerRotation = new Vector3(0, yaw, 0) });
+        T placed = null;
+        runUntil(() => (placed = liveAt<T>(position)) != null, id + " to appear");
+        return placed;
+    }
+
+    public static T liveAt<T>(Vector3 position) where T : PropBehaviour
+    {
+        return game.syncer.propSyncer.liveObjects.Values.OfType<T>().FirstOrDefault(b => (b.transform.position - position).sqrMagnitude < 0.01f);
+    }
+
+    // turns the player (mouse movement) so that the crosshair points at target, then lets the ray follow
+    public static void aimAt(Vector3 target)
+    {
+        var player = game.playerObject;
+        var d = target - player.characterCamera.transform.position;
+        float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
+        float pitch = -Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
+        float dx = Mathf.DeltaAngle(player.transform.eulerAngles.y, yaw) / player.lookSensitivity;
+        float dy = Mathf.DeltaAngle(pitch, player.characterCamera.transform.localEulerAngles.x) / player.lookSensitivity;
+        Run(string.Format(CultureInfo.InvariantCulture, "look {0} {1}", dx, dy), "frames 2");
     }
 
     static void check(string during)

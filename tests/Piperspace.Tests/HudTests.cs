@@ -3,12 +3,12 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
+using static GameHarness;
 
 // Issue 8: the HUD, ship screens, music and cameras, as the player sees them: a new game driven by input commands,
 // read back from the printed screen (ScreenDriver) and the elements GameHud drives.
 public unsafe class HudTests
 {
-    static PiperGame game => GameHarness.game;
     static World world => game.world;
 
     static void run(params string[] commands)
@@ -16,32 +16,11 @@ public unsafe class HudTests
         GameHarness.Run(commands);
     }
 
-    static T place<T>(PropPrototypeId id, float x, float z) where T : PropBehaviour
-    {
-        var position = new Vector3(x, 0, z);
-        game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = position, eulerRotation = new Vector3(0, 180, 0) });
-        T placed = null;
-        GameHarness.runUntil(() => (placed = game.syncer.propSyncer.liveObjects.Values.OfType<T>().FirstOrDefault(b => (b.transform.position - position).sqrMagnitude < 0.01f)) != null, id + " to appear");
-        return placed;
-    }
-
-    // turns the camera onto the target with the mouse
-    static void aimAt(Vector3 target)
-    {
-        var player = game.playerObject;
-        Vector3 d = target - player.characterCamera.transform.position;
-        float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
-        float pitch = -Mathf.Asin(d.y / d.magnitude) * Mathf.Rad2Deg;
-        float currentPitch = -Mathf.Asin(player.characterCamera.transform.forward.y) * Mathf.Rad2Deg;
-        float dyaw = ((yaw - player.transform.eulerAngles.y) % 360 + 540) % 360 - 180;
-        run(FormattableString.Invariant($"look {dyaw / player.lookSensitivity} {(currentPitch - pitch) / player.lookSensitivity}"), "frames 2");
-    }
-
     static void hackDoors(int n, bool giveSpikes = true)
     {
         for (int i = 0; i < n; i++)
         {
-            var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 4 * i - 4, 3);
+            var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 4 * i - 4, 3, 180);
             world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, giveSpikes ? 1 : 0);
             aimAt(door.transform.position + Vector3.up);
             run("mouse 0", "frames 3");
@@ -60,7 +39,7 @@ public unsafe class HudTests
     public void TooltipNeedsThePropWithinTheToolsReach()
     {
         GameHarness.NewGame();
-        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 9);
+        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 9, 180);
         aimAt(vat.transform.position + Vector3.up);
         Assert.True(game.playerObject.raycastHitsCount > 0);
         Assert.DoesNotContain("StatusElement #satisfied", GameHarness.Screen());
@@ -143,7 +122,7 @@ public unsafe class HudTests
     {
         GameHarness.NewGame();
         Assert.DoesNotContain("left-click-prompt", GameHarness.Screen());
-        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, 3);
+        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, 3, 180);
         aimAt(door.transform.position + Vector3.up);
         string withoutSpike = hud.Q<InteractionPromptElement>("left-click-prompt").Q<Label>("action").text;
         Assert.Contains("InteractionPromptElement #left-click-prompt", GameHarness.Screen());
@@ -231,12 +210,12 @@ public unsafe class HudTests
     public void G2_AnimatorsAndPipeMeshesFollowTheMachines()
     {
         GameHarness.NewGame();
-        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 3);
+        var vat = place<BioVatBehaviour>(PropPrototypeId.BioVat, 0, 3, 180);
         var animator = vat.GetComponent<Animator>();
         Assert.True(animator.GetBool("constructed"));
         Assert.False(animator.GetBool("connected"));
 
-        var source = place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 3, 3);
+        var source = place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 3, 3, 180);
         ConnectionPoint* input = vat.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint();
         ConnectionPoint* output = source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint();
         output->setStaticItemType(world, input->staticItemType);

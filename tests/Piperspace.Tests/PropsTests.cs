@@ -2,12 +2,12 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameHarness;
 
 // Issue 6: props in the world, handled as the player does it: a new game, props placed by InputActions, the player's
 // camera turned onto a prop with the mouse and the left button clicked or held.
 public unsafe class PropsTests
 {
-    static PiperGame game => GameHarness.game;
     static World world => game.world;
 
     static void run(params string[] commands)
@@ -25,41 +25,19 @@ public unsafe class PropsTests
         world.data.inventory.adjustCount(item, amount);
     }
 
-    // the player starts at the origin facing +z: props go behind, unseen until a test has set their data and turns to them
-    static T place<T>(PropPrototypeId id, float x, float z, float yaw = 0) where T : PropBehaviour
-    {
-        var position = new Vector3(x, 0, z);
-        game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = position, eulerRotation = new Vector3(0, yaw, 0) });
-        T placed = null;
-        GameHarness.runUntil(() => (placed = liveAt<T>(position)) != null, id + " to appear");
-        return placed;
-    }
-
-    static T liveAt<T>(Vector3 position) where T : PropBehaviour
-    {
-        return game.syncer.propSyncer.liveObjects.Values.OfType<T>().FirstOrDefault(b => (b.transform.position - position).sqrMagnitude < 0.01f);
-    }
-
     static Prop* prop(PropBehaviour behaviour)
     {
         return world.tryGet(behaviour.propHandle);
     }
 
-    // turns the camera onto the target with the mouse ("look"), then lets a frame apply it
-    static void aimAt(Vector3 target)
-    {
-        var player = game.playerObject;
-        Vector3 d = target - player.characterCamera.transform.position;
-        float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
-        float pitch = -Mathf.Asin(d.y / d.magnitude) * Mathf.Rad2Deg;
-        float dyaw = ((yaw - player.transform.eulerAngles.y) % 360 + 540) % 360 - 180;
-        float currentPitch = (player.characterCamera.transform.localEulerAngles.x + 180) % 360 - 180;
-        run(FormattableString.Invariant($"look {dyaw / player.lookSensitivity} {(currentPitch - pitch) / player.lookSensitivity}"), "frames 1");
-    }
-
     static void aimAt(Component target)
     {
-        aimAt(target.transform.position);
+        GameHarness.aimAt(target.transform.position);
+    }
+
+    static void aimAt(Vector3 target)
+    {
+        GameHarness.aimAt(target);
     }
 
     static void click(Component target)

@@ -3,11 +3,11 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
+using static GameHarness;
 
 // The tools as the InteractionModeSelector runs them in a new game, driven by the stand-in's input.
 public unsafe class ToolsTests
 {
-    static PiperGame game => GameHarness.game;
     static World world => game.world;
     static InteractionModeSelector selector => game.interactionModeSelector;
 
@@ -26,32 +26,15 @@ public unsafe class ToolsTests
 
     static int obtainium => world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium);
 
-    // a new game on a floor that props can stand on, with Obtainium to spend
+    // a new game (the spawn area has a floor that props can stand on), with Obtainium to spend
     static void newGame(int obtainiumGiven = 200, params ResearchId[] research)
     {
         GameHarness.NewGame();
-        var floor = new GameObject("TestFloor");
-        floor.transform.position = new Vector3(0, -0.5f, 0);
-        floor.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
-        floor.AddComponent<PlacementTargetProvider>().AllowedPlacementTypes =
-            PlacementTargetProvider.PlacementTypes.Buildings | PlacementTargetProvider.PlacementTypes.Pipes;
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, obtainiumGiven);
         foreach (var id in research)
             world.data.researchData.setUnlocked(id, true);
         game.playerObject.teleport(Vector3.zero);
         GameHarness.Frames(2);
-    }
-
-    // turns the player (mouse movement) so that the crosshair points at target, then lets the ray follow
-    static void aimAt(Vector3 target)
-    {
-        var player = game.playerObject;
-        var d = target - player.characterCamera.transform.position;
-        float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
-        float pitch = -Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
-        float dx = Mathf.DeltaAngle(player.transform.eulerAngles.y, yaw) / player.lookSensitivity;
-        float dy = Mathf.DeltaAngle(pitch, player.characterCamera.transform.localEulerAngles.x) / player.lookSensitivity;
-        run(string.Format(CultureInfo.InvariantCulture, "look {0} {1}", dx, dy), "frames 2");
     }
 
     static Prop*[] props(PropPrototypeId id)
