@@ -237,7 +237,7 @@ public class StartTests
             {
                 GameHarness.Frames(1);
                 var path = Path.Join(Constants.saveGameFolder, $"autosave{slot % 5}.bin");
-                File.Delete(path);
+                if (File.Exists(path)) File.Delete(path);
                 // three minutes of play have passed since the last autosave
                 lastAutosave.SetValue(game, (long)lastAutosave.GetValue(game) - 180001);
                 GameHarness.Frames(1);
