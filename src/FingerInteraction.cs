@@ -39,6 +39,7 @@ public class FingerInteraction : InteractionMode
         }
 
         current.GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage);
+        actionEnabled &= current.IsInteractable(this);
         gameHud.ChangeLeftClickPrompt(actionEnabled ? "LMB: " + text : errorMessage == "" ? text : errorMessage, actionEnabled);
         if (!actionEnabled || !Input.GetKey(KeyCode.Mouse0))
         {
@@ -91,7 +92,9 @@ public class FingerInteraction : InteractionMode
             var interactable = collider.GetComponentInParent<IInteractable>();
             if (interactable != null)
             {
-                return interactable.IsInteractable(this) ? interactable : null;
+                // one that can't be used now stays under the cursor to show why
+                interactable.GetPrimaryVerb(out _, out bool actionEnabled, out _);
+                return interactable.IsInteractable(this) || !actionEnabled ? interactable : null;
             }
             if (prop == null)
             {

@@ -288,6 +288,12 @@ public static class PropLogic
                 case PropPrototypeId.SourceMultiOperations:
                     updateSocketedSource(world, prop);
                     break;
+                case PropPrototypeId.SubstrateMaker:
+                    world.data.goalData.hasBeenToSubstrateMaker |= anyPlayerWithinReach(world, prop);
+                    break;
+                case PropPrototypeId.LifeSupport:
+                    world.data.goalData.hasBeenToLifeSupport |= anyPlayerWithinReach(world, prop);
+                    break;
                 default:
                     if (isRefreshable(prop->prototypeId))
                     {
@@ -301,7 +307,26 @@ public static class PropLogic
         {
             world.data.goalData.lifeSupportPointsRemaining = System.Math.Max(0, world.data.goalData.lifeSupportPointsRemaining - 1.0 / Constants.TICKS_PER_SECOND);
         }
+        if (world.data.goalData.lifeSupportPointsRemaining > Constants.lifeSupportFirstThresholdTime)
+        {
+            world.data.goalData.lifeSupportHasBeenOverFirstThreshold = true;
+        }
         ++world.data.currentTick;
+    }
+
+    // a player standing within the hand's reach (InteractionMode.interactDistance) of the prop
+    static unsafe bool anyPlayerWithinReach(World world, Prop* prop)
+    {
+        const float reach = 5;
+        for (int i = 0; i < Constants.MAX_PLAYER_COUNT; ++i)
+        {
+            PlayerData player = world.data.players.get(i);
+            if (player.id != NetUid.Empty && (player.position - prop->position).sqrMagnitude <= reach * reach)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     static unsafe void updateFabricator(World world, Prop* prop)

@@ -87,6 +87,7 @@ namespace UnityEngine
                 case "frames": Frames(Int(1)); break;
                 case "key": Input.Hold(Key(1), 1); Frames(2); break;
                 case "hold": Input.Hold(Key(1), Int(2)); Frames(Int(2) + 1); break;
+                case "down": Input.Hold(Key(1), Int(2)); break;
                 case "mouse": Input.Hold(KeyCode.Mouse0 + Int(1), 1); Frames(2); break;
                 case "holdmouse": Input.Hold(KeyCode.Mouse0 + Int(1), Int(2)); Frames(Int(2) + 1); break;
                 case "look": Input.Move("Mouse X", Float(1)); Input.Move("Mouse Y", Float(2)); Frames(1); break;
