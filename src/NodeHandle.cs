@@ -4,16 +4,11 @@ public unsafe struct NodeHandle : IEquatable<NodeHandle>
 {
     public SlabHandle real;
 
-    public static NodeHandle Null => default;
-
     // resolves in the game's world; null when the handle is null or dangling
     public Node* p => PiperMain.p.game.world.tryGet(this);
 
     public static bool operator ==(NodeHandle a, NodeHandle b) => a.Equals(b);
     public static bool operator !=(NodeHandle a, NodeHandle b) => !a.Equals(b);
-    // `h == null` is true for a null or dangling handle
-    public static bool operator ==(NodeHandle a, Node* b) => a.p == b;
-    public static bool operator !=(NodeHandle a, Node* b) => a.p != b;
 
     public bool Equals(NodeHandle other) => real.Equals(other.real);
     public override bool Equals(object obj) => obj is NodeHandle other && Equals(other);

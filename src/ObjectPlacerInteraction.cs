@@ -5,7 +5,6 @@ using UnityEngine;
 // is under the crosshair: a SuperGrabZone always, any other once SpatialConfiguration is researched.
 public class ObjectPlacerInteraction : InteractionMode {
     public PropPrototypeId currentlyPlacing;
-    public float rotationStep = 45f;
 
     private PropNetworkIdentifier? movingProp = null;
     private float yaw;
@@ -73,9 +72,6 @@ public class ObjectPlacerInteraction : InteractionMode {
         var placing = movingProp != null ? movingProp.Value.propPrototypeId : currentlyPlacing;
         var prototype = PropPrototypes.instance[placing];
 
-        var scroll = Input.mouseScrollDelta.y;
-        if (scroll != 0) yaw += Mathf.Sign(scroll) * rotationStep;
-
         var needed = PlacementTargetProvider.PlacementTypes.Buildings;
         var placeable = prototype.prefab.GetComponent<PlaceableObject>();
         if (placeable != null) needed = placeable.placedOn;
@@ -89,7 +85,7 @@ public class ObjectPlacerInteraction : InteractionMode {
         else if (movingProp == null && !useItem && obtainium < prototype.craftCost)
             error = $"Need {prototype.craftCost - obtainium} more Obtainium";
 
-        var rotation = new Vector3(0, yaw, 0);
+        var rotation = movingProp != null ? new Vector3(0, yaw, 0) : Vector3.zero;
         placementPreview.gameObject.SetActive(surface.valid);
         if (surface.valid) {
             placementPreview.transform.position = surface.position;

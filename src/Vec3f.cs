@@ -20,19 +20,14 @@ public struct Vec3f : IEquatable<Vec3f>
     public static implicit operator Vec3f(Vector3 v) => new Vec3f(v.x, v.y, v.z);
     public static implicit operator Vector4(Vec3f v) => new Vector4(v.x, v.y, v.z, 0);
 
-    public static Vec3f operator +(Vec3f a, Vec3f b) => new Vec3f(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vec3f operator -(Vec3f a, Vec3f b) => new Vec3f(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator +(Vec3f a, Vector3 b) => (Vector3)a + b;
     public static Vector3 operator -(Vec3f a, Vector3 b) => (Vector3)a - b;
-    public static Vector3 operator +(Vector3 a, Vec3f b) => a + (Vector3)b;
-    public static Vector3 operator -(Vector3 a, Vec3f b) => a - (Vector3)b;
 
     public static bool operator ==(Vec3f a, Vec3f b) => a.Equals(b);
     public static bool operator !=(Vec3f a, Vec3f b) => !a.Equals(b);
     public static bool operator ==(Vec3f a, Vector3 b) => (Vector3)a == b;
     public static bool operator !=(Vec3f a, Vector3 b) => (Vector3)a != b;
-    public static bool operator ==(Vector3 a, Vec3f b) => a == (Vector3)b;
-    public static bool operator !=(Vector3 a, Vec3f b) => a != (Vector3)b;
 
     public bool Equals(Vec3f other) => x == other.x && y == other.y && z == other.z;
     public override bool Equals(object obj) => obj is Vec3f other && Equals(other);

@@ -58,7 +58,9 @@ namespace UnityEngine
         }
     }
 
-    // Builds a prefab asset (not in the scene, gets no messages) from the JSON format in the helper contract.
+    // Builds a prefab asset (not in the scene, gets no messages) from Resources/<path>.json: objects with a name and optional layer,
+    // position, rotation (Euler degrees), scale, active, components ({type, fields}) and children. Fields are set once the whole tree
+    // is built, so a {"path": ...} value can name any object by its path from the root; an {"asset": ...} value loads another resource.
     static class PrefabLoader
     {
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

@@ -4,8 +4,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles, Quads, Lines, LineStrip, Points }
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, ARGBFloat }
+    public enum MeshTopology { Triangles }
+    public enum RenderTextureFormat { ARGB32 }
 
     public class Mesh : Object
     {
@@ -119,7 +119,7 @@ namespace UnityEngine
 
     public class GraphicsBuffer : System.IDisposable
     {
-        public enum Target { Vertex, Index, Structured, IndirectArguments }
+        public enum Target { Structured, IndirectArguments }
 
         public struct IndirectDrawIndexedArgs
         {

@@ -8,10 +8,10 @@ using UnityEngine.Rendering.Universal;
 
 namespace UnityEngine.Rendering
 {
-    public enum VertexAttribute { Position, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3 }
-    public enum VertexAttributeFormat { Float32, Float16, UNorm8, UInt32, SInt32 }
+    public enum VertexAttribute { Position, TexCoord0, TexCoord1, TexCoord2, TexCoord3 }
+    public enum VertexAttributeFormat { Float32, UInt32 }
     public enum IndexFormat { UInt16, UInt32 }
-    public enum RTClearFlags { None = 0, Color = 1, Depth = 2, Stencil = 4, All = 7 }
+    public enum RTClearFlags { All = 7 }
 
     [Flags]
     public enum MeshUpdateFlags
@@ -134,7 +134,7 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Rendering.RenderGraphModule
 {
-    public enum AccessFlags { None = 0, Read = 1, Write = 2, ReadWrite = 3 }
+    public enum AccessFlags { Read = 1, Write = 2, ReadWrite = 3 }
 
     public delegate void BaseRenderFunc<PassData, ContextType>(PassData data, ContextType renderGraphContext) where PassData : class, new();
 
@@ -196,7 +196,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
 
 namespace UnityEngine.Rendering.Universal
 {
-    public enum RenderPassEvent { BeforeRendering = 0, BeforeRenderingOpaques = 250, AfterRendering = 1000 }
+    public enum RenderPassEvent { BeforeRendering = 0, AfterRendering = 1000 }
 
     public abstract class ScriptableRenderPass
     {

@@ -8,9 +8,9 @@ namespace UnityEngine.UIElements
     public enum Visibility { Visible, Hidden }
     public enum Overflow { Visible, Hidden }
     public enum Position { Relative, Absolute }
-    public enum FlexDirection { Column, ColumnReverse, Row, RowReverse }
+    public enum FlexDirection { Column }
     public enum LengthUnit { Pixel, Percent }
-    public enum StyleKeyword { Undefined, Null, Auto, None, Initial }
+    public enum StyleKeyword { Undefined, Null }
 
     public struct Length
     {
