@@ -161,7 +161,7 @@ public class InputActionManager
                                 Node* node = world.get(prop->getNode(i));
                                 for (int j = 0; j < node->connectionPointCount; ++j) {
                                     ConnectionPoint* point = world.get(node->getConnectionPoint(j));
-                                    disconnect(world, point);
+                                    NodeLogic.disconnect(world, point);
                                 }
                             }
                             prop->position = box.v.data.moveProp.position;
@@ -252,6 +252,7 @@ public class InputActionManager
                                 }
                                 if (!box.v.data.placePipe.to.isExistingPoint)
                                 {
+                                    SUtil.ReleaseAssert(box.v.data.placePipe.from.isExistingPoint);
                                     Prop* intermediateProp = world.get(world.props.allocate(context));
                                     intermediateProp->prototypeId = PropPrototypeId.IntermediatePipeSphere;
                                     intermediateProp->position = box.v.data.placePipe.to.u.position;
@@ -479,7 +480,7 @@ public class InputActionManager
             if (point == null) {
                 return 0;
             }
-            PointA = point->getPosition(world);
+            PointA = world.get(world.get(point->owner)->owner)->position;
         } else {
             PointA = a.u.position;
         }
@@ -489,7 +490,7 @@ public class InputActionManager
             if (point == null) {
                 return 0;
             }
-            PointB = point->getPosition(world);
+            PointB = world.get(world.get(point->owner)->owner)->position;
         } else {
             PointB = b.u.position;
         }

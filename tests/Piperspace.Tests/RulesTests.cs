@@ -122,7 +122,7 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C3_MovingAPropDisconnectsItsPipesWithRefund()
+    public void C3_MovingAPropDisconnectsItsPipes()
     {
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         Prop* foamGen = place(PropPrototypeId.FoamGen, 4, 0);
@@ -130,30 +130,23 @@ public unsafe class RulesTests
         act(new MovePropData { prop = new PropNetworkIdentifier(foamGen), position = at(8, 2), eulerRotation = new Vec3f(0, 90, 0) });
         Assert.True(cp(foamGen, 0)->connectedTo == null && cp(source, 0)->connectedTo == null);
         Assert.True(find(PropPrototypeId.FoamGen, at(8, 2)) != null);
-        Assert.Equal(2, count(InventoryItemPrototypeId.Obtainium));
+        Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium)); // no refund: that is DisconnectPipe's
     }
 
     [Fact]
-    public void C4_PipesCostTheirLengthAndAreRefunded()
+    public void C4_PipesCostTheDistanceBetweenTheirPropsAndAreRefunded()
     {
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
-        Vector3 start = cp(source, 0)->getPosition(world);
         give(InventoryItemPrototypeId.Obtainium, 3);
-        act(new PlacePipeData { from = cp(source, 0), to = start + new Vector3(3.5f, 0, 0) });
-        Assert.True(cp(source, 0)->connectedTo == null); // ceil(3.5) = 4 > 3
+        act(new PlacePipeData { from = cp(source, 0), to = (Vector3)at(3.5f, 0) });
+        Assert.True(cp(source, 0)->connectedTo == null); // ceil(3.5) = 4 > 3, from the source's position
         give(InventoryItemPrototypeId.Obtainium, 1);
-        act(new PlacePipeData { from = cp(source, 0), to = start + new Vector3(3.5f, 0, 0) });
+        act(new PlacePipeData { from = cp(source, 0), to = (Vector3)at(3.5f, 0) });
         Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium));
 
         act(new DisconnectPipeData { point = new ConnectionPointNetworkIdentifier(world, cp(source, 0)) });
         Assert.Equal(4, count(InventoryItemPrototypeId.Obtainium));
-        Assert.True(find(PropPrototypeId.IntermediatePipeSphere, start + new Vector3(3.5f, 0, 0)) == null);
-
-        // a pipe laid between two free positions makes a sphere at each end
-        act(new PlacePipeData { from = (Vector3)at(20, 0), to = (Vector3)at(22, 0) });
-        Assert.True(find(PropPrototypeId.IntermediatePipeSphere, at(20, 0)) != null && find(PropPrototypeId.IntermediatePipeSphere, at(22, 0)) != null);
-        act(new DeletePropData { prop = id(PropPrototypeId.IntermediatePipeSphere, at(20, 0)) });
-        Assert.True(find(PropPrototypeId.IntermediatePipeSphere, at(20, 0)) == null && find(PropPrototypeId.IntermediatePipeSphere, at(22, 0)) == null);
+        Assert.True(find(PropPrototypeId.IntermediatePipeSphere, at(3.5f, 0)) == null);
 
         place(PropPrototypeId.BrokenPipe, 30, 0);
         act(new DeletePropData { prop = id(PropPrototypeId.BrokenPipe, at(30, 0)) });

@@ -168,7 +168,7 @@ public unsafe class ToolsTests
         aimAt(new Vector3(0, 4, 3));
         var bend = game.playerObject.characterCamera.transform.position + game.playerObject.characterCamera.transform.forward * 3;
         seesPrompt("LMB: place pipe");
-        int cost = Mathf.CeilToInt(Vector3.Distance(output->getPosition(world), bend));
+        int cost = Mathf.CeilToInt(Vector3.Distance(props(PropPrototypeId.SourceSingle)[0]->position, bend));
         run("mouse 0", "frames 2");
         Assert.Equal(100 - cost, obtainium);
         var sphere = props(PropPrototypeId.IntermediatePipeSphere);
