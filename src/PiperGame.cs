@@ -254,7 +254,7 @@ public class PiperGame : MonoBehaviour
     private void StartHosting()
     {
         networkManager?.Dispose();
-        Server.ListenMode listenMode = Server.ListenMode.SteamNetworkingIP;
+        Server.ListenMode listenMode = default;
         if (SteamManagerStatic.initialized)
         {
             listenMode |= Server.ListenMode.SteamNetworkingP2P;

@@ -11,8 +11,7 @@ public class Server : NetworkManager
     [Flags]
     public enum ListenMode
     {
-        SteamNetworkingIP = 1,
-        SteamNetworkingP2P = 2,
+        SteamNetworkingP2P = 1,
     }
 
     // The port a host listens on for steamNetIp:// addresses.
@@ -43,16 +42,14 @@ public class Server : NetworkManager
         RandomNumberGenerator.Fill(authSecret);
         SteamSocketWrap.connectionStatusChangedCallbackDelegate += connectionStatusChangedCallback;
 
-        if ((listenMode & ListenMode.SteamNetworkingIP) != 0)
+        // IP connections are always listened for; P2P needs Steam
+        if (socket.listenIp(port))
         {
-            if (socket.listenIp(port))
-            {
-                Debug.Log("Hosting at steamNetIp://127.0.0.1:" + port);
-            }
-            else
-            {
-                Debug.Log("Could not listen on port " + port);
-            }
+            Debug.Log("Hosting at steamNetIp://127.0.0.1:" + port);
+        }
+        else
+        {
+            Debug.Log("Could not listen on port " + port);
         }
         if ((listenMode & ListenMode.SteamNetworkingP2P) != 0)
         {
