@@ -28,7 +28,7 @@ public class QuestLogElement : VisualElement
         }
     }
 
-    public new class UxmlFactory : UxmlFactory<QuestLogElement> { }
+    public new class UxmlFactory : UxmlFactory<VisualElements.ToolbarElement> { }
 
     private Label heading;
     private Label substrateProgressLabel;
