@@ -85,8 +85,6 @@ public class PropSyncer
             return false;
         if (prop->position != liveObject.transform.position)
             return false;
-        if (!liveObjects.TryGetValue(getLiveKey(prop), out PropBehaviour sameKey) || sameKey != liveObject)
-            return false;
         if ((prop->position - PiperMain.p.game.playerObject.transform.position).sqrMagnitude > (100.0f * 100.0f))
         {
             return false;
