@@ -33,9 +33,4 @@ public interface IInteractable
     public void ResetVisuals()
     {
     }
-
-    public bool IsBeingInteractedWith()
-    {
-        return false;
-    }
 }

@@ -316,7 +316,6 @@ public unsafe class PropsTests
         Assert.Contains("Disassemble", GameHarness.Screen());
         run("holdmouse 0 5", "frames 30");
         Assert.False(prop(locker)->data.multiPart.getCollected(1));
-        Assert.False(((IInteractable)door).IsBeingInteractedWith());
     }
 
     [Fact]
