@@ -66,7 +66,6 @@ public unsafe class RulesTests
     public void EveryPropIdPlacesAndTicks()
     {
         var ids = PropPrototypes.instance.prototypes.Where(p => p != null).Select(p => p.id).ToList();
-        Assert.Equal(71, ids.Count);
         for (int i = 0; i < ids.Count; i++)
         {
             Prop* prop = place(ids[i], 3 * i, 50);

@@ -67,7 +67,7 @@ public unsafe class ToolsTests
     static ConnectionPoint* point(Prop* prop, int node, int index) => world.get(world.get(prop->getNode(node))->getConnectionPoint(index));
 
     [Fact]
-    public void D1_ToolbarPicksToolsByNumberAndV()
+    public void D1_D9_ToolbarPicksToolsByNumberAndV()
     {
         newGame();
         var toolbar = GameHarness.Screen();
@@ -99,6 +99,13 @@ public unsafe class ToolsTests
         world.data.researchData.setUnlocked(ResearchId.PipeDecking, false);
         GameHarness.Frames(1);
         Assert.IsType<SuperTool>(current);
+
+        // the paint tool (D9) is picked and does nothing
+        pick<PipePaintTool>();
+        Assert.IsType<PipePaintTool>(current);
+        run("mouse 0", "mouse 1", "frames 1");
+        Assert.Empty(game.inputActionManager.myInputActions);
+        Assert.IsType<PipePaintTool>(current);
     }
 
     [Fact]
@@ -342,16 +349,5 @@ public unsafe class ToolsTests
         run("key V", "frames 1");
         Assert.False(vision.enabled);
         Assert.Equal(start, player.transform.position);
-    }
-
-    [Fact]
-    public void D9_PaintToolIsSelectableAndDoesNothing()
-    {
-        newGame();
-        pick<PipePaintTool>();
-        Assert.IsType<PipePaintTool>(current);
-        run("mouse 0", "mouse 1", "frames 1");
-        Assert.Empty(game.inputActionManager.myInputActions);
-        Assert.IsType<PipePaintTool>(current);
     }
 }
