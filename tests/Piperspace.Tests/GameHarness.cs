@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,6 +14,8 @@ public static class GameHarness
     static readonly List<string> errors = new();
 
     public static PiperGame game => PiperMain.p?.game;
+
+    public static World world => game.world;
 
     public static void Boot()
     {
@@ -95,6 +98,23 @@ public static class GameHarness
         float dx = Mathf.DeltaAngle(player.transform.eulerAngles.y, yaw) / player.lookSensitivity;
         float dy = Mathf.DeltaAngle(pitch, player.characterCamera.transform.localEulerAngles.x) / player.lookSensitivity;
         Run(string.Format(CultureInfo.InvariantCulture, "look {0} {1}", dx, dy), "frames 2");
+    }
+
+    public static string[] filesIn(string folder) => Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+
+    // the files of a folder, to put back as they were after a test that writes there
+    public static Dictionary<string, byte[]> snapshot(string folder) => filesIn(folder).ToDictionary(f => f, File.ReadAllBytes);
+
+    public static void restore(string folder, Dictionary<string, byte[]> before)
+    {
+        foreach (var file in filesIn(folder).Where(f => !before.ContainsKey(f)))
+        {
+            File.Delete(file);
+        }
+        foreach (var (file, bytes) in before)
+        {
+            File.WriteAllBytes(file, bytes);
+        }
     }
 
     static void check(string during)

@@ -9,13 +9,6 @@ using static GameHarness;
 // read back from the printed screen (ScreenDriver) and the elements GameHud drives.
 public unsafe class HudTests
 {
-    static World world => game.world;
-
-    static void run(params string[] commands)
-    {
-        GameHarness.Run(commands);
-    }
-
     static void hackDoors(int n, bool giveSpikes = true)
     {
         for (int i = 0; i < n; i++)
@@ -23,7 +16,7 @@ public unsafe class HudTests
             var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 4 * i - 4, 3, 180);
             world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, giveSpikes ? 1 : 0);
             aimAt(door.transform.position + Vector3.up);
-            run("mouse 0", "frames 3");
+            Run("mouse 0", "frames 3");
             Assert.True(world.tryGet(door.propHandle)->getUpgraded(0));
         }
     }
@@ -49,16 +42,16 @@ public unsafe class HudTests
     public void E2_ObjectivesFollowTheQuestChain()
     {
         GameHarness.NewGame();
-        run("frames 2");
+        Run("frames 2");
         Assert.Contains("Label #quest-heading \"EXIT THE CRYO STORAGE CHAMBER\"", GameHarness.Screen());
         Assert.Contains("\"Pick up a hack spike <b>", GameHarness.Screen());
 
         world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, 1);
-        run("frames 2");
+        Run("frames 2");
         Assert.Contains("\"<s>Pick up a hack spike</s>", GameHarness.Screen());
 
         hackDoors(2);
-        run("frames 120");
+        Run("frames 120");
         string screen = GameHarness.Screen();
         Assert.Contains("Label #quest-heading \"REPAIR LOCAL ACCESS\"", screen);
         Assert.Contains("\"Remove broken pipes <b>", screen);
@@ -87,7 +80,7 @@ public unsafe class HudTests
         var location = hud.Q<LocationDisplayElement>();
         Assert.Contains("Label #location \"Cryo Storage\"", GameHarness.Screen());
         Assert.False(location.ClassListContains("toast"));
-        run("frames 130");
+        Run("frames 130");
         Assert.True(location.ClassListContains("toast"));
     }
 
@@ -96,16 +89,16 @@ public unsafe class HudTests
     {
         GameHarness.NewGame();
         Assert.DoesNotContain("\"INVENTORY\"", GameHarness.Screen());
-        run("key F1", "frames 1", "click give_items", "click toggleUi", "frames 3");
+        Run("key F1", "frames 1", "click give_items", "click toggleUi", "frames 3");
         Assert.DoesNotContain("#hud", GameHarness.Screen());
-        run("click toggleUi", "key F1", "frames 1");
+        Run("click toggleUi", "key F1", "frames 1");
         Assert.Contains("#hud", GameHarness.Screen());
         var spikes = hud.Q<InventoryItemElement>("item-HackSpike");
         Assert.Contains("\"INVENTORY\"", GameHarness.Screen());
         Assert.Equal(9999, spikes.quantity);
         Assert.Equal(InventoryItemPrototypes.instance[InventoryItemPrototypeId.HackSpike].name, spikes.title);
         Assert.True(spikes.ClassListContains("up"));
-        run("frames 60");
+        Run("frames 60");
         Assert.False(spikes.ClassListContains("up"));
 
         hackDoors(1, false);
@@ -113,7 +106,7 @@ public unsafe class HudTests
         Assert.True(spikes.ClassListContains("down"));
 
         world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, -9998);
-        run("frames 2");
+        Run("frames 2");
         Assert.Null(hud.Q<InventoryItemElement>("item-HackSpike"));
     }
 
@@ -128,7 +121,7 @@ public unsafe class HudTests
         Assert.Contains("InteractionPromptElement #left-click-prompt", GameHarness.Screen());
 
         world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, 1);
-        run("frames 2");
+        Run("frames 2");
         Assert.Contains("Label #action \"LMB: ", GameHarness.Screen());
         Assert.NotEqual(withoutSpike, hud.Q<InteractionPromptElement>("left-click-prompt").Q<Label>("action").text);
 
@@ -146,7 +139,7 @@ public unsafe class HudTests
             screenObject.AddComponent<UIDocument>();
             screenObject.AddComponent(type);
         }
-        run("frames 2");
+        Run("frames 2");
         string screen = GameHarness.Screen();
         Assert.Contains("Label \"Dr. Erik Johansson\"", screen);
         Assert.Contains("Label \"Humans in storage\"", screen);
@@ -156,11 +149,11 @@ public unsafe class HudTests
         float total = new[] { "prior", "accel", "cruise", "decel" }.Sum(n => journey.Q(n).style.width.value.value);
         Assert.Equal(100f, total, 2);
         string arrival = journey.Q<Label>("arrivalTime").text;
-        run("frames 120");
+        Run("frames 120");
         Assert.NotEqual(arrival, journey.Q<Label>("arrivalTime").text);
 
         var warning = UnityEngine.Object.FindFirstObjectByType<EngineScreen>().GetComponent<UIDocument>().rootVisualElement.Q<Label>("accelWarning");
-        var colours = Enumerable.Range(0, 40).Select(_ => { run("frames 1"); return warning.style.color.value; }).Distinct().ToList();
+        var colours = Enumerable.Range(0, 40).Select(_ => { Run("frames 1"); return warning.style.color.value; }).Distinct().ToList();
         Assert.Equal(new[] { Color.lawnGreen, Color.darkGreen }.OrderBy(c => c.g), colours.OrderBy(c => c.g));
     }
 
@@ -168,13 +161,13 @@ public unsafe class HudTests
     public void E7_MusicStartsWithTheThirdHackedDoorAndDucksTheAmbience()
     {
         GameHarness.NewGame();
-        run("frames 2");
+        Run("frames 2");
         Assert.False(audio("MusicAudioSource").isPlaying);
         Assert.True(audio("AmbientAudioSource").isPlaying);
         Assert.Equal(1f, audio("AmbientAudioSource").volume, 3);
 
         hackDoors(3);
-        run("frames 120");
+        Run("frames 120");
         var music = audio("MusicAudioSource");
         Assert.True(music.isPlaying);
         Assert.Equal("Music/MyVeryOwnDeadShip", music.clip.name);
@@ -187,16 +180,16 @@ public unsafe class HudTests
     {
         GameHarness.NewGame();
         var cameras = UnityEngine.Object.FindObjectsByType<CutsceneCamera>(FindObjectsSortMode.None).OrderBy(c => c.index).ToArray();
-        run("key L", "frames 1");
+        Run("key L", "frames 1");
         Assert.Equal(new[] { false, true, false, false, false }, cameras.Select(c => c.GetComponent<Camera>().enabled));
         Vector3 start = cameras[1].transform.position;
-        run("frames 60");
+        Run("frames 60");
         Assert.NotEqual(start, cameras[1].transform.position);
-        run("key L", "frames 1");
+        Run("key L", "frames 1");
         Assert.True(cameras[2].GetComponent<Camera>().enabled);
-        run("key B", "frames 1");
+        Run("key B", "frames 1");
         Assert.True(cameras[2].GetComponent<PipeVision>().enabled);
-        run("key K", "frames 1");
+        Run("key K", "frames 1");
         Assert.DoesNotContain(cameras, c => c.GetComponent<Camera>().enabled);
 
         PiperMain.p.goToReplay("LoadingScene", null, 3, 2f);

@@ -90,15 +90,13 @@ public class NetTests
     [Fact]
     public void F1_F2_HostAndClientPlayTogether()
     {
-        string settingsPath = Path.Join(Constants.profileFolder, "settings.txt");
-        string savePath = Path.Join(Constants.saveGameFolder, "save.bin");
-        byte[] settingsBefore = File.Exists(settingsPath) ? File.ReadAllBytes(settingsPath) : null;
-        byte[] saveBefore = File.Exists(savePath) ? File.ReadAllBytes(savePath) : null;
+        var profile = GameHarness.snapshot(Constants.profileFolder);
+        var saves = GameHarness.snapshot(Constants.saveGameFolder);
         try
         {
             // This process is the client; the host, started without a settings file, is another player.
             GameHarness.Boot();
-            File.Delete(settingsPath);
+            File.Delete(Path.Join(Constants.profileFolder, "settings.txt"));
             using var host = new GameProcess();
             host.Send("frames 5", "click newGame", "frames 30", "key Escape", "frames 2", "click host");
             host.WaitFor("Hosting at steamNetIp://127.0.0.1:" + Server.port);
@@ -144,28 +142,14 @@ public class NetTests
                 return game.IsSinglePlayer();
             }, "the host to end the game", 3000);
             var hostWorld = new World();
-            hostWorld.load(File.ReadAllBytes(savePath));
+            hostWorld.load(File.ReadAllBytes(Path.Join(Constants.saveGameFolder, "save.bin")));
             Assert.Equal(2, countProps(hostWorld, PropPrototypeId.Platform, 1));
             Assert.Equal(2, countProps(game.world, PropPrototypeId.Platform, 1));
         }
         finally
         {
-            if (settingsBefore != null)
-            {
-                File.WriteAllBytes(settingsPath, settingsBefore);
-            }
-            else
-            {
-                File.Delete(settingsPath);
-            }
-            if (saveBefore != null)
-            {
-                File.WriteAllBytes(savePath, saveBefore);
-            }
-            else
-            {
-                File.Delete(savePath);
-            }
+            GameHarness.restore(Constants.profileFolder, profile);
+            GameHarness.restore(Constants.saveGameFolder, saves);
         }
     }
 

@@ -8,13 +8,6 @@ using static GameHarness;
 // camera turned onto a prop with the mouse and the left button clicked or held.
 public unsafe class PropsTests
 {
-    static World world => game.world;
-
-    static void run(params string[] commands)
-    {
-        GameHarness.Run(commands);
-    }
-
     static int count(InventoryItemPrototypeId item)
     {
         return world.data.inventory.getCount(item);
@@ -43,13 +36,13 @@ public unsafe class PropsTests
     static void click(Component target)
     {
         aimAt(target);
-        run("mouse 0", "frames 3");
+        Run("mouse 0", "frames 3");
     }
 
     static void hold(Component target, float seconds)
     {
         aimAt(target);
-        run("holdmouse 0 " + Mathf.CeilToInt(seconds * 60 + 2), "frames 3");
+        Run("holdmouse 0 " + Mathf.CeilToInt(seconds * 60 + 2), "frames 3");
     }
 
     static T part<T>(PropBehaviour owner) where T : Component
@@ -179,7 +172,7 @@ public unsafe class PropsTests
     {
         GameHarness.NewGame();
         world.data.researchData.setUnlocked(ResearchId.CanisterRecycling, true);
-        run("key Alpha4");
+        Run("key Alpha4");
         var junk = place<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, -3);
         prop(junk)->data.junk.neededItem = InventoryItemPrototypeId.DisintegratorCharge;
         prop(junk)->data.junk.givenItem = InventoryItemPrototypeId.PowerCell;
@@ -240,7 +233,7 @@ public unsafe class PropsTests
 
         give(InventoryItemPrototypeId.Substrate, 1);
         click(node.myItemSockets[0]);
-        run("frames 3");
+        Run("frames 3");
         Assert.True(world.data.researchData.getUnlocked(ResearchId.Nanites));
     }
 
@@ -256,7 +249,7 @@ public unsafe class PropsTests
 
         feed(sink, input->staticItemType, 3, -3);
         world.data.goalData.researchPointsProduced = 0;
-        run("frames 60");
+        Run("frames 60");
         Assert.True(world.data.goalData.researchPointsProduced > 0);
     }
 
@@ -287,7 +280,7 @@ public unsafe class PropsTests
         var socketPart = part<SourceSocketPart>(source);
         give(InventoryItemPrototypeId.Socket, 1);
         aimAt(socketPart.transform.position + Vector3.down * 0.15f); // below the other output's cover
-        run("holdmouse 0 62", "frames 3");
+        Run("holdmouse 0 62", "frames 3");
         Assert.True(prop(source)->getUpgraded(socketPart.outputIndex));
         Assert.NotEqual(FluidPrototypeId.None, world.get(world.get(prop(source)->getNode(0))->getConnectionPoint(socketPart.outputIndex))->staticItemType);
     }
@@ -314,7 +307,7 @@ public unsafe class PropsTests
         var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
         aimAt(door);
         Assert.Contains("Disassemble", GameHarness.Screen());
-        run("holdmouse 0 5", "frames 30");
+        Run("holdmouse 0 5", "frames 30");
         Assert.False(prop(locker)->data.multiPart.getCollected(1));
     }
 
@@ -344,19 +337,19 @@ public unsafe class PropsTests
         Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.playerObject.teleport(new Vector3(0, 0, 200));
-        run("frames 2");
+        Run("frames 2");
         Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
         Assert.Empty(game.syncer.propSyncer.liveObjects);
         Assert.Null(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.playerObject.teleport(Vector3.zero);
-        run("frames 2");
+        Run("frames 2");
         var again = liveAt<CauldronBehaviour>(new Vector3(0, 0, -80));
         Assert.NotNull(again);
         Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.inputActionManager.add(new RemovePropWithCraftCostRefundData { prop = new PropNetworkIdentifier(again) });
-        run("frames 3");
+        Run("frames 3");
         Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
     }
 }

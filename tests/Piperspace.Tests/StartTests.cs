@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -27,23 +26,6 @@ public class StartTests
         var output = process.StandardOutput.ReadToEnd();
         Assert.True(process.WaitForExit(120000));
         return (process.ExitCode, output + error.Result);
-    }
-
-    static string[] filesIn(string folder) => Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
-
-    // the files of a folder, to put back as they were after a test that writes there
-    static Dictionary<string, byte[]> snapshot(string folder) => filesIn(folder).ToDictionary(f => f, File.ReadAllBytes);
-
-    static void restore(string folder, Dictionary<string, byte[]> before)
-    {
-        foreach (var file in filesIn(folder).Where(f => !before.ContainsKey(f)))
-        {
-            File.Delete(file);
-        }
-        foreach (var (file, bytes) in before)
-        {
-            File.WriteAllBytes(file, bytes);
-        }
     }
 
     [Fact]
@@ -99,11 +81,10 @@ public class StartTests
     [Fact]
     public void A5_SettingsPersistBetweenRuns()
     {
-        var path = Path.Join(Constants.profileFolder, "settings.txt");
-        var saved = File.Exists(path) ? File.ReadAllBytes(path) : null;
+        var profile = GameHarness.snapshot(Constants.profileFolder);
         try
         {
-            File.Delete(path);
+            File.Delete(Path.Join(Constants.profileFolder, "settings.txt"));
             GameHarness.Boot();
             var settings = PiperMain.p.settings;
             var id = settings.playerId;
@@ -123,14 +104,7 @@ public class StartTests
         }
         finally
         {
-            if (saved != null)
-            {
-                File.WriteAllBytes(path, saved);
-            }
-            else
-            {
-                File.Delete(path);
-            }
+            GameHarness.restore(Constants.profileFolder, profile);
         }
     }
 
@@ -162,7 +136,7 @@ public class StartTests
     [Fact]
     public void B2_EscapeMenu()
     {
-        var saves = snapshot(Constants.saveGameFolder);
+        var saves = GameHarness.snapshot(Constants.saveGameFolder);
         try
         {
             GameHarness.NewGame();
@@ -191,7 +165,7 @@ public class StartTests
         }
         finally
         {
-            restore(Constants.saveGameFolder, saves);
+            GameHarness.restore(Constants.saveGameFolder, saves);
         }
     }
 
@@ -227,7 +201,7 @@ public class StartTests
     [Fact]
     public void B4_AutosaveRotatesEveryThreeMinutes()
     {
-        var saves = snapshot(Constants.saveGameFolder);
+        var saves = GameHarness.snapshot(Constants.saveGameFolder);
         try
         {
             GameHarness.NewGame();
@@ -246,7 +220,7 @@ public class StartTests
         }
         finally
         {
-            restore(Constants.saveGameFolder, saves);
+            GameHarness.restore(Constants.saveGameFolder, saves);
         }
     }
 
@@ -274,7 +248,7 @@ public class StartTests
     [Fact]
     public unsafe void B5_SaveThenLoadRestoresTheGame()
     {
-        var saves = snapshot(Constants.saveGameFolder);
+        var saves = GameHarness.snapshot(Constants.saveGameFolder);
         try
         {
             GameHarness.NewGame();
@@ -307,14 +281,14 @@ public class StartTests
         }
         finally
         {
-            restore(Constants.saveGameFolder, saves);
+            GameHarness.restore(Constants.saveGameFolder, saves);
         }
     }
 
     [Fact]
     public void F3_RecordAndPlayReplay()
     {
-        var replays = snapshot(Constants.replaysFolder);
+        var replays = GameHarness.snapshot(Constants.replaysFolder);
         try
         {
             GameHarness.NewGame();
@@ -324,7 +298,7 @@ public class StartTests
             GameHarness.Run("key F1", "hold W 30");
             var recordedPosition = GameHarness.game.playerObject.transform.position;
             GameHarness.Run("key F1", "frames 1", "click toggleRecordReplay", "frames 1");
-            var file = filesIn(Constants.replaysFolder).Except(replays.Keys).Single();
+            var file = GameHarness.filesIn(Constants.replaysFolder).Except(replays.Keys).Single();
             Assert.Contains("#" + Path.GetFileName(file), GameHarness.Screen());
 
             GameHarness.Run("click playReplayButton");
@@ -350,7 +324,7 @@ public class StartTests
         }
         finally
         {
-            restore(Constants.replaysFolder, replays);
+            GameHarness.restore(Constants.replaysFolder, replays);
         }
     }
 }

@@ -8,10 +8,7 @@ using static GameHarness;
 // The tools as the InteractionModeSelector runs them in a new game, driven by the stand-in's input.
 public unsafe class ToolsTests
 {
-    static World world => game.world;
     static InteractionModeSelector selector => game.interactionModeSelector;
-
-    static void run(params string[] commands) => GameHarness.Run(commands);
 
     static T mode<T>() where T : InteractionMode => selector.allModes.OfType<T>().First();
 
@@ -19,7 +16,7 @@ public unsafe class ToolsTests
 
     static void pick<T>() where T : InteractionMode
     {
-        run($"key Alpha{(selector.allModes.IndexOf(mode<T>()) + 1) % 10}", "frames 1");
+        Run($"key Alpha{(selector.allModes.IndexOf(mode<T>()) + 1) % 10}", "frames 1");
     }
 
     static void seesPrompt(string text) => Assert.True(GameHarness.Screen().Contains(text), GameHarness.Screen() + current);
@@ -79,9 +76,9 @@ public unsafe class ToolsTests
         var icon = selector.uiRoot.rootVisualElement.Q<VisualElement>("icon-pipe-mode");
         Assert.True(icon.ClassListContains("selected"));
 
-        run("key V", "frames 1");
+        Run("key V", "frames 1");
         Assert.IsType<PipeVisionInteractionMode>(current);
-        run("key V", "frames 1");
+        Run("key V", "frames 1");
         Assert.IsType<SuperTool>(current);
 
         // the platform tool waits for its research
@@ -103,7 +100,7 @@ public unsafe class ToolsTests
         // the paint tool (D9) is picked and does nothing
         pick<PipePaintTool>();
         Assert.IsType<PipePaintTool>(current);
-        run("mouse 0", "mouse 1", "frames 1");
+        Run("mouse 0", "mouse 1", "frames 1");
         Assert.Empty(game.inputActionManager.myInputActions);
         Assert.IsType<PipePaintTool>(current);
     }
@@ -118,12 +115,12 @@ public unsafe class ToolsTests
         seesPrompt("LMB: start pipe");
         Assert.IsType<SuperTool>(current);
 
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         Assert.IsType<PipeInteraction>(current);
         Assert.True(current.cameFromSuperTool);
         seesPrompt("RMB: cancel pipe");
 
-        run("mouse 1", "frames 1");
+        Run("mouse 1", "frames 1");
         Assert.IsType<SuperTool>(current);
         aimAt(new Vector3(0, 0, -3));
         Assert.DoesNotContain("LMB:", GameHarness.Screen());
@@ -147,13 +144,13 @@ public unsafe class ToolsTests
         button.enablingResearch = ResearchId.PipeDecking;
         aimAt(button.transform.position);
         Assert.DoesNotContain("LMB: Start Placing", GameHarness.Screen());
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         Assert.IsType<SuperTool>(current);
 
         world.data.researchData.setUnlocked(ResearchId.PipeDecking, true);
         GameHarness.Frames(1);
         seesPrompt("LMB: Start Placing");
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         Assert.IsType<ObjectPlacerInteraction>(current);
         Assert.Equal(PropPrototypeId.Fabricator, mode<ObjectPlacerInteraction>().currentlyPlacing);
     }
@@ -170,20 +167,20 @@ public unsafe class ToolsTests
 
         aimAt(output->getPosition(world));
         seesPrompt("LMB: start pipe");
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         // nothing within reach: the pipe ends 3 m ahead
         aimAt(new Vector3(0, 4, 3));
         var bend = game.playerObject.characterCamera.transform.position + game.playerObject.characterCamera.transform.forward * 3;
         seesPrompt("LMB: place pipe");
         int cost = Mathf.CeilToInt(Vector3.Distance(props(PropPrototypeId.SourceSingle)[0]->position, bend));
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.Equal(100 - cost, obtainium);
         var sphere = props(PropPrototypeId.IntermediatePipeSphere);
         Assert.Equal(1, sphere.Length);
 
         aimAt(input->getPosition(world));
         seesPrompt("LMB: connect pipe");
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.True(input->connectedTo != null);
         GameHarness.Frames(30);
         Assert.True(world.get(props(PropPrototypeId.FoamGen)[0]->getNode(0))->satisfied);
@@ -194,7 +191,7 @@ public unsafe class ToolsTests
         var middle = (point(sphere[0], 0, 0)->getPosition(world) + input->getPosition(world)) / 2;
         aimAt(middle);
         seesPrompt("RMB: disconnect pipe");
-        run("mouse 1", "frames 2");
+        Run("mouse 1", "frames 2");
         Assert.True(input->connectedTo == null);
         Assert.True(obtainium > before);
     }
@@ -207,11 +204,11 @@ public unsafe class ToolsTests
         var output = point(props(PropPrototypeId.SourceSingle)[0], 0, 0);
         pick<PipeInteraction>();
         aimAt(output->getPosition(world));
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
 
         aimAt(new Vector3(0, 4, 3));
         seesPrompt("more Obtainium");
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.Empty(props(PropPrototypeId.IntermediatePipeSphere));
 
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 100);
@@ -219,7 +216,7 @@ public unsafe class ToolsTests
         aimAt(new Vector3(0, 4, 27));
         seesPrompt("Pipe segment too long");
 
-        run("mouse 1", "frames 1");
+        Run("mouse 1", "frames 1");
         Assert.DoesNotContain("RMB: cancel pipe", GameHarness.Screen());
         Assert.Empty(props(PropPrototypeId.IntermediatePipeSphere));
     }
@@ -231,7 +228,7 @@ public unsafe class ToolsTests
         place(PropPrototypeId.BrokenPipe, new Vector3(0, 0, 3));
         aimAt(new Vector3(0, 0.5f, 3));
         seesPrompt("RMB: remove broken pipe");
-        run("mouse 1", "frames 2");
+        Run("mouse 1", "frames 2");
         Assert.Equal(0, props(PropPrototypeId.BrokenPipe).Length);
         Assert.Equal(7, obtainium);
         Assert.IsType<SuperTool>(current);
@@ -244,20 +241,20 @@ public unsafe class ToolsTests
         pick<PlatformInteraction>();
         aimAt(new Vector3(0, 0, 3));
         seesPrompt("LMB: start platform");
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         aimAt(new Vector3(0, 0, 25));
         seesPrompt("Segment too long");
         aimAt(new Vector3(0, 0, 9));
         seesPrompt("LMB: place platform");
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         aimAt(new Vector3(5, 0, 9));
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.Equal(3, props(PropPrototypeId.Platform).Length);
-        run("mouse 1", "frames 1");
+        Run("mouse 1", "frames 1");
 
         aimAt(new Vector3(0, 0.1f, 3));
         seesPrompt("RMB: delete platform");
-        run("mouse 1", "frames 2");
+        Run("mouse 1", "frames 2");
         Assert.Equal(2, props(PropPrototypeId.Platform).Length);
     }
 
@@ -267,10 +264,10 @@ public unsafe class ToolsTests
         newGame(60);
         var fabricator = trigger(PropPrototypeId.Fabricator, new Vector3(0, 1.5f, 2));
         aimAt(fabricator.transform.position);
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         aimAt(new Vector3(2, 0, 3));
         seesPrompt("LMB: place Fabricator");
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.IsType<SuperTool>(current);
         Assert.Equal(10, obtainium);
         var placed = props(PropPrototypeId.Fabricator);
@@ -282,16 +279,16 @@ public unsafe class ToolsTests
         var lamp = trigger(PropPrototypeId.PlaceableLamp, new Vector3(-1, 1.5f, 2));
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, -5);
         aimAt(lamp.transform.position);
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         aimAt(new Vector3(-2, 0, 3));
         seesPrompt("Need 5 more Obtainium");
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.Equal(0, props(PropPrototypeId.PlaceableLamp).Length);
 
         world.data.inventory.adjustCount(InventoryItemPrototypeId.LightUnit, 1);
         GameHarness.Frames(1);
         seesPrompt("LMB: place Lamp");
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.Equal(1, props(PropPrototypeId.PlaceableLamp).Length);
         Assert.Equal(0, world.data.inventory.getCount(InventoryItemPrototypeId.LightUnit));
         Assert.Equal(5, obtainium);
@@ -309,16 +306,16 @@ public unsafe class ToolsTests
         world.data.researchData.setUnlocked(ResearchId.SpatialConfiguration, true);
         GameHarness.Frames(1);
         seesPrompt("LMB: move Lamp");
-        run("mouse 0", "frames 1");
+        Run("mouse 0", "frames 1");
         Assert.IsType<ObjectPlacerInteraction>(current);
         aimAt(new Vector3(2, 0, 3));
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.IsType<SuperTool>(current);
         Assert.True(Vector3.Distance(new Vector3(2, 0, 3), props(PropPrototypeId.PlaceableLamp)[0]->position) < 0.01f);
 
         aimAt(new Vector3(2, 0.3f, 3));
         seesPrompt("RMB: remove Lamp");
-        run("mouse 1", "frames 2");
+        Run("mouse 1", "frames 2");
         Assert.Equal(0, props(PropPrototypeId.PlaceableLamp).Length);
         Assert.Equal(10, obtainium);
 
@@ -327,7 +324,7 @@ public unsafe class ToolsTests
         pick<DisintegrateInteraction>();
         aimAt(new Vector3(0, 0.3f, 3));
         seesPrompt("LMB: disintegrate");
-        run("mouse 0", "frames 2");
+        Run("mouse 0", "frames 2");
         Assert.Equal(0, props(PropPrototypeId.PlaceableLamp).Length);
     }
 
@@ -340,13 +337,13 @@ public unsafe class ToolsTests
         game.inputActionManager.add(new PlacePipeData { from = point(props(PropPrototypeId.SourceSingle)[0], 0, 0), to = point(props(PropPrototypeId.FoamGen)[0], 0, 0) });
         var player = game.playerObject;
         var start = player.transform.position;
-        run("key V", "frames 1");
+        Run("key V", "frames 1");
         var vision = Object.FindFirstObjectByType<PipeVision>(FindObjectsInactive.Include);
         Assert.True(vision.enabled);
         Assert.True(player.noclip);
-        run("hold W 30");
+        Run("hold W 30");
         Assert.NotEqual(start, player.transform.position);
-        run("key V", "frames 1");
+        Run("key V", "frames 1");
         Assert.False(vision.enabled);
         Assert.Equal(start, player.transform.position);
     }
