@@ -34,11 +34,23 @@ public static class GameHarness
         runUntil(() => game != null && game.mainMenu != null, "the game to start");
     }
 
-    public static void NewGame()
+    // level, if given, puts props into the new game's scene before the level import (SystemSync) takes them in
+    public static void NewGame(Action level = null)
     {
         Boot();
+        SceneManager.sceneBuilder = scene => { level?.Invoke(); Program.buildScene(scene); };
         Run("click newGame");
         runUntil(() => game != null && !game.mainMenuMode && game.playerObject != null, "the new game to start");
+        SceneManager.sceneBuilder = Program.buildScene;
+    }
+
+    // a prop as a level holds it: made from its prefab; the caller sets its editorOnly_ fields
+    public static T levelProp<T>(PropPrototypeId id, float x, float z, float yaw = 0) where T : PropBehaviour
+    {
+        var prop = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/" + id)).GetComponent<T>();
+        prop.transform.position = new Vector3(x, 0, z);
+        prop.transform.eulerAngles = new Vector3(0, yaw, 0);
+        return prop;
     }
 
     public static void Run(params string[] commands)

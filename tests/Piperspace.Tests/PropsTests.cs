@@ -205,17 +205,22 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void C13_DoorIsHackedWithAHackSpikeAndOpens()
+    public void C13_DoorIsHackedWithAHackSpikeOnceItsAccessIsResearched()
     {
-        GameHarness.NewGame();
-        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, -3);
-        click(door);
+        GameHarness.NewGame(() => levelProp<DoorMaintBehaviour>(PropPrototypeId.DoorMaint, 0, 3, 180)._editorOnlyRequiredResearch = ResearchId.InternalNetwork);
+        DoorMaintBehaviour door = null;
+        GameHarness.runUntil(() => (door = liveAt<DoorMaintBehaviour>(new Vector3(0, 0, 3))) != null, "the level's door");
+        give(InventoryItemPrototypeId.HackSpike, 1);
+        aimAt(door.transform.position + Vector3.up);
+        Assert.Contains("Insufficient access (InternalNetwork)", GameHarness.Screen());
+        Run("mouse 0", "frames 3");
         Assert.False(prop(door)->getUpgraded(0));
 
-        give(InventoryItemPrototypeId.HackSpike, 1);
-        click(door);
+        world.data.researchData.setUnlocked(ResearchId.InternalNetwork, true);
+        Run("mouse 0", "frames 3");
         Assert.True(prop(door)->getUpgraded(0));
         Assert.Equal(0, count(InventoryItemPrototypeId.HackSpike));
+        Assert.False(door.doorAnimIndicator.offObject.activeSelf); // the closed panel is gone: the way is open
     }
 
     [Fact]
