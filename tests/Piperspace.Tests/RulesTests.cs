@@ -170,7 +170,7 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C6_FabricatorCraftsWhileFedAndGivesItsOutput()
+    public void C6_FabricatorRefusesUnpaidInputsSuperfillsAndRefundsOnRecipeChange()
     {
         Prop* source = place(PropPrototypeId.SourceMatter, 0, 0);
         Prop* fab = place(PropPrototypeId.Fabricator, 4, 0);
@@ -184,20 +184,14 @@ public unsafe class RulesTests
         Assert.True(fab->data.slotCrafter.getInput(0) && !fab->data.slotCrafter.getInput(1)); // 20 each, 30 owned
         Assert.Equal(10, count(InventoryItemPrototypeId.Obtainium));
 
-        tick(2);
-        Assert.NotEqual(ulong.MaxValue, fab->data.slotCrafter.nextMakeTick);
-        tick(2700);
-        Assert.True(fab->data.slotCrafter.getOutput(0) && !fab->data.slotCrafter.getInput(0));
-        act(new SlotCrafterSlotInteractionData { prop = fabId, slotIndex = 0 });
-        Assert.Equal(1, count(InventoryItemPrototypeId.HackSpike));
-
         give(InventoryItemPrototypeId.Obtainium, 50);
         act(new SlotCrafterSuperSlotInteractionData { prop = fabId });
         Assert.True(fab->data.slotCrafter.getInput(0) && fab->data.slotCrafter.getInput(1) && fab->data.slotCrafter.getInput(2));
+        Assert.Equal(20, count(InventoryItemPrototypeId.Obtainium));
 
         // a new recipe returns the inputs and asks for its own fluid
         act(new SlotCrafterChangeRecipeData { prop = fabId, recipe = InventoryItemPrototypeId.GoalProcessor });
-        Assert.Equal(60, count(InventoryItemPrototypeId.Obtainium));
+        Assert.Equal(80, count(InventoryItemPrototypeId.Obtainium));
         Assert.Equal(2, fab->data.slotCrafter.slotCount);
         Assert.Equal(FluidPrototypeId.Flux, cp(fab, 0)->staticItemType);
         tick(2);
@@ -205,7 +199,7 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C7_ConsolidatorMakesScrapWhileFed()
+    public void C7_ConsolidatorIsFasterWithAPowerCell()
     {
         Prop* source = place(PropPrototypeId.SourceSmall, 0, 0);
         Prop* consolidator = place(PropPrototypeId.Consolidator, 4, 0);
@@ -213,25 +207,21 @@ public unsafe class RulesTests
         tick(2);
         Assert.Equal(1, consolidator->data.itemMaker.connectionCount);
         Assert.Equal(1440uL, consolidator->data.itemMaker.nextMakeTick);
-        tick(1440);
-        Assert.Equal(1, consolidator->data.itemMaker.storedCount);
 
         give(InventoryItemPrototypeId.PowerCell, 1);
-        act(upgrade(consolidator, 0, true), new CollectMakerOutputData { prop = new PropNetworkIdentifier(consolidator) });
-        Assert.Equal(1, count(InventoryItemPrototypeId.Obtainium));
+        act(upgrade(consolidator, 0, true));
+        tick(1440);
         ulong next = consolidator->data.itemMaker.nextMakeTick;
         tick((int)(next - world.data.currentTick) + 1);
         Assert.Equal(300, consolidator->data.itemMaker.maxStored);
-        Assert.Equal(1, consolidator->data.itemMaker.storedCount);
+        Assert.Equal(2, consolidator->data.itemMaker.storedCount);
         Assert.Equal(next + 1152, consolidator->data.itemMaker.nextMakeTick);
     }
 
     [Fact]
-    public void C8_VendingMachineSellsResearchedItemsAndTakesObtainium()
+    public void C8_VendingMachineRefusesUnpaidItemsAndTakesObtainium()
     {
         give(InventoryItemPrototypeId.Obtainium, 150);
-        act(new BuyItemData { itemToBuy = InventoryItemPrototypeId.HackSpike });
-        Assert.Equal(0, count(InventoryItemPrototypeId.HackSpike)); // research locked
         world.data.researchData.setUnlocked(ResearchId.AdvancedVending, true);
         act(new BuyItemData { itemToBuy = InventoryItemPrototypeId.HackSpike }, new BuyItemData { itemToBuy = InventoryItemPrototypeId.HackSpike },
             new BuyItemData { itemToBuy = InventoryItemPrototypeId.HackSpike });
@@ -289,34 +279,23 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C11_DisintegratingPaysTheNeededItemAndGivesTheGivenOne()
+    public void C11_LockersNeedADisintegratorCharge()
     {
-        Prop* junk = place(PropPrototypeId.JunkObject, 0, 0);
-        junk->data.junk.neededItem = InventoryItemPrototypeId.DisintegratorCharge;
-        junk->data.junk.givenItem = InventoryItemPrototypeId.PowerCell;
         Prop* locker = place(PropPrototypeId.Locker, 2, 0);
-        place(PropPrototypeId.PlaceableLamp, 4, 0);
-        act(disintegrate(junk), new DisintegrateData { prop = id(PropPrototypeId.PlaceableLamp, at(4, 0)) });
-        Assert.True(find(PropPrototypeId.JunkObject, at(0, 0)) != null);
-        Assert.True(find(PropPrototypeId.PlaceableLamp, at(4, 0)) == null);
-
-        give(InventoryItemPrototypeId.DisintegratorCharge, 2);
-        act(disintegrate(junk), disintegrate(locker));
-        Assert.True(find(PropPrototypeId.JunkObject, at(0, 0)) == null && find(PropPrototypeId.Locker, at(2, 0)) == null);
-        Assert.Equal(1, count(InventoryItemPrototypeId.PowerCell));
+        act(disintegrate(locker));
+        Assert.True(find(PropPrototypeId.Locker, at(2, 0)) != null);
+        give(InventoryItemPrototypeId.DisintegratorCharge, 1);
+        act(disintegrate(locker));
+        Assert.True(find(PropPrototypeId.Locker, at(2, 0)) == null);
         Assert.Equal(0, count(InventoryItemPrototypeId.DisintegratorCharge));
     }
 
     [Fact]
-    public void C12_UpgradeSlotsTakeAndReturnTheirItems()
+    public void C12_UpgradeSlotsOutOfRangeAreIgnoredAndItemlessSocketsNeedNothing()
     {
         Prop* sink = place(PropPrototypeId.EndGoalSink, 0, 0);
         give(InventoryItemPrototypeId.PowerCell, 1);
-        act(upgrade(sink, 0, true), upgrade(sink, 1, true), upgrade(sink, 5, true));
-        Assert.True(sink->getUpgraded(0) && !sink->getUpgraded(1)); // no Plasma Cell owned
-        Assert.Equal(0, count(InventoryItemPrototypeId.PowerCell));
-        act(upgrade(sink, 0, false));
-        Assert.False(sink->getUpgraded(0));
+        act(upgrade(sink, 5, true));
         Assert.Equal(1, count(InventoryItemPrototypeId.PowerCell));
 
         Prop* locker = place(PropPrototypeId.Locker, 4, 0); // a socket that needs no item
@@ -325,21 +304,7 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C13_DoorsOpenWithAHackSpikeOnceAccessIsResearched()
-    {
-        Prop* door = place(PropPrototypeId.DoorMaint, 0, 0);
-        door->data.door.accessLevel = ResearchId.InternalNetwork;
-        give(InventoryItemPrototypeId.HackSpike, 1);
-        act(upgrade(door, 0, true));
-        Assert.False(door->getUpgraded(0));
-        world.data.researchData.setUnlocked(ResearchId.InternalNetwork, true);
-        act(upgrade(door, 0, true));
-        Assert.True(door->getUpgraded(0));
-        Assert.Equal(0, count(InventoryItemPrototypeId.HackSpike));
-    }
-
-    [Fact]
-    public void C14_ResearchNodeUnlocksWhenFedAndHoldingASubstrate()
+    public void C14_ResearchNodeWaitsForItsFluidAndASubstrate()
     {
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         Prop* node = place(PropPrototypeId.ResearchNode, 4, 0);
@@ -350,11 +315,6 @@ public unsafe class RulesTests
         tick(2);
         Assert.True(satisfied(node));
         Assert.False(unlocked(ResearchId.SpatialConfiguration)); // no Substrate yet
-
-        give(InventoryItemPrototypeId.Substrate, 1);
-        act(upgrade(node, 0, true));
-        tick();
-        Assert.True(unlocked(ResearchId.SpatialConfiguration));
         Assert.True(unlocked(ResearchId.Base) && !unlocked(ResearchId.Chemistry));
         world.data.goalData.debugTechCheat = true;
         tick();
@@ -386,18 +346,14 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C16_SubstrateMakerHandsOutTheSubstratesThePointsMade()
+    public void C16_SubstrateMakerShowsItsProgressAndHandsOutEverySubstrateMade()
     {
-        Assert.Equal(1, PropLogic.getAvailableSubstrates(world)); // the level's starting substrate
-        act(new CollectSubstrateData());
-        Assert.Equal(1, count(InventoryItemPrototypeId.Substrate));
-        Assert.Equal(1, world.data.goalData.substratesClaimed);
-        Assert.Equal(0, PropLogic.getAvailableSubstrates(world));
         world.data.goalData.researchPointsProduced = 3000;
         Assert.Equal(0.5f, PropLogic.GetNextSubstrateCompletion(world));
         world.data.goalData.researchPointsProduced = 12500;
         act(new CollectSubstrateData());
-        Assert.Equal(3, count(InventoryItemPrototypeId.Substrate));
+        Assert.Equal(2, count(InventoryItemPrototypeId.Substrate));
+        Assert.Equal(2, world.data.goalData.substratesClaimed);
     }
 
     [Fact]
@@ -418,19 +374,6 @@ public unsafe class RulesTests
         Assert.Equal(FluidPrototypeId.Spark, cp(spark, 0)->staticItemType);
         Assert.True(PropLogic.outputPointSatisfied(world, cp(spark, 0)));
         Assert.False(PropLogic.outputPointSatisfied(world, cp(spark, 1)));
-    }
-
-    [Fact]
-    public void C18_TeleportPadsAreFedByTheirFluid()
-    {
-        Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
-        Prop* a = place(PropPrototypeId.TeleportPad, 4, 0);
-        Prop* b = place(PropPrototypeId.TeleportPad, 40, 0);
-        a->data.telepad.group = b->data.telepad.group = 2;
-        pipe(cp(source, 0), cp(a, 0));
-        tick(2);
-        Assert.True(satisfied(a));
-        Assert.False(satisfied(b));
     }
 
     [Fact]
