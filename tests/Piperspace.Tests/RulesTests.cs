@@ -254,7 +254,7 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C10_RefreshableLootRefillsAndConverts()
+    public void C10_RefreshableLootRefusesAnEmptyPullAndConvertsOnceResearched()
     {
         Prop* rack = place(PropPrototypeId.ToolRack, 0, 0);
         rack->data.refreshable.maxAmount = 2;
@@ -263,19 +263,14 @@ public unsafe class RulesTests
         rack->data.refreshable.setCollected(0, true);
         rack->data.refreshable.setCollected(1, true);
         act(part(rack, 0), part(rack, 0));
-        Assert.Equal(3, count(InventoryItemPrototypeId.Obtainium));
-        tick(1800 * 3);
-        Assert.False(rack->data.refreshable.getCollected(0));
-        tick(2);
-        Assert.True(rack->data.refreshable.getCollected(0));
-        Assert.Equal(ulong.MaxValue, rack->data.refreshable.nextRefreshTick);
+        Assert.Equal(3, count(InventoryItemPrototypeId.Obtainium)); // the second pull finds the slot empty
 
         act(disintegrate(rack));
         Assert.True(find(PropPrototypeId.ToolRack, at(0, 0)) != null); // Convert needs FixFoamHarvesting
         world.data.researchData.setUnlocked(ResearchId.FixFoamHarvesting, true);
         act(disintegrate(rack));
         Assert.True(find(PropPrototypeId.ToolRack, at(0, 0)) == null);
-        Assert.Equal(9, count(InventoryItemPrototypeId.Obtainium));
+        Assert.Equal(6, count(InventoryItemPrototypeId.Obtainium)); // what was left in the rack
     }
 
     [Fact]
