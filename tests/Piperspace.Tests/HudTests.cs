@@ -9,11 +9,27 @@ using static GameHarness;
 // read back from the printed screen (ScreenDriver) and the elements GameHud drives.
 public unsafe class HudTests
 {
+    // doors in a row before the player, as the level holds them
+    static void doors(int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            levelProp<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 4 * i - 4, 3, 180);
+        }
+    }
+
+    static DoorSingleItemBehaviour door(int i)
+    {
+        DoorSingleItemBehaviour door = null;
+        runUntil(() => (door = liveAt<DoorSingleItemBehaviour>(new Vector3(4 * i - 4, 0, 3))) != null, "the level's door");
+        return door;
+    }
+
     static void hackDoors(int n, bool giveSpikes = true)
     {
         for (int i = 0; i < n; i++)
         {
-            var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 4 * i - 4, 3, 180);
+            var door = HudTests.door(i);
             world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, giveSpikes ? 1 : 0);
             aimAt(door.transform.position + Vector3.up);
             Run("mouse 0", "frames 3");
@@ -41,7 +57,7 @@ public unsafe class HudTests
     [Fact]
     public void E2_ObjectivesFollowTheQuestChain()
     {
-        GameHarness.NewGame();
+        GameHarness.NewGame(() => doors(2));
         Run("frames 2");
         Assert.Contains("Label #quest-heading \"EXIT THE CRYO STORAGE CHAMBER\"", GameHarness.Screen());
         Assert.Contains("\"Pick up a hack spike <b>", GameHarness.Screen());
@@ -87,7 +103,7 @@ public unsafe class HudTests
     [Fact]
     public void E4_InventoryListsCountsGoingUpAndDownAndToggleUiHidesTheHud()
     {
-        GameHarness.NewGame();
+        GameHarness.NewGame(() => doors(1));
         Assert.DoesNotContain("\"INVENTORY\"", GameHarness.Screen());
         Run("key F1", "frames 1", "click give_items", "click toggleUi", "frames 3");
         Assert.DoesNotContain("#hud", GameHarness.Screen());
@@ -113,10 +129,9 @@ public unsafe class HudTests
     [Fact]
     public void E5_PromptsShowTheToolsMouseActions()
     {
-        GameHarness.NewGame();
+        GameHarness.NewGame(() => doors(1));
         Assert.DoesNotContain("left-click-prompt", GameHarness.Screen());
-        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, 3, 180);
-        aimAt(door.transform.position + Vector3.up);
+        aimAt(door(0).transform.position + Vector3.up);
         string withoutSpike = hud.Q<InteractionPromptElement>("left-click-prompt").Q<Label>("action").text;
         Assert.Contains("InteractionPromptElement #left-click-prompt", GameHarness.Screen());
 
@@ -160,7 +175,7 @@ public unsafe class HudTests
     [Fact]
     public void E7_MusicStartsWithTheThirdHackedDoorAndDucksTheAmbience()
     {
-        GameHarness.NewGame();
+        GameHarness.NewGame(() => doors(3));
         Run("frames 2");
         Assert.False(audio("MusicAudioSource").isPlaying);
         Assert.True(audio("AmbientAudioSource").isPlaying);
