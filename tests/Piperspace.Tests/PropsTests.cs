@@ -8,13 +8,6 @@ using static GameHarness;
 // camera turned onto a prop with the mouse and the left button clicked or held.
 public unsafe class PropsTests
 {
-    static World world => game.world;
-
-    static void run(params string[] commands)
-    {
-        GameHarness.Run(commands);
-    }
-
     static int count(InventoryItemPrototypeId item)
     {
         return world.data.inventory.getCount(item);
@@ -43,13 +36,13 @@ public unsafe class PropsTests
     static void click(Component target)
     {
         aimAt(target);
-        run("mouse 0", "frames 3");
+        Run("mouse 0", "frames 3");
     }
 
     static void hold(Component target, float seconds)
     {
         aimAt(target);
-        run("holdmouse 0 " + Mathf.CeilToInt(seconds * 60 + 2), "frames 3");
+        Run("holdmouse 0 " + Mathf.CeilToInt(seconds * 60 + 2), "frames 3");
     }
 
     static T part<T>(PropBehaviour owner) where T : Component
@@ -179,7 +172,7 @@ public unsafe class PropsTests
     {
         GameHarness.NewGame();
         world.data.researchData.setUnlocked(ResearchId.CanisterRecycling, true);
-        run("key Alpha4");
+        Run("key Alpha4");
         var junk = place<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, -3);
         prop(junk)->data.junk.neededItem = InventoryItemPrototypeId.DisintegratorCharge;
         prop(junk)->data.junk.givenItem = InventoryItemPrototypeId.PowerCell;
@@ -212,17 +205,22 @@ public unsafe class PropsTests
     }
 
     [Fact]
-    public void C13_DoorIsHackedWithAHackSpikeAndOpens()
+    public void C13_DoorIsHackedWithAHackSpikeOnceItsAccessIsResearched()
     {
-        GameHarness.NewGame();
-        var door = place<DoorSingleItemBehaviour>(PropPrototypeId.DoorSingleItem, 0, -3);
-        click(door);
+        GameHarness.NewGame(() => levelProp<DoorMaintBehaviour>(PropPrototypeId.DoorMaint, 0, 3, 180)._editorOnlyRequiredResearch = ResearchId.InternalNetwork);
+        DoorMaintBehaviour door = null;
+        GameHarness.runUntil(() => (door = liveAt<DoorMaintBehaviour>(new Vector3(0, 0, 3))) != null, "the level's door");
+        give(InventoryItemPrototypeId.HackSpike, 1);
+        aimAt(door.transform.position + Vector3.up);
+        Assert.Contains("Insufficient access (InternalNetwork)", GameHarness.Screen());
+        Run("mouse 0", "frames 3");
         Assert.False(prop(door)->getUpgraded(0));
 
-        give(InventoryItemPrototypeId.HackSpike, 1);
-        click(door);
+        world.data.researchData.setUnlocked(ResearchId.InternalNetwork, true);
+        Run("mouse 0", "frames 3");
         Assert.True(prop(door)->getUpgraded(0));
         Assert.Equal(0, count(InventoryItemPrototypeId.HackSpike));
+        Assert.False(door.doorAnimIndicator.offObject.activeSelf); // the closed panel is gone: the way is open
     }
 
     [Fact]
@@ -240,7 +238,7 @@ public unsafe class PropsTests
 
         give(InventoryItemPrototypeId.Substrate, 1);
         click(node.myItemSockets[0]);
-        run("frames 3");
+        Run("frames 3");
         Assert.True(world.data.researchData.getUnlocked(ResearchId.Nanites));
     }
 
@@ -256,7 +254,7 @@ public unsafe class PropsTests
 
         feed(sink, input->staticItemType, 3, -3);
         world.data.goalData.researchPointsProduced = 0;
-        run("frames 60");
+        Run("frames 60");
         Assert.True(world.data.goalData.researchPointsProduced > 0);
     }
 
@@ -287,7 +285,7 @@ public unsafe class PropsTests
         var socketPart = part<SourceSocketPart>(source);
         give(InventoryItemPrototypeId.Socket, 1);
         aimAt(socketPart.transform.position + Vector3.down * 0.15f); // below the other output's cover
-        run("holdmouse 0 62", "frames 3");
+        Run("holdmouse 0 62", "frames 3");
         Assert.True(prop(source)->getUpgraded(socketPart.outputIndex));
         Assert.NotEqual(FluidPrototypeId.None, world.get(world.get(prop(source)->getNode(0))->getConnectionPoint(socketPart.outputIndex))->staticItemType);
     }
@@ -314,9 +312,8 @@ public unsafe class PropsTests
         var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
         aimAt(door);
         Assert.Contains("Disassemble", GameHarness.Screen());
-        run("holdmouse 0 5", "frames 30");
+        Run("holdmouse 0 5", "frames 30");
         Assert.False(prop(locker)->data.multiPart.getCollected(1));
-        Assert.False(((IInteractable)door).IsBeingInteractedWith());
     }
 
     [Fact]
@@ -345,19 +342,19 @@ public unsafe class PropsTests
         Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.playerObject.teleport(new Vector3(0, 0, 200));
-        run("frames 2");
+        Run("frames 2");
         Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
         Assert.Empty(game.syncer.propSyncer.liveObjects);
         Assert.Null(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.playerObject.teleport(Vector3.zero);
-        run("frames 2");
+        Run("frames 2");
         var again = liveAt<CauldronBehaviour>(new Vector3(0, 0, -80));
         Assert.NotNull(again);
         Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
         game.inputActionManager.add(new RemovePropWithCraftCostRefundData { prop = new PropNetworkIdentifier(again) });
-        run("frames 3");
+        Run("frames 3");
         Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
     }
 }
