@@ -57,7 +57,13 @@ public unsafe class HudTests
     [Fact]
     public void E2_ObjectivesFollowTheQuestChain()
     {
-        GameHarness.NewGame(() => doors(2));
+        GameHarness.NewGame(() =>
+        {
+            doors(2);
+            levelProp<PipePuzzleBehaviour>(PropPrototypeId.PipePuzzle, 6, -6);
+            levelProp<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 9, -6, 180);
+            levelProp<SubstrateMakerBehaviour>(PropPrototypeId.SubstrateMaker, -12, -4);
+        });
         Run("frames 2");
         Assert.Contains("Label #quest-heading \"EXIT THE CRYO STORAGE CHAMBER\"", GameHarness.Screen());
         Assert.Contains("\"Pick up a hack spike <b>", GameHarness.Screen());
@@ -72,6 +78,16 @@ public unsafe class HudTests
         Assert.Contains("Label #quest-heading \"REPAIR LOCAL ACCESS\"", screen);
         Assert.Contains("\"Remove broken pipes <b>", screen);
         Assert.DoesNotContain("hack spike", screen);
+
+        var puzzle = liveAt<PipePuzzleBehaviour>(new Vector3(6, 0, -6));
+        var source = liveAt<SourceSingleBehaviour>(new Vector3(9, 0, -6));
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 10);
+        game.inputActionManager.addPipe(source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint(), puzzle.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint());
+        runUntil(() => GameHarness.Screen().Contains("Label #quest-heading \"UNLOCK TECH\""), "the repaired pipes");
+        Assert.Contains("\"Go to the substrate maker <b>", GameHarness.Screen());
+        aimAt(new Vector3(-12, 1, -4));
+        Run("hold W 150");
+        Assert.Contains("\"<s>Go to the substrate maker</s>", GameHarness.Screen());
     }
 
     [Fact]
@@ -142,6 +158,17 @@ public unsafe class HudTests
 
         aimAt(new Vector3(0, 30, -3));
         Assert.DoesNotContain("left-click-prompt", GameHarness.Screen());
+
+        // a part that can't be used shows why, and does nothing
+        var source = place<SourceSparkBehaviour>(PropPrototypeId.SourceSpark, 0, -3, -90);
+        var cover = source.GetComponentInChildren<SourceRemovablePart>();
+        aimAt(cover.transform.position);
+        Run("holdmouse 0 " + Mathf.CeilToInt(cover.interactionTime() * 60 + 2), "frames 3");
+        var socket = source.GetComponentInChildren<SourceSocketPart>();
+        aimAt(socket.transform.position + Vector3.down * 0.15f);
+        Assert.Contains("Label #action \"Need 1x Socket\"", GameHarness.Screen());
+        Run("holdmouse 0 62", "frames 3");
+        Assert.False(world.tryGet(source.propHandle)->getUpgraded(socket.outputIndex));
     }
 
     [Fact]

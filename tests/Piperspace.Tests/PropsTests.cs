@@ -93,6 +93,20 @@ public unsafe class PropsTests
         int before = count(recipe.outputId);
         click(part<SlotCrafterSlot>(fabricator));
         Assert.Equal(before + recipe.outputAmount, count(recipe.outputId));
+
+        // Shift-click: Superfill puts inputs into every slot
+        int slots = prop(fabricator)->data.slotCrafter.slotCount;
+        give(recipe.inputId, slots * recipe.inputAmount);
+        owned = count(recipe.inputId);
+        aimAt(part<SlotCrafterSlot>(fabricator));
+        Run("down LeftShift 3", "frames 1");
+        Assert.Contains("Label #action \"LMB: Superfill\"", GameHarness.Screen());
+        Run("mouse 0", "frames 3");
+        for (int i = 0; i < slots; i++)
+        {
+            Assert.True(prop(fabricator)->data.slotCrafter.getInput(i));
+        }
+        Assert.Equal(owned - slots * recipe.inputAmount, count(recipe.inputId));
     }
 
     [Fact]

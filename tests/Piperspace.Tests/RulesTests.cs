@@ -170,7 +170,7 @@ public unsafe class RulesTests
     }
 
     [Fact]
-    public void C6_FabricatorRefusesUnpaidInputsSuperfillsAndRefundsOnRecipeChange()
+    public void C6_FabricatorRefusesUnpaidInputsAndRefundsOnRecipeChange()
     {
         Prop* source = place(PropPrototypeId.SourceMatter, 0, 0);
         Prop* fab = place(PropPrototypeId.Fabricator, 4, 0);
@@ -184,14 +184,10 @@ public unsafe class RulesTests
         Assert.True(fab->data.slotCrafter.getInput(0) && !fab->data.slotCrafter.getInput(1)); // 20 each, 30 owned
         Assert.Equal(10, count(InventoryItemPrototypeId.Obtainium));
 
-        give(InventoryItemPrototypeId.Obtainium, 50);
-        act(new SlotCrafterSuperSlotInteractionData { prop = fabId });
-        Assert.True(fab->data.slotCrafter.getInput(0) && fab->data.slotCrafter.getInput(1) && fab->data.slotCrafter.getInput(2));
-        Assert.Equal(20, count(InventoryItemPrototypeId.Obtainium));
 
         // a new recipe returns the inputs and asks for its own fluid
         act(new SlotCrafterChangeRecipeData { prop = fabId, recipe = InventoryItemPrototypeId.GoalProcessor });
-        Assert.Equal(80, count(InventoryItemPrototypeId.Obtainium));
+        Assert.Equal(30, count(InventoryItemPrototypeId.Obtainium));
         Assert.Equal(2, fab->data.slotCrafter.slotCount);
         Assert.Equal(FluidPrototypeId.Flux, cp(fab, 0)->staticItemType);
         tick(2);
