@@ -53,6 +53,14 @@ public static class GameHarness
         return prop;
     }
 
+    // the level's prop at x, z once the level import has taken it in and its view has spawned
+    public static T levelPropAt<T>(float x, float z) where T : PropBehaviour
+    {
+        T prop = null;
+        runUntil(() => (prop = liveAt<T>(new Vector3(x, 0, z))) != null, "the level's " + typeof(T).Name);
+        return prop;
+    }
+
     public static void Run(params string[] commands)
     {
         foreach (var command in commands)

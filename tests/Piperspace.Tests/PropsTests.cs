@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 using static GameHarness;
 
-// Issue 6: props in the world, handled as the player does it: a new game, props placed by InputActions, the player's
-// camera turned onto a prop with the mouse and the left button clicked or held.
+// Issue 6: props in the world, handled as the player does it: a new game, props placed by InputActions (those only a level
+// holds put into its level), the player's camera turned onto a prop with the mouse and the left button clicked or held.
 public unsafe class PropsTests
 {
     static int count(InventoryItemPrototypeId item)
@@ -130,15 +130,17 @@ public unsafe class PropsTests
     [Fact]
     public void C9_CollectablesAndPartsOfMultiPartPropsAreTaken()
     {
-        GameHarness.NewGame();
-        var spike = place<CollectableHackSpikeBehavior>(PropPrototypeId.CollectableHackSpike, 0, -2);
-        prop(spike)->data.collectable.givenItem = InventoryItemPrototypeId.HackSpike;
-        prop(spike)->data.collectable.amount = 1;
+        GameHarness.NewGame(() =>
+        {
+            levelProp<CollectableHackSpikeBehavior>(PropPrototypeId.CollectableHackSpike, 0, -2).editorOnly_givenItem = InventoryItemPrototypeId.HackSpike;
+            levelProp<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, -3);
+        });
+        var spike = levelPropAt<CollectableHackSpikeBehavior>(0, -2);
         click(spike);
         Assert.Equal(1, count(InventoryItemPrototypeId.HackSpike));
         Assert.Null(liveAt<CollectableHackSpikeBehavior>(new Vector3(0, 0, -2)));
 
-        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, -3);
+        var locker = levelPropAt<CollectableLockerBehaviour>(0, -3);
         var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
         var data = Constants.multiPartCollectableMap[PropPrototypeId.CollectableLocker][1];
         int before = count(data.obtainedItem);
@@ -151,13 +153,15 @@ public unsafe class PropsTests
     [Fact]
     public void C10_RefreshableRackIsPulledAndRefills()
     {
-        GameHarness.NewGame();
-        var rack = place<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, -3);
+        GameHarness.NewGame(() =>
+        {
+            var level = levelProp<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, -3);
+            level.editorOnly_itemGiven = InventoryItemPrototypeId.Obtainium;
+            level.editorOnly_amountPerPull = 2;
+            level.editorOnly_maxAmount = 1; // the import fills the rack's one slot
+        });
+        var rack = levelPropAt<ToolRackBehavior>(0, -3);
         var refreshable = &prop(rack)->data.refreshable;
-        refreshable->givenItem = InventoryItemPrototypeId.Obtainium;
-        refreshable->amountPerPull = 2;
-        refreshable->maxAmount = 1;
-        refreshable->setCollected(0, true);
         int before = count(InventoryItemPrototypeId.Obtainium);
 
         var loot = part<LootablePart>(rack);
@@ -170,12 +174,15 @@ public unsafe class PropsTests
     [Fact]
     public void C11_DisintegratingJunkPaysItsItemAndGivesItsLoot()
     {
-        GameHarness.NewGame();
+        GameHarness.NewGame(() =>
+        {
+            var level = levelProp<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, -3);
+            level.editorOnly_neededItem = InventoryItemPrototypeId.DisintegratorCharge;
+            level.editorOnly_givenItem = InventoryItemPrototypeId.PowerCell;
+        });
         world.data.researchData.setUnlocked(ResearchId.CanisterRecycling, true);
         Run("key Alpha4");
-        var junk = place<JunkObjectBehavior>(PropPrototypeId.JunkObject, 0, -3);
-        prop(junk)->data.junk.neededItem = InventoryItemPrototypeId.DisintegratorCharge;
-        prop(junk)->data.junk.givenItem = InventoryItemPrototypeId.PowerCell;
+        var junk = levelPropAt<JunkObjectBehavior>(0, -3);
         click(junk);
         Assert.NotNull(liveAt<JunkObjectBehavior>(new Vector3(0, 0, -3)));
 
@@ -208,8 +215,7 @@ public unsafe class PropsTests
     public void C13_DoorIsHackedWithAHackSpikeOnceItsAccessIsResearched()
     {
         GameHarness.NewGame(() => levelProp<DoorMaintBehaviour>(PropPrototypeId.DoorMaint, 0, 3, 180)._editorOnlyRequiredResearch = ResearchId.InternalNetwork);
-        DoorMaintBehaviour door = null;
-        GameHarness.runUntil(() => (door = liveAt<DoorMaintBehaviour>(new Vector3(0, 0, 3))) != null, "the level's door");
+        var door = levelPropAt<DoorMaintBehaviour>(0, 3);
         give(InventoryItemPrototypeId.HackSpike, 1);
         aimAt(door.transform.position + Vector3.up);
         Assert.Contains("Insufficient access (InternalNetwork)", GameHarness.Screen());
@@ -226,15 +232,10 @@ public unsafe class PropsTests
     [Fact]
     public void C14_ResearchNodeUnlocksItsResearchWhenFedAndGivenASubstrate()
     {
-        GameHarness.NewGame();
-        var node = place<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 0, -3);
-        prop(node)->data.researchNode.researchId = ResearchId.Nanites;
-        Node* n = world.get(prop(node)->getNode(0));
-        for (int i = 1; i < n->connectionPointCount; i++)
-        {
-            world.get(n->getConnectionPoint(i))->setStaticItemType(world, FluidPrototypeId.None);
-        }
-        feed(node, world.get(n->getConnectionPoint(0))->staticItemType, 3, -3);
+        // the prefab's first point takes Spark, the other two nothing
+        GameHarness.NewGame(() => levelProp<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 0, -3).editorOnly_startingResearchId = ResearchId.Nanites);
+        var node = levelPropAt<ResearchNodeBehaviour>(0, -3);
+        feed(node, world.get(world.get(prop(node)->getNode(0))->getConnectionPoint(0))->staticItemType, 3, -3);
 
         give(InventoryItemPrototypeId.Substrate, 1);
         click(node.myItemSockets[0]);
@@ -319,7 +320,7 @@ public unsafe class PropsTests
     [Fact]
     public void E1_TooltipOfThePropUnderTheCrosshairIsShown()
     {
-        GameHarness.NewGame();
+        GameHarness.NewGame(() => levelProp<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 3, 0).editorOnly_givenItem = InventoryItemPrototypeId.PowerCell);
         var sink = place<EndGoalSinkBehaviour>(PropPrototypeId.EndGoalSink, 0, -3);
         aimAt(sink.transform.position + Vector3.up);
         string screen = GameHarness.Screen();
@@ -327,9 +328,7 @@ public unsafe class PropsTests
         Assert.Contains("Not Connected", screen);
         Assert.Contains("Would contribute 0.15 effort", screen); // Matter: 150 / 1000
 
-        var cell = place<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 3, 0);
-        prop(cell)->data.collectable.givenItem = InventoryItemPrototypeId.PowerCell;
-        aimAt(cell);
+        aimAt(levelPropAt<CollectablePowerCellBehavior>(3, 0));
         Assert.Contains(InventoryItemPrototypes.instance[InventoryItemPrototypeId.PowerCell].name, GameHarness.Screen());
     }
 

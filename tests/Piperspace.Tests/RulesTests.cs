@@ -1,18 +1,24 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the game rules, jobs C1-C19 driven by InputActions through InputActionManager.apply and World.update on a world
-// built as the game builds it (SystemInit.init, PiperGame.init on a blank level), props placed by PlaceProp.
+// Issue 3: the game rules of jobs C1-C12, C14-C17 and C19 (the job tests take the rest) driven by InputActions through
+// InputActionManager.apply and World.update on a world built as the game builds it (SystemInit.init, PiperGame.init on a
+// blank level), props placed by PlaceProp; the props only a level holds are put into the level for its import (SystemSync).
 public unsafe class RulesTests
 {
     World world;
 
-    public RulesTests()
+    public RulesTests() => build();
+
+    // level, if given, puts props into the scene before PiperGame.init's level import takes them in
+    void build(Action level = null)
     {
         StandInPlayer.Reset();
         PiperMain.p = new GameObject("PiperMain").AddComponent<PiperMain>();
         PiperMain.p.settings = new Settings();
+        level?.Invoke();
         SystemInit.init();
         new GameObject("SystemHolder").AddComponent<PiperGame>().init();
         world = PiperMain.p.game.world;
@@ -42,6 +48,13 @@ public unsafe class RulesTests
     Prop* place(PropPrototypeId type, float x, float z)
     {
         act(new PlacePropData { propPrototypeId = type, position = at(x, z) });
+        return imported(type, x, z);
+    }
+
+    static T levelProp<T>(PropPrototypeId type, float x, float z) where T : PropBehaviour => GameHarness.levelProp<T>(type, x, z);
+
+    Prop* imported(PropPrototypeId type, float x, float z)
+    {
         Prop* prop = find(type, at(x, z));
         Assert.True(prop != null);
         return prop;
@@ -237,16 +250,19 @@ public unsafe class RulesTests
     [Fact]
     public void C9_CollectablesAndPartsGiveTheirItems()
     {
-        Prop* locked = place(PropPrototypeId.CollectablePowerCell, 0, 0);
-        locked->data.collectable = new PropData.Collectable { givenItem = InventoryItemPrototypeId.PowerCell, amount = 1, requiredId = ResearchId.WildAether };
-        Prop* cell = place(PropPrototypeId.CollectablePowerCell, 2, 0);
-        cell->data.collectable = new PropData.Collectable { givenItem = InventoryItemPrototypeId.PowerCell, amount = 2 };
+        build(() =>
+        {
+            levelProp<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 0, 0).editorOnly_requiredResearch = ResearchId.WildAether;
+            levelProp<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 2, 0).editorOnly_amount = 2;
+            levelProp<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 4, 0);
+        });
+        Prop* locked = imported(PropPrototypeId.CollectablePowerCell, 0, 0); // the prefabs give a Power Cell
         // the locked one is refused and the rest of the batch still applies
         act(new CollectCollectableData { prop = new PropNetworkIdentifier(locked) }, new CollectCollectableData { prop = id(PropPrototypeId.CollectablePowerCell, at(2, 0)) });
         Assert.Equal(2, count(InventoryItemPrototypeId.PowerCell));
         Assert.True(find(PropPrototypeId.CollectablePowerCell, at(2, 0)) == null && find(PropPrototypeId.CollectablePowerCell, at(0, 0)) != null);
 
-        Prop* locker = place(PropPrototypeId.CollectableLocker, 4, 0);
+        Prop* locker = imported(PropPrototypeId.CollectableLocker, 4, 0);
         act(part(locker, 0), part(locker, 1), part(locker, 1));
         Assert.False(locker->data.multiPart.getCollected(0)); // hull: FixFoamHarvesting
         Assert.True(locker->data.multiPart.getCollected(1));
@@ -256,12 +272,14 @@ public unsafe class RulesTests
     [Fact]
     public void C10_RefreshableLootRefusesAnEmptyPullAndConvertsOnceResearched()
     {
-        Prop* rack = place(PropPrototypeId.ToolRack, 0, 0);
-        rack->data.refreshable.maxAmount = 2;
-        rack->data.refreshable.givenItem = InventoryItemPrototypeId.Obtainium;
-        rack->data.refreshable.amountPerPull = 3;
-        rack->data.refreshable.setCollected(0, true);
-        rack->data.refreshable.setCollected(1, true);
+        build(() =>
+        {
+            var level = levelProp<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, 0);
+            level.editorOnly_itemGiven = InventoryItemPrototypeId.Obtainium;
+            level.editorOnly_amountPerPull = 3;
+            level.editorOnly_maxAmount = 2; // the import fills both slots
+        });
+        Prop* rack = imported(PropPrototypeId.ToolRack, 0, 0);
         act(part(rack, 0), part(rack, 0));
         Assert.Equal(3, count(InventoryItemPrototypeId.Obtainium)); // the second pull finds the slot empty
 
@@ -301,9 +319,9 @@ public unsafe class RulesTests
     [Fact]
     public void C14_ResearchNodeWaitsForItsFluidAndASubstrate()
     {
+        build(() => levelProp<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 4, 0).editorOnly_startingResearchId = ResearchId.SpatialConfiguration);
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
-        Prop* node = place(PropPrototypeId.ResearchNode, 4, 0);
-        node->data.researchNode.researchId = ResearchId.SpatialConfiguration;
+        Prop* node = imported(PropPrototypeId.ResearchNode, 4, 0);
         tick(2);
         Assert.False(unlocked(ResearchId.SpatialConfiguration));
         pipe(cp(source, 0), cp(node, 0));
