@@ -322,8 +322,8 @@ public unsafe class PropsTests
     [Fact]
     public void D3_HoldingIsCancelledByLettingGoEarly()
     {
-        GameHarness.NewGame();
-        var locker = place<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, -3);
+        GameHarness.NewGame(() => levelProp<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 0, -3));
+        var locker = levelPropAt<CollectableLockerBehaviour>(0, -3);
         var door = locker.parts.OfType<CollectablePart>().First(p => p.partIndex == 1);
         aimAt(door);
         Assert.Contains("Disassemble", GameHarness.Screen());

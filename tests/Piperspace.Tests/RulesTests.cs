@@ -148,6 +148,7 @@ public unsafe class RulesTests
     [Fact]
     public void C4_PipesCostTheDistanceBetweenTheirPropsAndAreRefunded()
     {
+        build(() => levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 30, 0));
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         give(InventoryItemPrototypeId.Obtainium, 3);
         act(new PlacePipeData { from = cp(source, 0), to = (Vector3)at(3.5f, 0) });
@@ -160,7 +161,7 @@ public unsafe class RulesTests
         Assert.Equal(4, count(InventoryItemPrototypeId.Obtainium));
         Assert.True(find(PropPrototypeId.IntermediatePipeSphere, at(3.5f, 0)) == null);
 
-        place(PropPrototypeId.BrokenPipe, 30, 0);
+        imported(PropPrototypeId.BrokenPipe, 30, 0);
         act(new DeletePropData { prop = id(PropPrototypeId.BrokenPipe, at(30, 0)) });
         Assert.Equal(4 + 7, count(InventoryItemPrototypeId.Obtainium));
     }

@@ -24,9 +24,12 @@ public unsafe class ToolsTests
     static int obtainium => world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium);
 
     // a new game (the spawn area has a floor that props can stand on), with Obtainium to spend
-    static void newGame(int obtainiumGiven = 200, params ResearchId[] research)
+    static void newGame(int obtainiumGiven = 200, params ResearchId[] research) => newGame(null, obtainiumGiven, research);
+
+    // level puts props into the new game's level, as GameHarness.NewGame does
+    static void newGame(System.Action level, int obtainiumGiven, params ResearchId[] research)
     {
-        GameHarness.NewGame();
+        GameHarness.NewGame(level);
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, obtainiumGiven);
         foreach (var id in research)
             world.data.researchData.setUnlocked(id, true);
@@ -224,8 +227,8 @@ public unsafe class ToolsTests
     [Fact]
     public void D4_BrokenPipeRemovedForObtainiumFromTheSuperTool()
     {
-        newGame(0);
-        place(PropPrototypeId.BrokenPipe, new Vector3(0, 0, 3));
+        newGame(() => levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 0, 3), 0);
+        levelPropAt<BrokenPipeBehaviour>(0, 3);
         aimAt(new Vector3(0, 0.5f, 3));
         seesPrompt("RMB: remove broken pipe");
         Run("mouse 1", "frames 2");
