@@ -114,7 +114,21 @@ public unsafe class PropsTests
     {
         GameHarness.NewGame();
         var consolidator = place<ConsolidatorBehaviour>(PropPrototypeId.Consolidator, 0, -3);
-        feed(consolidator, FluidPrototypeId.FixFoam, 3, -3);
+        give(InventoryItemPrototypeId.Obtainium, 30);
+        // the pipe tool lays a pipe from a source to each of its three nodes
+        Run("key Alpha2");
+        for (int i = 0; i < 3; i++)
+        {
+            var source = place<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, -5, -1 - 2 * i);
+            source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint()->setStaticItemType(world, FluidPrototypeId.FixFoam);
+            game.playerObject.teleport(new Vector3(-2.5f, 0, 1 - 2 * i));
+            aimAt(source.myNodeBodies[0].myConnectionPointBodies[0]);
+            Run("mouse 0", "frames 1");
+            aimAt(consolidator.myNodeBodies[i].myConnectionPointBodies[0]);
+            Run("mouse 0", "frames 2");
+        }
+        GameHarness.runUntil(() => prop(consolidator)->data.itemMaker.connectionCount == 3, "three fed nodes");
+        Run("key Alpha1");
         var output = part<StackOutputSlotContinuous>(consolidator);
         GameHarness.runUntil(() => output.amount > 0, "scrap in the output slot", 1500);
 
@@ -131,14 +145,19 @@ public unsafe class PropsTests
         var vending = place<VendingMachineBehaviour>(PropPrototypeId.VendingMachine, 0, -3);
         var selector = vending.recipeButtons.First(r => r.recipeToSet == InventoryItemPrototypeId.HackSpike);
         var recipe = InventoryItemPrototypes.instance[selector.recipeToSet].recipe;
-        give(InventoryItemPrototypeId.Obtainium, recipe.cost - count(InventoryItemPrototypeId.Obtainium));
+        give(InventoryItemPrototypeId.Obtainium, 2 * recipe.cost - count(InventoryItemPrototypeId.Obtainium));
+        // the button, not the machine behind it, is under the crosshair, also for the move tool
+        world.data.researchData.setUnlocked(ResearchId.SpatialConfiguration, true);
+        aimAt(selector);
+        Assert.Contains("Costs " + recipe.cost + " Obtainium", GameHarness.Screen());
         click(selector);
         Assert.Equal(0, count(selector.recipeToSet));
 
         world.data.researchData.setUnlocked(recipe.requiredResearch, true);
         click(selector);
         Assert.Equal(InventoryItemPrototypes.instance[selector.recipeToSet].stackMod, count(selector.recipeToSet));
-        Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium));
+        Assert.Equal(recipe.cost, count(InventoryItemPrototypeId.Obtainium));
+        Assert.IsType<SuperTool>(game.interactionModeSelector.allModes.Single(m => m.enabled));
     }
 
     [Fact]
@@ -278,9 +297,10 @@ public unsafe class PropsTests
     {
         GameHarness.NewGame();
         var maker = place<SubstrateMakerBehaviour>(PropPrototypeId.SubstrateMaker, 0, -3);
-        world.data.goalData.researchPointsProduced = 0;
+        world.data.goalData.researchPointsProduced = Constants.juicePerSubstrate * 0.4f;
         click(maker);
         Assert.Equal(0, count(InventoryItemPrototypeId.Substrate));
+        Assert.Equal(0.4f, maker.substrateProgressIndicator.fill.localScale.y, 2);
 
         world.data.goalData.researchPointsProduced = Constants.juicePerSubstrate * 1.5f;
         click(maker);
