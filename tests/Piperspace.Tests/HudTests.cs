@@ -18,12 +18,7 @@ public unsafe class HudTests
         }
     }
 
-    static DoorSingleItemBehaviour door(int i)
-    {
-        DoorSingleItemBehaviour door = null;
-        runUntil(() => (door = liveAt<DoorSingleItemBehaviour>(new Vector3(4 * i - 4, 0, 3))) != null, "the level's door");
-        return door;
-    }
+    static DoorSingleItemBehaviour door(int i) => levelPropAt<DoorSingleItemBehaviour>(4 * i - 4, 3);
 
     static void hackDoors(int n, bool giveSpikes = true)
     {
@@ -79,8 +74,8 @@ public unsafe class HudTests
         Assert.Contains("\"Remove broken pipes <b>", screen);
         Assert.DoesNotContain("hack spike", screen);
 
-        var puzzle = liveAt<PipePuzzleBehaviour>(new Vector3(6, 0, -6));
-        var source = liveAt<SourceSingleBehaviour>(new Vector3(9, 0, -6));
+        var puzzle = levelPropAt<PipePuzzleBehaviour>(6, -6);
+        var source = levelPropAt<SourceSingleBehaviour>(9, -6);
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 10);
         game.inputActionManager.addPipe(source.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint(), puzzle.myNodeBodies[0].myConnectionPointBodies[0].getConnectionPoint());
         runUntil(() => GameHarness.Screen().Contains("Label #quest-heading \"UNLOCK TECH\""), "the repaired pipes");
