@@ -51,8 +51,6 @@ public unsafe class RulesTests
         return imported(type, x, z);
     }
 
-    static T levelProp<T>(PropPrototypeId type, float x, float z) where T : PropBehaviour => GameHarness.levelProp<T>(type, x, z);
-
     Prop* imported(PropPrototypeId type, float x, float z)
     {
         Prop* prop = find(type, at(x, z));
@@ -148,7 +146,7 @@ public unsafe class RulesTests
     [Fact]
     public void C4_PipesCostTheDistanceBetweenTheirPropsAndAreRefunded()
     {
-        build(() => levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 30, 0));
+        build(() => GameHarness.levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 30, 0));
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         give(InventoryItemPrototypeId.Obtainium, 3);
         act(new PlacePipeData { from = cp(source, 0), to = (Vector3)at(3.5f, 0) });
@@ -197,7 +195,6 @@ public unsafe class RulesTests
         act(new SlotCrafterSlotInteractionData { prop = fabId, slotIndex = 0 }, new SlotCrafterSlotInteractionData { prop = fabId, slotIndex = 1 });
         Assert.True(fab->data.slotCrafter.getInput(0) && !fab->data.slotCrafter.getInput(1)); // 20 each, 30 owned
         Assert.Equal(10, count(InventoryItemPrototypeId.Obtainium));
-
 
         // a new recipe returns the inputs and asks for its own fluid
         act(new SlotCrafterChangeRecipeData { prop = fabId, recipe = InventoryItemPrototypeId.GoalProcessor });
@@ -249,9 +246,9 @@ public unsafe class RulesTests
     {
         build(() =>
         {
-            levelProp<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 0, 0).editorOnly_requiredResearch = ResearchId.WildAether;
-            levelProp<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 2, 0).editorOnly_amount = 2;
-            levelProp<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 4, 0);
+            GameHarness.levelProp<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 0, 0).editorOnly_requiredResearch = ResearchId.WildAether;
+            GameHarness.levelProp<CollectablePowerCellBehavior>(PropPrototypeId.CollectablePowerCell, 2, 0).editorOnly_amount = 2;
+            GameHarness.levelProp<CollectableLockerBehaviour>(PropPrototypeId.CollectableLocker, 4, 0);
         });
         Prop* locked = imported(PropPrototypeId.CollectablePowerCell, 0, 0); // the prefabs give a Power Cell
         // the locked one is refused and the rest of the batch still applies
@@ -271,7 +268,7 @@ public unsafe class RulesTests
     {
         build(() =>
         {
-            var level = levelProp<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, 0);
+            var level = GameHarness.levelProp<ToolRackBehavior>(PropPrototypeId.ToolRack, 0, 0);
             level.editorOnly_itemGiven = InventoryItemPrototypeId.Obtainium;
             level.editorOnly_amountPerPull = 3;
             level.editorOnly_maxAmount = 2; // the import fills both slots
@@ -316,7 +313,7 @@ public unsafe class RulesTests
     [Fact]
     public void C14_ResearchNodeWaitsForItsFluidAndASubstrate()
     {
-        build(() => levelProp<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 4, 0).editorOnly_startingResearchId = ResearchId.SpatialConfiguration);
+        build(() => GameHarness.levelProp<ResearchNodeBehaviour>(PropPrototypeId.ResearchNode, 4, 0).editorOnly_startingResearchId = ResearchId.SpatialConfiguration);
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         Prop* node = imported(PropPrototypeId.ResearchNode, 4, 0);
         tick(2);
