@@ -75,11 +75,23 @@ public unsafe class PropsTests
         var fabricator = place<TransmuterBehavior>(PropPrototypeId.Fabricator, 0, -3);
         feed(fabricator, FluidPrototypeId.Matter, 3, -3);
         var first = prop(fabricator)->data.slotCrafter.recipe;
+        var button = part<SlotCrafterRecipeButton>(fabricator);
+        // the button's tooltip shows the current recipe's output; it is made anew when the crosshair comes back to it
+        Func<string> heading = () =>
+        {
+            var current = Constants.fabricatorRecipes[prop(fabricator)->data.slotCrafter.recipe];
+            return "Label #heading \"" + InventoryItemPrototypes.instance[current.outputId].name + " x" + current.outputAmount + "\"";
+        };
+        aimAt(button);
+        Assert.Contains(heading(), GameHarness.Screen());
 
-        click(part<SlotCrafterRecipeButton>(fabricator));
+        click(button);
         Assert.NotEqual(first, prop(fabricator)->data.slotCrafter.recipe);
-        click(part<SlotCrafterRecipeButton>(fabricator));
-        click(part<SlotCrafterRecipeButton>(fabricator));
+        aimAt(part<SlotCrafterSlot>(fabricator));
+        aimAt(button);
+        Assert.Contains(heading(), GameHarness.Screen());
+        click(button);
+        click(button);
         Assert.Equal(first, prop(fabricator)->data.slotCrafter.recipe);
 
         var recipe = Constants.fabricatorRecipes[first];
