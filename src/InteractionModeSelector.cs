@@ -99,14 +99,14 @@ public class InteractionModeSelector : MonoBehaviour {
     }
 
     public void SkipToMode(int mode) {
-        if (currentModeIndex != -1)
-            allModes[currentModeIndex].DeactivateMode();
         var m = allModes[mode];
         if (currentModeIndex != -1 && !m.IsUnlocked()) {
             // Cannot activate something that's locked if
             // switching from another mode
             return;
         }
+        if (currentModeIndex != -1)
+            allModes[currentModeIndex].DeactivateMode();
 
         m.ActivateMode();
         if (m.visibleOnToolbar)

@@ -99,6 +99,8 @@ public unsafe class ToolsTests
         world.data.researchData.setUnlocked(ResearchId.PipeDecking, false);
         GameHarness.Frames(1);
         Assert.IsType<SuperTool>(current);
+        selector.SkipToMode(mode<PlatformInteraction>());
+        Assert.IsType<SuperTool>(current);
 
         // the paint tool (D9) is picked and does nothing
         pick<PipePaintTool>();
