@@ -110,7 +110,7 @@ public class InteractionModeSelector : MonoBehaviour {
 
         m.ActivateMode();
         if (m.visibleOnToolbar)
-            toolbar.SelectByIndex(mode);
+            toolbar.SelectByIndex(allModes.FindAll(x => x.visibleOnToolbar).IndexOf(m));
         currentModeIndex = mode % allModes.Count;
     }
 
@@ -129,6 +129,6 @@ public class InteractionModeSelector : MonoBehaviour {
         mode.DeactivateMode();
         mode.ActivateMode();
         if (mode.visibleOnToolbar)
-            toolbar.SelectByIndex(currentModeIndex);
+            toolbar.SelectByIndex(allModes.FindAll(x => x.visibleOnToolbar).IndexOf(mode));
     }
 }
