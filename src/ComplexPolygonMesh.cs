@@ -13,7 +13,7 @@ public class ComplexPolygonMesh
         foreach(var line in split)
         {
             //NOTE: OBJ indices start at 1, all of the indices in List<List<short>> faces are stored minus 1, so beware!
-            if(line.StartsWith('v'))
+            if(line.StartsWith("v "))
             {
                 var parts = line.Split(' ');
                 vertices.Add(new Vector3(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture), float.Parse(parts[3], CultureInfo.InvariantCulture)));
@@ -25,7 +25,7 @@ public class ComplexPolygonMesh
                 var parts = line.Split(' ');
                 for(int i = 1; i < parts.Length; i++)
                 {
-                    newFace.Add((short)(int.Parse(parts[i]) - 1));
+                    newFace.Add((short)(int.Parse(parts[i].Split('/')[0]) - 1));
                 }
             }
         }

@@ -34,7 +34,7 @@ public class ScannerPointsBatch : IDisposable
 		perInstanceBuffer = new GraphicsBuffer(GraphicsBuffer.Target.Structured, points.Length, Marshal.SizeOf(typeof(float)));
 		material.SetBuffer(perInstanceDataShaderId, perInstanceBuffer);
 
-		bufferWithArgsData[0].instanceCount = (uint) points.Length;
+		bufferWithArgsData[0].instanceCount = (uint) POINTS_COUNT;
 		bufferWithArgs.SetData(bufferWithArgsData);
 	}
 

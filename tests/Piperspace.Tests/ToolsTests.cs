@@ -351,5 +351,15 @@ public unsafe class ToolsTests
         Run("key V", "frames 1");
         Assert.False(vision.enabled);
         Assert.Equal(start, player.transform.position);
+
+        // the scanner draws one instance a point; wireframes load from OBJ text with vt/vn lines and v/vt/vn faces
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        var scanner = typeof(PipeVisionRenderPass).GetField("scannerPointsBatch", flags).GetValue(vision.renderPass);
+        var args = (GraphicsBuffer)typeof(ScannerPointsBatch).GetField("bufferWithArgs", flags).GetValue(scanner);
+        Assert.Equal((uint)ScannerPointsBatch.POINTS_COUNT, ((GraphicsBuffer.IndirectDrawIndexedArgs[])args.data)[0].instanceCount);
+        var mesh = new ComplexPolygonMesh();
+        mesh.loadFromObjString("v 0 0 0\nv 1 0 0\nv 0 1 0\nvt 0 0\nvn 0 0 1\nf 1/1/1 2/1/1 3/1/1\n");
+        Assert.Equal(3, mesh.vertices.Count);
+        Assert.Equal(new short[] { 0, 1, 2 }, mesh.faces[0]);
     }
 }
