@@ -269,6 +269,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                     wireframeBatches.TryGetValue(prop->prototypeId, out batch!);
                     if (batch == null) {
                         batch = new WireframeBatch();
+                        batch.lineWidthInPx = lineWidthInPx;
                         batch.setMesh(prototype.wireframeComplexMesh, prototype.wireframeTriangleMesh);
                         wireframeBatches[prop->prototypeId] = batch;
                     }
@@ -278,6 +279,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 wireframeBoxBatches.TryGetValue(prop->prototypeId, out batch!);
                 if (batch == null) {
                     batch = new WireframeBatch();
+                    batch.lineWidthInPx = lineWidthInPx;
                     batch.setMeshFromPropBounds(prototype.bounds);
                     wireframeBoxBatches[prop->prototypeId] = batch;
                 }
@@ -348,6 +350,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
         // avoid async shenanigans by blocking and waiting till readback is complete before releasing READBACK handle.
         currentReadbackRequest.WaitForCompletion();
         renderBufferRTHandle?.Release();
+        UnityEngine.Object.Destroy(resolveColorsMaterial);
 
         connectionPointSphereBatch.Dispose();
         pipeLinesBatch.Dispose();

@@ -284,6 +284,7 @@ public class WireframeBatch : IDisposable
         magnumOpusMesh.SetVertices(vertices);
         magnumOpusMesh.SetIndices(indices, MeshTopology.Triangles, 0);
         setMesh(complexMesh, magnumOpusMesh);
+        UnityEngine.Object.Destroy(magnumOpusMesh);
     }
 
     public void Dispose()
