@@ -65,10 +65,8 @@ public class PlacementModeTrigger : MonoBehaviour, IInteractable, TooltipProvide
 
     private void SetState(int newState, bool force = false)
     {
-        if (newState != lastState || force)
-        {
-            lastState = newState;
-        }
+        if (newState == lastState && !force) return;
+        lastState = newState;
 
         if (availableObject != null) availableObject.SetActive(newState == 2);
         if (cantAffordGameObject != null) cantAffordGameObject.SetActive(newState == 1);
