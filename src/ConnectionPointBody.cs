@@ -44,7 +44,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
     public bool CanConnectTo(ConnectionPointBody other)
     {
         if(other == this) return false;
-        return !IsAlreadyConnected();
+        return !IsAlreadyConnected() && !other.IsAlreadyConnected();
     }
 
     public unsafe bool IsAlreadyConnected() => getConnectionPoint()->connectedTo != null;
@@ -182,6 +182,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
 
         var satisfied = PropLogic.outputPointSatisfied(connectedProp, point);
         tooltip.Q<StatusElement>("satisfied").SetCorrectness(satisfied);
+        tooltip.Q<StatusElement>("satisfied").status = satisfied ? "Active" : "Inactive";
 
         var owner = point->owner.p;
         var ownerProp = owner->owner.p;

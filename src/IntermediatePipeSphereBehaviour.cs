@@ -42,8 +42,8 @@ public class IntermediatePipeSphereBehaviour : PropBehaviour
                     break;
                 }
             }
-            sphereMesh.SetActive(false);
-            ringMesh.SetActive(false);
+            sphereMesh.SetActive(!connected);
+            ringMesh.SetActive(!connected);
             if (connected)
             {
                 return;

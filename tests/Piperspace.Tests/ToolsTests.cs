@@ -180,11 +180,14 @@ public unsafe class ToolsTests
         Assert.Equal(100 - cost, obtainium);
         var sphere = props(PropPrototypeId.IntermediatePipeSphere);
         Assert.Equal(1, sphere.Length);
+        var ring = Object.FindFirstObjectByType<IntermediatePipeSphereBehaviour>().transform.Find("Ring").gameObject;
+        runUntil(() => ring.activeSelf, "the free end's ring");
 
         aimAt(input->getPosition(world));
         seesPrompt("LMB: connect pipe");
         Run("mouse 0", "frames 2");
         Assert.True(input->connectedTo != null);
+        Assert.False(point(props(PropPrototypeId.FoamGen)[0], 0, 1)->body().CanConnectTo(input->body()));
         GameHarness.Frames(30);
         Assert.True(world.get(props(PropPrototypeId.FoamGen)[0]->getNode(0))->satisfied);
         Assert.IsType<PipeInteraction>(current);
