@@ -85,6 +85,8 @@ public class PropSyncer
             return false;
         if (prop->position != liveObject.transform.position)
             return false;
+        if (Quaternion.Euler(prop->eulerRotation) != liveObject.transform.rotation)
+            return false;
         if ((prop->position - PiperMain.p.game.playerObject.transform.position).sqrMagnitude > (100.0f * 100.0f))
         {
             return false;

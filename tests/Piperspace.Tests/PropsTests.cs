@@ -398,6 +398,10 @@ public unsafe class PropsTests
         Assert.NotNull(again);
         Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<PipeBody>());
 
+        game.inputActionManager.add(new MovePropData { prop = new PropNetworkIdentifier(again), position = again.transform.position, eulerRotation = new Vector3(0, 90, 0) });
+        Run("frames 3");
+        Assert.Single(game.syncer.propSyncer.liveObjects.Values.OfType<CauldronBehaviour>());
+
         game.inputActionManager.add(new RemovePropWithCraftCostRefundData { prop = new PropNetworkIdentifier(again) });
         Run("frames 3");
         Assert.Null(liveAt<CauldronBehaviour>(new Vector3(0, 0, -80)));
