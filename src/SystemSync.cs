@@ -60,7 +60,7 @@ public class SystemSync
             switch (prop->prototypeId)
             {
                 case PropPrototypeId.CollectableLocker:
-                    int boomboxIndex = UnityEngine.Random.Range(3, 5);
+                    int boomboxIndex = UnityEngine.Random.Range(3, 6);
                     int boomboxSpawnChance = UnityEngine.Random.Range(0, 100);
                     prop->data.multiPart.setCollected(0, false);
                     prop->data.multiPart.setCollected(1, false);
@@ -253,6 +253,7 @@ public class SystemSync
 
             ConnectionPointHandle head = ConnectionPointHandle.Null;
             ConnectionPointHandle tail = ConnectionPointHandle.Null;
+            ConnectionPointHandle end = ConnectionPointHandle.Null;
             
             //We need to find any spheres that the pipe should connect into, atop any existing pipes 
             for (int i = 0; i < world.connectionPoints.slabs.size; i++)
@@ -265,6 +266,7 @@ public class SystemSync
 
                 //Reject any connectors that don't match
                 Vec3f headPosFromPipe = lineRenderer.transform.position + linePositions[0];
+                Vec3f tailPosFromPipe = lineRenderer.transform.position + linePositions[lineRenderer.positionCount - 1];
                 if (cp->connectedTo == null) //Only match unconnected connectors
                 {
                     Vec3f posInCp = cp->getPosition(world);
@@ -273,6 +275,10 @@ public class SystemSync
                     if (distance < 0.1f)
                     {
                         head = cp->getHandleToSelf();
+                    }
+                    if ((tailPosFromPipe - posInCp).magnitude < 0.1f)
+                    {
+                        end = cp->getHandleToSelf();
                     }
                 }
             }
@@ -298,10 +304,13 @@ public class SystemSync
             }
 
 
-            Prop* tailSphereProp = newSphere(world, lineRenderer.transform.position + linePositions[lineRenderer.positionCount - 1], partPipe.pipeType, allocator);
-            tail = tailSphereProp->getNode(0).p->getConnectionPoint(0);
+            if (end == ConnectionPointHandle.Null)
+            {
+                Prop* tailSphereProp = newSphere(world, lineRenderer.transform.position + linePositions[lineRenderer.positionCount - 1], partPipe.pipeType, allocator);
+                end = tailSphereProp->getNode(0).p->getConnectionPoint(0);
+            }
 
-            NodeLogic.connect(world, head, tail);
+            NodeLogic.connect(world, head, end);
             UnityEngine.Object.Destroy(partPipe.gameObject);
         }
     }

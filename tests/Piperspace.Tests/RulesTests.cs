@@ -146,7 +146,14 @@ public unsafe class RulesTests
     [Fact]
     public void C4_PipesCostTheDistanceBetweenTheirPropsAndAreRefunded()
     {
-        build(() => GameHarness.levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 30, 0));
+        build(() =>
+        {
+            GameHarness.levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 30, 0);
+            var from = GameHarness.levelProp<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 0, 10).GetComponentInChildren<ConnectionPointBody>();
+            var to = GameHarness.levelProp<FoamGenBehavior>(PropPrototypeId.FoamGen, 4, 10).GetComponentInChildren<ConnectionPointBody>();
+            new GameObject("Pipe").AddComponent<LineToPipeImporter>().gameObject.AddComponent<LineRenderer>().SetPositions(new[] { from.transform.position, to.transform.position });
+        });
+        Assert.True(cp(imported(PropPrototypeId.FoamGen, 4, 10), 0)->connectedTo != null); // the level's pipe ends on the machine
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         give(InventoryItemPrototypeId.Obtainium, 3);
         act(new PlacePipeData { from = cp(source, 0), to = (Vector3)at(3.5f, 0) });

@@ -62,6 +62,8 @@ namespace UnityEngine
 
         public int positionCount => positions.Length;
 
+        public void SetPositions(Vector3[] positions) => this.positions = (Vector3[])positions.Clone();
+
         public int GetPositions(Vector3[] result)
         {
             int n = System.Math.Min(result.Length, positions.Length);
