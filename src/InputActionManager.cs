@@ -161,7 +161,11 @@ public class InputActionManager
                                 Node* node = world.get(prop->getNode(i));
                                 for (int j = 0; j < node->connectionPointCount; ++j) {
                                     ConnectionPoint* point = world.get(node->getConnectionPoint(j));
+                                    ConnectionPoint* other = world.tryGet(point->connectedTo);
                                     NodeLogic.disconnect(world, point);
+                                    if (other != null) {
+                                        garbageCollectUnusedIntermediatePipeNode(world, world.get(other->owner)->owner);
+                                    }
                                 }
                             }
                             prop->position = box.v.data.moveProp.position;
@@ -501,6 +505,7 @@ public class InputActionManager
 
     private static unsafe void deleteProp(World world, Prop* prop)
     {
+        PropHandle propHandle = prop->getHandleToSelf();
         for (int i = 0; i < prop->nodeCount; ++i) {
             NodeHandle nodeHandle = prop->getNode(i);
             Node* node = world.get(nodeHandle);
@@ -508,6 +513,10 @@ public class InputActionManager
                 ConnectionPointHandle point2Handle = node->getConnectionPoint(j);
                 ConnectionPoint* point2 = world.get(point2Handle);
                 disconnect(world, point2);
+                if (world.tryGet(propHandle) == null) {
+                    // an unused pipe sphere is freed by disconnect
+                    return;
+                }
             }
             NodeLogic.removeNode(world, nodeHandle);
         }
