@@ -9,7 +9,7 @@ public class PrefabSpawner : MonoBehaviour
 
     public void Generate()
     {
-        for (var i = transform.childCount - 1; i > 0; i--) Destroy(transform.GetChild(i).gameObject);
+        for (var i = transform.childCount - 1; i >= 0; i--) Destroy(transform.GetChild(i).gameObject);
 
         for (var i = 0; i < prefabs.Length; i++)
         {

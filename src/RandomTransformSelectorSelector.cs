@@ -45,6 +45,7 @@ public class RandomTransformSelectorSelector : MonoBehaviour
 		if (array.Length == 0)
 		{
 			Debug.Log("No Selectors to draw from!");
+			return null;
 		}
 		int num = UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(array));
 		DrawableSelector obj = array[num];

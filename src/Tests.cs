@@ -274,7 +274,7 @@ unsafe public static class Tests {
         assert(n1->getConnectionPoint(0).p->distanceFromProducer == -1);
         assert(n1->getConnectionPoint(1).p->distanceFromProducer == -1);
         assert(n2->getConnectionPoint(0).p->distanceFromProducer == -1);
-        assert(n2->getConnectionPoint(0).p->distanceFromProducer == -1);
+        assert(n2->getConnectionPoint(1).p->distanceFromProducer == -1);
 
         Node* n3 = w.get(NodeLogic.addNode(w, new List<ConnectionPointPrototype>() {
             new ConnectionPointPrototype() {
@@ -292,9 +292,9 @@ unsafe public static class Tests {
         assert(n1->getConnectionPoint(0).p->distanceFromProducer == -1);
         assert(n1->getConnectionPoint(1).p->distanceFromProducer == -1);
         assert(n2->getConnectionPoint(0).p->distanceFromProducer == -1);
-        assert(n2->getConnectionPoint(0).p->distanceFromProducer == -1);
+        assert(n2->getConnectionPoint(1).p->distanceFromProducer == -1);
         assert(n3->getConnectionPoint(0).p->distanceFromProducer == -1);
-        assert(n3->getConnectionPoint(0).p->distanceFromProducer == -1);
+        assert(n3->getConnectionPoint(1).p->distanceFromProducer == -1);
     }
 
     public static void testIsConsuming()

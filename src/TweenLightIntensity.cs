@@ -43,4 +43,9 @@ public class TweenLightIntensity : MonoBehaviour
     {
         flasher.intensity = progress;
     }
+
+    void OnDestroy()
+    {
+        tween.Kill();
+    }
 }
