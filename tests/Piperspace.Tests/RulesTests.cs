@@ -136,9 +136,12 @@ public unsafe class RulesTests
     {
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         Prop* foamGen = place(PropPrototypeId.FoamGen, 4, 0);
+        give(InventoryItemPrototypeId.Obtainium, 2);
+        act(new PlacePipeData { from = cp(foamGen, 1), to = (Vector3)at(6, 0) });
         pipe(cp(source, 0), cp(foamGen, 0));
         act(new MovePropData { prop = new PropNetworkIdentifier(foamGen), position = at(8, 2), eulerRotation = new Vec3f(0, 90, 0) });
         Assert.True(cp(foamGen, 0)->connectedTo == null && cp(source, 0)->connectedTo == null);
+        Assert.True(find(PropPrototypeId.IntermediatePipeSphere, at(6, 0)) == null); // left unused, as DisconnectPipe leaves it
         Assert.True(find(PropPrototypeId.FoamGen, at(8, 2)) != null);
         Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium)); // no refund: that is DisconnectPipe's
     }
@@ -146,7 +149,14 @@ public unsafe class RulesTests
     [Fact]
     public void C4_PipesCostTheDistanceBetweenTheirPropsAndAreRefunded()
     {
-        build(() => GameHarness.levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 30, 0));
+        build(() =>
+        {
+            GameHarness.levelProp<BrokenPipeBehaviour>(PropPrototypeId.BrokenPipe, 30, 0);
+            var from = GameHarness.levelProp<SourceSingleBehaviour>(PropPrototypeId.SourceSingle, 0, 10).GetComponentInChildren<ConnectionPointBody>();
+            var to = GameHarness.levelProp<FoamGenBehavior>(PropPrototypeId.FoamGen, 4, 10).GetComponentInChildren<ConnectionPointBody>();
+            new GameObject("Pipe").AddComponent<LineToPipeImporter>().gameObject.AddComponent<LineRenderer>().SetPositions(new[] { from.transform.position, to.transform.position });
+        });
+        Assert.True(cp(imported(PropPrototypeId.FoamGen, 4, 10), 0)->connectedTo != null); // the level's pipe ends on the machine
         Prop* source = place(PropPrototypeId.SourceSingle, 0, 0);
         give(InventoryItemPrototypeId.Obtainium, 3);
         act(new PlacePipeData { from = cp(source, 0), to = (Vector3)at(3.5f, 0) });
