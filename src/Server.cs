@@ -186,8 +186,12 @@ public class Server : NetworkManager
     }
 
     // Returns false once the client has been dropped.
-    bool handleMessage(World world, ConnectedClient client, byte[] message)
+    unsafe bool handleMessage(World world, ConnectedClient client, byte[] message)
     {
+        if (message.Length < 4)
+        {
+            return true;
+        }
         PacketType type = (PacketType)BitConverter.ToInt32(message, 0);
         if (type == PacketType.ClientAuth && !client.authenticated)
         {
@@ -201,7 +205,7 @@ public class Server : NetworkManager
             client.authenticated = true;
             return true;
         }
-        if (type != PacketType.ClientToServer || !client.authenticated)
+        if (type != PacketType.ClientToServer || !client.authenticated || message.Length != sizeof(ClientToServerPacket))
         {
             return true;
         }
