@@ -248,7 +248,7 @@ public static class RelativisticVoyage
 	private static double DistanceDuringBurn(double phi0, double a, double t, bool decelerating = false)
 	{
 		double num = Math.Sinh(phi0) + (decelerating ? (-(a * t / 299792458.0)) : (a * t / 299792458.0));
-		return 8.9875517873681764E+16 / a * (Math.Sqrt(1.0 + num * num) - Math.Cosh(phi0));
+		return 8.9875517873681764E+16 / a * Math.Abs(Math.Sqrt(1.0 + num * num) - Math.Cosh(phi0));
 	}
 
 	private static SpeedSample MakeSample(double v_ms, FlightPhase phase, double timeIntoPhase)

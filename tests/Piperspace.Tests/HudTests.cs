@@ -192,6 +192,11 @@ public unsafe class HudTests
         var warning = UnityEngine.Object.FindFirstObjectByType<EngineScreen>().GetComponent<UIDocument>().rootVisualElement.Q<Label>("accelWarning");
         var colours = Enumerable.Range(0, 40).Select(_ => { Run("frames 1"); return warning.style.color.value; }).Distinct().ToList();
         Assert.Equal(new[] { Color.lawnGreen, Color.darkGreen }.OrderBy(c => c.g), colours.OrderBy(c => c.g));
+
+        // on arrival, after braking, the ship has come the whole way
+        double way = RelativisticVoyage.LightYearsToMetres(163), accel = RelativisticVoyage.GravityToMs2(0.005);
+        double arrivalTime = RelativisticVoyage.Calculate(way, 0, accel, 149896229).TimeUntilArrival;
+        Assert.Equal(1, RelativisticVoyage.GetDistanceAtTime(way, 0, accel, 149896229, arrivalTime) / way, 6);
     }
 
     [Fact]
