@@ -46,10 +46,7 @@ public class LocationChangeTracker : MonoBehaviour
         if (nextSubLocation != currentSubLocation)
         {
             currentSubLocation = nextSubLocation;
-            if (nextSubLocation != null)
-            {
-                PiperMain.p.game.hud.SetSubLocation(currentSubLocation != null ? currentSubLocation.locationName : "");
-            }
+            PiperMain.p.game.hud.SetSubLocation(currentSubLocation != null ? currentSubLocation.locationName : "");
         }
     }
 }

@@ -93,6 +93,12 @@ public unsafe class HudTests
         zone.transform.position = game.playerObject.transform.position;
         zone.AddComponent<BoxCollider>().size = new Vector3(10, 10, 10);
         zone.AddComponent<TrackedLocation>().locationName = "Cryo Storage";
+        var airlock = new GameObject("Airlock");
+        airlock.transform.position = zone.transform.position;
+        airlock.AddComponent<BoxCollider>().size = new Vector3(2, 10, 2);
+        var sub = airlock.AddComponent<TrackedLocation>();
+        sub.locationName = "Airlock";
+        sub.isSubLocation = true;
         UnityEngine.Object.FindFirstObjectByType<LocationChangeTracker>().Setup();
 
         aimAt(game.playerObject.transform.position + new Vector3(10, 1.7f, 10));
@@ -109,6 +115,12 @@ public unsafe class HudTests
         Assert.False(location.ClassListContains("toast"));
         Run("frames 130");
         Assert.True(location.ClassListContains("toast"));
+
+        // out of the sub-location, still in the location: the sub-location's name goes
+        Assert.Contains("Label #sub-location \"Airlock\"", GameHarness.Screen());
+        game.playerObject.teleport(zone.transform.position + new Vector3(3, 0, 0));
+        Run("frames 2");
+        Assert.Contains("Label #sub-location \"\"", GameHarness.Screen());
     }
 
     [Fact]
