@@ -28,7 +28,7 @@ public class QuestLogElement : VisualElement
         }
     }
 
-    public new class UxmlFactory : UxmlFactory<VisualElements.ToolbarElement> { }
+    public new class UxmlFactory : UxmlFactory<QuestLogElement> { }
 
     private Label heading;
     private Label substrateProgressLabel;
