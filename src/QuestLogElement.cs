@@ -438,7 +438,7 @@ public class QuestLogElement : VisualElement
             return;
         }
 
-        shouldShowLifeSupportProgress = true;
+        shouldShowLifeSupportProgress = world.data.goalData.hasBeenToLifeSupport;
 
         if (questUpdateActivateLifeSupport()) {
             return;
