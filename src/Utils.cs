@@ -378,25 +378,25 @@ public static class Utils
         string result = "";
 
         double remaining = seconds;
-        if (remaining > 31536000)
+        if (remaining >= 31536000)
         {
             double years = System.Math.Floor(remaining / 31536000);
             remaining -= years * 60 * 60 * 24 * 365;
             result += string.Format("{0}y ", years);
         }
-        if (remaining > 86400)
+        if (remaining >= 86400)
         {
             double days = System.Math.Floor(remaining / 86400);
             remaining -= days * 60 * 60 * 24;
             result += string.Format("{0}d ", days);
         }
-        if (remaining > 3600)
+        if (remaining >= 3600)
         {
             double hours = System.Math.Floor(remaining / 3600);
             remaining -= hours * 60 * 60;
             result += string.Format("{0}h ", hours);
         }
-        if (remaining > 60)
+        if (remaining >= 60)
         {
             double minutes = System.Math.Floor(remaining / 60);
             remaining -= minutes * 60;
