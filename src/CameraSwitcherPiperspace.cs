@@ -15,7 +15,7 @@ public class CameraSwitcherPiperspace : MonoBehaviour
     void Update()
     {
         // Primitive/temp camera switcher, currently for testing in new backgrounds
-        if (Input.GetKeyDown(KeyCode.L))
+        if (Input.GetKeyDown(KeyCode.L) && cameras.Count > 0)
         {
             index = (index + 1) % cameras.Count;
 
