@@ -53,7 +53,7 @@ public class PiperMain : MonoBehaviour
         string[] clArgs = Environment.GetCommandLineArgs();
         for (int i = 0; i < clArgs.Length; i++)
         {
-            if (clArgs[i] == "--")
+            if (clArgs[i] == "--" && i + 1 < clArgs.Length)
             {
                 command = clArgs[i + 1];
                 args = clArgs.TakeLast(clArgs.Length - i - 2).ToArray();
@@ -74,7 +74,7 @@ public class PiperMain : MonoBehaviour
                 var commandLineParts = commandLine.Split(' ');
                 for (int i = 0; i < commandLineParts.Length; i++)
                 {
-                    if (commandLineParts[i] == "+connect")
+                    if (commandLineParts[i] == "+connect" && i + 1 < commandLineParts.Length)
                     {
                         goToJoinGame(commandLineParts[i+1]);
                         return;
