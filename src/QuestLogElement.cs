@@ -28,7 +28,7 @@ public class QuestLogElement : VisualElement
         }
     }
 
-    public new class UxmlFactory : UxmlFactory<VisualElements.ToolbarElement> { }
+    public new class UxmlFactory : UxmlFactory<QuestLogElement> { }
 
     private Label heading;
     private Label substrateProgressLabel;
@@ -438,7 +438,7 @@ public class QuestLogElement : VisualElement
             return;
         }
 
-        shouldShowLifeSupportProgress = true;
+        shouldShowLifeSupportProgress = world.data.goalData.hasBeenToLifeSupport;
 
         if (questUpdateActivateLifeSupport()) {
             return;
