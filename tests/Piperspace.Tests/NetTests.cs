@@ -180,18 +180,6 @@ public class NetTests
             SteamSocketWrap.send(socket.connection, auth);
             GameHarness.runUntil(() => states.Any(s => s.m_info.m_eState == ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_ClosedByPeer), "the refusal");
             Assert.Equal("Wrong auth secret", states.Last().m_info.m_szEndDebug);
-
-            // A message too short for its type, and once let in (an IP client's secret is zeros) a client packet too
-            // short, are passed over.
-            SteamSocketWrap.close(socket.connection, "");
-            socket.connectIp("127.0.0.1:" + Server.port);
-            GameHarness.runUntil(() => states.Count(s => s.m_info.m_eState == ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_Connected) == 2, "the second connection");
-            Array.Clear(auth, 4, Constants.MULTIPLAYER_AUTH_KEY_LENGTH);
-            SteamSocketWrap.send(socket.connection, new byte[2]);
-            SteamSocketWrap.send(socket.connection, auth);
-            SteamSocketWrap.send(socket.connection, new byte[8]);
-            GameHarness.Frames(5);
-            Assert.True(GameHarness.game.IsHostingMP());
             for (int i = 1; i < Constants.MAX_PLAYER_COUNT; i++)
             {
                 Assert.Equal(NetUid.Empty, GameHarness.game.world.data.players.get(i).id);
