@@ -161,11 +161,7 @@ public class InputActionManager
                                 Node* node = world.get(prop->getNode(i));
                                 for (int j = 0; j < node->connectionPointCount; ++j) {
                                     ConnectionPoint* point = world.get(node->getConnectionPoint(j));
-                                    ConnectionPoint* other = world.tryGet(point->connectedTo);
-                                    NodeLogic.disconnect(world, point);
-                                    if (other != null) {
-                                        garbageCollectUnusedIntermediatePipeNode(world, world.get(other->owner)->owner);
-                                    }
+                                    disconnect(world, point);
                                 }
                             }
                             prop->position = box.v.data.moveProp.position;
