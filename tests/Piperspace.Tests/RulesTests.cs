@@ -141,7 +141,7 @@ public unsafe class RulesTests
         pipe(cp(source, 0), cp(foamGen, 0));
         act(new MovePropData { prop = new PropNetworkIdentifier(foamGen), position = at(8, 2), eulerRotation = new Vec3f(0, 90, 0) });
         Assert.True(cp(foamGen, 0)->connectedTo == null && cp(source, 0)->connectedTo == null);
-        Assert.True(find(PropPrototypeId.IntermediatePipeSphere, at(6, 0)) == null); // left unused, it goes, as DisconnectPipe removes it
+        Assert.True(find(PropPrototypeId.IntermediatePipeSphere, at(6, 0)) == null); // the pipe sphere left unused is removed, as DisconnectPipe removes it
         Assert.True(find(PropPrototypeId.FoamGen, at(8, 2)) != null);
         Assert.Equal(4 + 2, count(InventoryItemPrototypeId.Obtainium)); // both pipes refunded, as DisconnectPipe refunds
     }
