@@ -331,7 +331,7 @@ namespace UnityEngine
         }
 
         static bool IsSerialized(FieldInfo f) =>
-            !f.IsInitOnly && ((int)f.Attributes & 0x80) == 0 && f.DeclaringType.Assembly != standIn && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && SerializableType(f.FieldType);
+            !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && f.DeclaringType.Assembly != standIn && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && SerializableType(f.FieldType);
 
         static bool SerializableType(Type t)
         {
