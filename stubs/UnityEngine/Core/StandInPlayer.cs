@@ -77,12 +77,12 @@ namespace UnityEngine
         {
             string line = commandLine.Trim();
             if (line.Length == 0 || line.StartsWith("#")) return;
-            string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            string Arg(int i) => i < w.Length ? w[i] : throw new ArgumentException("Missing argument in command: " + line);
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string Arg(int i) => i < words.Length ? words[i] : throw new ArgumentException("Missing argument in command: " + line);
             int Int(int i) => int.Parse(Arg(i), CultureInfo.InvariantCulture);
             float Float(int i) => float.Parse(Arg(i), CultureInfo.InvariantCulture);
             KeyCode Key(int i) => Enum.Parse<KeyCode>(Arg(i), true);
-            switch (w[0])
+            switch (words[0])
             {
                 case "frames": Frames(Int(1)); break;
                 case "key": Input.Hold(Key(1), 1); Frames(2); break;
@@ -94,8 +94,8 @@ namespace UnityEngine
                 case "scroll": Input.Move("Mouse ScrollWheel", Float(1)); Frames(1); break;
                 case "click":
                 case "type":
-                    if (w.Length < 2) throw new ArgumentException("Missing argument in command: " + line);
-                    Guarded(() => UiCommand(w, line));
+                    if (words.Length < 2) throw new ArgumentException("Missing argument in command: " + line);
+                    Guarded(() => UiCommand(words, line));
                     break;
                 case "ui": Console.Write(UIElements.ScreenDriver.Print()); break;
                 case "quit": Application.Quit(); break;
@@ -103,16 +103,16 @@ namespace UnityEngine
             }
         }
 
-        static void UiCommand(string[] w, string line)
+        static void UiCommand(string[] words, string line)
         {
-            switch (w[0])
+            switch (words[0])
             {
                 case "click":
-                    if (!UIElements.ScreenDriver.Click(w[1])) Console.WriteLine("click: no visible element named " + w[1]);
+                    if (!UIElements.ScreenDriver.Click(words[1])) Console.WriteLine("click: no visible element named " + words[1]);
                     break;
                 default:
-                    string text = line.Substring(line.IndexOf(w[1], w[0].Length, StringComparison.Ordinal) + w[1].Length).Trim();
-                    if (!UIElements.ScreenDriver.Type(w[1], text)) Console.WriteLine("type: no visible text field named " + w[1]);
+                    string text = line.Substring(line.IndexOf(words[1], words[0].Length, StringComparison.Ordinal) + words[1].Length).Trim();
+                    if (!UIElements.ScreenDriver.Type(words[1], text)) Console.WriteLine("type: no visible text field named " + words[1]);
                     break;
             }
         }
