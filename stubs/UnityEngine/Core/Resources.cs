@@ -69,7 +69,7 @@ namespace UnityEngine
         {
             using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
             var fields = new List<(Component, JsonElement)>();
-            bool was = SceneRegistry.buildingAsset;
+            bool wasBuilding = SceneRegistry.buildingAsset;
             SceneRegistry.buildingAsset = true;
             GameObject root;
             try
@@ -78,7 +78,7 @@ namespace UnityEngine
             }
             finally
             {
-                SceneRegistry.buildingAsset = was;
+                SceneRegistry.buildingAsset = wasBuilding;
             }
             foreach (var (c, obj) in fields)
             {
