@@ -45,7 +45,7 @@ public class PipeSyncer {
             var distanceToA = (a->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
             var distanceToB = (b->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
 
-            if (Math.Min(distanceToA, distanceToB) > 100f * 100f) {
+            if (Math.Min(distanceToA, distanceToB) > SystemSync.FADEOUT_DISTANCE * SystemSync.FADEOUT_DISTANCE) {
                 return false;
             }
         }
@@ -71,7 +71,7 @@ public class PipeSyncer {
             return false;
         }
 
-        if (!isWithinDistanceLimit(liveObject.pipeLine, 100f)) {
+        if (!isWithinDistanceLimit(liveObject.pipeLine, SystemSync.FADEOUT_DISTANCE)) {
             return false;
         }
 
@@ -122,7 +122,7 @@ public class PipeSyncer {
             var distance2ToB = (b->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
 
             var distance2 = Math.Min(distance2ToA, distance2ToB);
-            if (distance2 > 90f * 90f) {
+            if (distance2 > SystemSync.FADEIN_DISTANCE * SystemSync.FADEIN_DISTANCE) {
                 continue;
             }
 
@@ -134,7 +134,7 @@ public class PipeSyncer {
                 livePipeBodies[pipeHashKey] = pipeBody;
                 pipeBody.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 
-                bool snapPosition = !isInitialSync && distance2 < 50f * 50f;
+                bool snapPosition = !isInitialSync && distance2 < SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE * SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE;
                 pipeBody.setup(connection, snapPosition);
             }
         }
@@ -159,7 +159,7 @@ public class PipeSyncer {
         }
 
         foreach (var pipeLine in world.pipeLines) {
-            if (!isWithinDistanceLimit(pipeLine, 90f)) {
+            if (!isWithinDistanceLimit(pipeLine, SystemSync.FADEIN_DISTANCE)) {
                 continue;
             }
             

@@ -87,7 +87,7 @@ public class PropSyncer
             return false;
         if (Quaternion.Euler(prop->eulerRotation) != liveObject.transform.rotation)
             return false;
-        if ((prop->position - PiperMain.p.game.playerObject.transform.position).sqrMagnitude > (100.0f * 100.0f))
+        if ((prop->position - PiperMain.p.game.playerObject.transform.position).sqrMagnitude > (SystemSync.FADEOUT_DISTANCE * SystemSync.FADEOUT_DISTANCE))
         {
             return false;
         }
@@ -124,7 +124,7 @@ public class PropSyncer
             }
             
             float distSqr = (prop->position - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
-            if (distSqr > (90.0f * 90.0f))
+            if (distSqr > (SystemSync.FADEIN_DISTANCE * SystemSync.FADEIN_DISTANCE))
                 continue;
             
             LiveKey key = getLiveKey(prop);
@@ -145,7 +145,7 @@ public class PropSyncer
                 liveObjects[key] = liveObject;
 
                 liveObject.transform.SetParent(PiperMain.p.game.liveListObject.transform);
-                bool allowAnimations = isInitialSync == false && distSqr < (50.0f * 50.0f);
+                bool allowAnimations = isInitialSync == false && distSqr < (SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE * SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE);
                 liveObject.transform.position = prop->position;
                 liveObject.transform.eulerAngles = prop->eulerRotation;
                 liveObject.propHandle = prop->getHandleToSelf();
