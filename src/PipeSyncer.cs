@@ -101,8 +101,7 @@ public class PipeSyncer {
         List<PipeKey>? pipesFarAway = null;
         foreach (var (pipeKey, liveObject) in livePipeBodies) {
             if (!isStillAlive(liveObject)) {
-                var pipeBody = liveObject;
-                pipeBodyObjectPools[pipeKey.pipeType].destroy(pipeBody);
+                pipeBodyObjectPools[pipeKey.pipeType].destroy(liveObject);
 
                 if (pipesFarAway == null) pipesFarAway = new List<PipeKey>();
                 pipesFarAway.Add(pipeKey);
@@ -145,8 +144,7 @@ public class PipeSyncer {
         List<PipeLine>? pipeLinesFarAway = null;
         foreach (var (pipeLine, liveObject) in livePipeSplines) {
             if (!isStillAlive(liveObject)) {
-                var pipeBody = liveObject;
-                pipeSplineObjecPools[pipeLine.pipeType].destroy(pipeBody);
+                pipeSplineObjecPools[pipeLine.pipeType].destroy(liveObject);
 
                 if (pipeLinesFarAway == null) pipeLinesFarAway = new List<PipeLine>();
                 pipeLinesFarAway.Add(pipeLine);
