@@ -162,14 +162,14 @@ public class PipeSyncer {
             }
             
             var pipeHashKey = pipeLine; // we could pack points into a key, but using the entire list as the key seems fine and even simpler.
-            PipeSplineBehaviour? pipeBody = null;
-            if (!livePipeSplines.TryGetValue(pipeHashKey, out pipeBody)) {
+            PipeSplineBehaviour? pipeSpline = null;
+            if (!livePipeSplines.TryGetValue(pipeHashKey, out pipeSpline)) {
                 // spawn it
-                pipeBody = pipeSplineObjecPools[pipeHashKey.pipeType].instantiate(pipeSplinePrefabs[pipeHashKey.pipeType], null);
-                livePipeSplines[pipeHashKey] = pipeBody;
-                pipeBody.transform.SetParent(PiperMain.p.game.liveListObject.transform);
+                pipeSpline = pipeSplineObjecPools[pipeHashKey.pipeType].instantiate(pipeSplinePrefabs[pipeHashKey.pipeType], null);
+                livePipeSplines[pipeHashKey] = pipeSpline;
+                pipeSpline.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 
-                pipeBody.setup(pipeLine);
+                pipeSpline.setup(pipeLine);
             }
         }
     }
