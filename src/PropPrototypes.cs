@@ -126,8 +126,8 @@ public class PropPrototypes
                 return m;
             }
 
-            var node = tempInstance.GetType();
-            var staticCreate = getMethod(node, "staticCreateTooltip");
+            var behaviourType = tempInstance.GetType();
+            var staticCreate = getMethod(behaviourType, "staticCreateTooltip");
             if (staticCreate != null)
             {
                 try
@@ -136,7 +136,7 @@ public class PropPrototypes
                 }
                 catch (System.ArgumentException)
                 {
-                    throw new System.Exception("method staticCreateTooltip on " + node.FullName + " has bad signature!");
+                    throw new System.Exception("method staticCreateTooltip on " + behaviourType.FullName + " has bad signature!");
                 }
             }
             else
@@ -144,7 +144,7 @@ public class PropPrototypes
                 // use base builder
                 prototype.createTooltip = PropBehaviour.baseStaticCreateTooltip;
             }
-            var staticUpdate = getMethod(node, "staticUpdateTooltip");
+            var staticUpdate = getMethod(behaviourType, "staticUpdateTooltip");
             if (staticUpdate != null)
             {
                 try
@@ -153,7 +153,7 @@ public class PropPrototypes
                 }
                 catch (System.ArgumentException)
                 {
-                    throw new System.Exception("method staticUpdateTooltip on " + node.FullName + " has bad signature!");
+                    throw new System.Exception("method staticUpdateTooltip on " + behaviourType.FullName + " has bad signature!");
                 }
             }
             else
