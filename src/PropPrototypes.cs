@@ -79,7 +79,7 @@ public class PropPrototypes
 
             // load nodes
             SUtil.ReleaseAssert(tempInstance.PropPrototypeId == prototype.id, $"PropPrefabs/{prototype.id} has incorrect PropPrototypeId");
-            SUtil.ReleaseAssert(tempInstance.myNodeBodies.Count <= 6, $"{prototype.id} has too many nodes!");
+            SUtil.ReleaseAssert(tempInstance.myNodeBodies.Count <= Prop.MAX_NODE_COUNT, $"{prototype.id} has too many nodes!");
             foreach (NodeBody nodeBody in tempInstance.myNodeBodies)
             {
                 var node = new NodePrototype();
