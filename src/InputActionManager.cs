@@ -327,11 +327,11 @@ public class InputActionManager
                                 // We must flip the whole chain around!
                                 Prop* iter = sourcePtr2;
                                 while (iter != null) {
-                                    PropHandle temp = iter->data.platform.previous;
-                                    PropHandle temp2 = iter->data.platform.next;
-                                    iter->data.platform.previous = temp2;
-                                    iter->data.platform.next = temp;
-                                    iter = world.tryGet(temp2);
+                                    PropHandle previous = iter->data.platform.previous;
+                                    PropHandle next = iter->data.platform.next;
+                                    iter->data.platform.previous = next;
+                                    iter->data.platform.next = previous;
+                                    iter = world.tryGet(next);
                                 }
                             }
                         }
@@ -343,11 +343,11 @@ public class InputActionManager
                                 // We must flip the whole chain around!
                                 Prop* iter = destinationPtr2;
                                 while (iter != null) {
-                                    PropHandle temp = iter->data.platform.previous;
-                                    PropHandle temp2 = iter->data.platform.next;
-                                    iter->data.platform.previous = temp2;
-                                    iter->data.platform.next = temp;
-                                    iter = world.tryGet(temp);
+                                    PropHandle previous = iter->data.platform.previous;
+                                    PropHandle next = iter->data.platform.next;
+                                    iter->data.platform.previous = next;
+                                    iter->data.platform.next = previous;
+                                    iter = world.tryGet(previous);
                                 }
                             }
                         }
