@@ -496,7 +496,7 @@ public class InputActionManager
         }
 
         float length = (PointA - PointB).magnitude;
-        return (int)System.Math.Ceiling((double)length);
+        return (int)System.Math.Ceiling(length);
     }
 
     private static unsafe void deleteProp(World world, Prop* prop)
