@@ -506,9 +506,8 @@ public class InputActionManager
             NodeHandle nodeHandle = prop->getNode(i);
             Node* node = world.get(nodeHandle);
             for (int j = 0; j < node->connectionPointCount; ++j) {
-                ConnectionPointHandle point2Handle = node->getConnectionPoint(j);
-                ConnectionPoint* point2 = world.get(point2Handle);
-                disconnect(world, point2);
+                ConnectionPoint* point = world.get(node->getConnectionPoint(j));
+                disconnect(world, point);
                 if (world.tryGet(propHandle) == null) {
                     // an unused pipe sphere is freed by disconnect
                     return;
