@@ -327,11 +327,11 @@ public class InputActionManager
                                 // We must flip the whole chain around!
                                 Prop* iter = sourcePtr2;
                                 while (iter != null) {
-                                    PropHandle temp = iter->data.platform.previous;
-                                    PropHandle temp2 = iter->data.platform.next;
-                                    iter->data.platform.previous = temp2;
-                                    iter->data.platform.next = temp;
-                                    iter = world.tryGet(temp2);
+                                    PropHandle previous = iter->data.platform.previous;
+                                    PropHandle next = iter->data.platform.next;
+                                    iter->data.platform.previous = next;
+                                    iter->data.platform.next = previous;
+                                    iter = world.tryGet(next);
                                 }
                             }
                         }
@@ -343,11 +343,11 @@ public class InputActionManager
                                 // We must flip the whole chain around!
                                 Prop* iter = destinationPtr2;
                                 while (iter != null) {
-                                    PropHandle temp = iter->data.platform.previous;
-                                    PropHandle temp2 = iter->data.platform.next;
-                                    iter->data.platform.previous = temp2;
-                                    iter->data.platform.next = temp;
-                                    iter = world.tryGet(temp);
+                                    PropHandle previous = iter->data.platform.previous;
+                                    PropHandle next = iter->data.platform.next;
+                                    iter->data.platform.previous = next;
+                                    iter->data.platform.next = previous;
+                                    iter = world.tryGet(previous);
                                 }
                             }
                         }
@@ -496,7 +496,7 @@ public class InputActionManager
         }
 
         float length = (PointA - PointB).magnitude;
-        return (int)System.Math.Ceiling((double)length);
+        return (int)System.Math.Ceiling(length);
     }
 
     private static unsafe void deleteProp(World world, Prop* prop)
@@ -506,9 +506,8 @@ public class InputActionManager
             NodeHandle nodeHandle = prop->getNode(i);
             Node* node = world.get(nodeHandle);
             for (int j = 0; j < node->connectionPointCount; ++j) {
-                ConnectionPointHandle point2Handle = node->getConnectionPoint(j);
-                ConnectionPoint* point2 = world.get(point2Handle);
-                disconnect(world, point2);
+                ConnectionPoint* point = world.get(node->getConnectionPoint(j));
+                disconnect(world, point);
                 if (world.tryGet(propHandle) == null) {
                     // an unused pipe sphere is freed by disconnect
                     return;

@@ -45,7 +45,7 @@ public class PipeSyncer {
             var distanceToA = (a->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
             var distanceToB = (b->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
 
-            if (Math.Min(distanceToA, distanceToB) > 100f * 100f) {
+            if (Math.Min(distanceToA, distanceToB) > SystemSync.FADEOUT_DISTANCE * SystemSync.FADEOUT_DISTANCE) {
                 return false;
             }
         }
@@ -71,7 +71,7 @@ public class PipeSyncer {
             return false;
         }
 
-        if (!isWithinDistanceLimit(liveObject.pipeLine, 100f)) {
+        if (!isWithinDistanceLimit(liveObject.pipeLine, SystemSync.FADEOUT_DISTANCE)) {
             return false;
         }
 
@@ -101,8 +101,7 @@ public class PipeSyncer {
         List<PipeKey>? pipesFarAway = null;
         foreach (var (pipeKey, liveObject) in livePipeBodies) {
             if (!isStillAlive(liveObject)) {
-                var pipeBody = liveObject;
-                pipeBodyObjectPools[pipeKey.pipeType].destroy(pipeBody);
+                pipeBodyObjectPools[pipeKey.pipeType].destroy(liveObject);
 
                 if (pipesFarAway == null) pipesFarAway = new List<PipeKey>();
                 pipesFarAway.Add(pipeKey);
@@ -122,7 +121,7 @@ public class PipeSyncer {
             var distance2ToB = (b->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
 
             var distance2 = Math.Min(distance2ToA, distance2ToB);
-            if (distance2 > 90f * 90f) {
+            if (distance2 > SystemSync.FADEIN_DISTANCE * SystemSync.FADEIN_DISTANCE) {
                 continue;
             }
 
@@ -134,7 +133,7 @@ public class PipeSyncer {
                 livePipeBodies[pipeHashKey] = pipeBody;
                 pipeBody.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 
-                bool snapPosition = !isInitialSync && distance2 < 50f * 50f;
+                bool snapPosition = !isInitialSync && distance2 < SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE * SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE;
                 pipeBody.setup(connection, snapPosition);
             }
         }
@@ -145,8 +144,7 @@ public class PipeSyncer {
         List<PipeLine>? pipeLinesFarAway = null;
         foreach (var (pipeLine, liveObject) in livePipeSplines) {
             if (!isStillAlive(liveObject)) {
-                var pipeBody = liveObject;
-                pipeSplineObjecPools[pipeLine.pipeType].destroy(pipeBody);
+                pipeSplineObjecPools[pipeLine.pipeType].destroy(liveObject);
 
                 if (pipeLinesFarAway == null) pipeLinesFarAway = new List<PipeLine>();
                 pipeLinesFarAway.Add(pipeLine);
@@ -159,19 +157,19 @@ public class PipeSyncer {
         }
 
         foreach (var pipeLine in world.pipeLines) {
-            if (!isWithinDistanceLimit(pipeLine, 90f)) {
+            if (!isWithinDistanceLimit(pipeLine, SystemSync.FADEIN_DISTANCE)) {
                 continue;
             }
             
             var pipeHashKey = pipeLine; // we could pack points into a key, but using the entire list as the key seems fine and even simpler.
-            PipeSplineBehaviour? pipeBody = null;
-            if (!livePipeSplines.TryGetValue(pipeHashKey, out pipeBody)) {
+            PipeSplineBehaviour? pipeSpline = null;
+            if (!livePipeSplines.TryGetValue(pipeHashKey, out pipeSpline)) {
                 // spawn it
-                pipeBody = pipeSplineObjecPools[pipeHashKey.pipeType].instantiate(pipeSplinePrefabs[pipeHashKey.pipeType], null);
-                livePipeSplines[pipeHashKey] = pipeBody;
-                pipeBody.transform.SetParent(PiperMain.p.game.liveListObject.transform);
+                pipeSpline = pipeSplineObjecPools[pipeHashKey.pipeType].instantiate(pipeSplinePrefabs[pipeHashKey.pipeType], null);
+                livePipeSplines[pipeHashKey] = pipeSpline;
+                pipeSpline.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 
-                pipeBody.setup(pipeLine);
+                pipeSpline.setup(pipeLine);
             }
         }
     }
