@@ -178,9 +178,9 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
     public unsafe static void staticUpdateTooltip(ConnectionPointHandle pointHandle, TooltipElement tooltip)
     {
         var point = pointHandle.p;
-        var connectedProp = PiperMain.p.game.world;
+        var world = PiperMain.p.game.world;
 
-        var satisfied = PropLogic.outputPointSatisfied(connectedProp, point);
+        var satisfied = PropLogic.outputPointSatisfied(world, point);
         tooltip.Q<StatusElement>("satisfied").SetCorrectness(satisfied);
         tooltip.Q<StatusElement>("satisfied").status = satisfied ? "Active" : "Inactive";
 
