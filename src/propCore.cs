@@ -9,7 +9,7 @@ public struct ConnectionPoint
     public ConnectionPointType connectionType;
     public PipeType pipeType;
 
-    FluidPrototypeId fd; // use the property
+    FluidPrototypeId _staticItemType; // use the property
 
     public NodeHandle owner;
 
@@ -22,7 +22,7 @@ public struct ConnectionPoint
     public ConnectionPointHandle connectedTo;
     public FluidPrototypeId currentItemType;
 
-    public FluidPrototypeId staticItemType { readonly get { return fd; } private set { fd = value; } } // FluidPrototypeNone for non-source / intermediate
+    public FluidPrototypeId staticItemType { readonly get { return _staticItemType; } private set { _staticItemType = value; } } // FluidPrototypeNone for non-source / intermediate
 
     public void setStaticItemType(World world, FluidPrototypeId type)
     {
