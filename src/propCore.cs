@@ -101,7 +101,7 @@ public partial struct Node
     }
     public NodeHandle getHandleToSelf()
     {
-        return NodeAllocator.convertHandle(SlabAllocator<ConnectionPoint>.fabricateHandleFromHeader(slabHeader));
+        return NodeAllocator.convertHandle(SlabAllocator<Node>.fabricateHandleFromHeader(slabHeader));
     }
 
     public NodeBody body()
