@@ -51,10 +51,10 @@ public partial class Client : NetworkManager
             SUtil.ReleaseAssert(authSecret.Length == 32);
 
             CSteamID csteamId = new(UInt64.Parse(parts[0]));
-            SteamNetworkingIdentity ipAddr = new();
-            ipAddr.SetSteamID(csteamId);
+            SteamNetworkingIdentity identity = new();
+            identity.SetSteamID(csteamId);
             SteamSocketWrap temp = new();
-            temp.connectP2P(ipAddr);
+            temp.connectP2P(identity);
             socket = temp;
 
             // Set rich presence to connect to same lobby.
@@ -95,13 +95,13 @@ public partial class Client : NetworkManager
     {
         // Getting data.
 
-        ReassemblyBuffer.ReassembledPacketData temp1 = null;
+        ReassemblyBuffer.ReassembledPacketData receivedWorldPacket = null;
         BasicPlayerDataList lastPlayerDataListCopy;
         int lastActionReceivedByServerIndexCopy;
         int lastActionProcessedByServerIndexCopy;
         lock (mutex)
         {
-            temp1 = lastWorldPacket;
+            receivedWorldPacket = lastWorldPacket;
             lastWorldPacket = null;
 
             lastPlayerDataListCopy = lastPlayerDataList;
@@ -110,14 +110,14 @@ public partial class Client : NetworkManager
             lastActionProcessedByServerIndexCopy = lastActionProcessedByServerIndex;
         }
 
-        if (temp1 != null && temp1.packetIndex != lastWorldPacketLoaded)
+        if (receivedWorldPacket != null && receivedWorldPacket.packetIndex != lastWorldPacketLoaded)
         {
-            world.load(temp1.data);
+            world.load(receivedWorldPacket.data);
 
             // Also load our allocator state if needed.
             loadAllocatorStateIfNeeded(world);
 
-            lastWorldPacketLoaded = temp1.packetIndex;
+            lastWorldPacketLoaded = receivedWorldPacket.packetIndex;
             lastActionAppliedForLagCompensationIndex = 0;
         }
 
