@@ -48,7 +48,7 @@ public partial class Client : NetworkManager
             // Switch in and out underscores since we want it not used as URL separator.
             authSecretBase64 = authSecretBase64.Replace('_', '/');
             authSecret = Convert.FromBase64String(authSecretBase64);
-            SUtil.ReleaseAssert(authSecret.Length == 32);
+            SUtil.ReleaseAssert(authSecret.Length == Constants.MULTIPLAYER_AUTH_KEY_LENGTH);
 
             CSteamID csteamId = new(UInt64.Parse(parts[0]));
             SteamNetworkingIdentity identity = new();
@@ -159,7 +159,7 @@ public partial class Client : NetworkManager
         }
 
         // Load player data.
-        for (int i1 = 0; i1 < 32; ++i1)
+        for (int i1 = 0; i1 < Constants.MAX_PLAYER_COUNT; ++i1)
         {
             BasicPlayerData data = lastPlayerDataListCopy.get(i1);
 
@@ -187,7 +187,7 @@ public partial class Client : NetworkManager
             clientPacket[0].clientConnectionId = clientConnectionId;
             clientPacket[0].lastWorldPacketIndex = lastWorldPacketLoaded == UInt32.MaxValue ? 0 : lastWorldPacketLoaded;
             clientPacket[0].playerData = new PlayerData(PiperMain.p.game.playerId, PiperMain.p.game.playerName, PiperMain.p.game.playerObject);
-            for (int i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, 15); ++i) {
+            for (int i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, ClientToServerPacket.MAX_ACTIONS); ++i) {
                 clientPacket[0][i] = actionsNotYetReceivedByServer[i].v;
             }
         }
@@ -204,7 +204,7 @@ public partial class Client : NetworkManager
     List<BoxStruct<InputAction>> lagCompensationTempActions = new();
     int lastActionAppliedForLagCompensationIndex = 0;
 
-    byte[] authSecret = new byte[32];
+    byte[] authSecret = new byte[Constants.MULTIPLAYER_AUTH_KEY_LENGTH];
 
     List<BoxStruct<InputAction>> actionsNotYetReceivedByServer = new();
     List<BoxStruct<InputAction>> actionsNotYetProcessedByServer = new();

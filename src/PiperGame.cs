@@ -281,7 +281,7 @@ public class PiperGame : MonoBehaviour
             world.load(bytes);
             world.data.dirty = true;
             bool found = false;
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
             {
                 var pd = world.data.players.get(i);
                 if (pd.id == playerId)

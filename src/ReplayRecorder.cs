@@ -106,7 +106,7 @@ public class ReplayPlayer : IDisposable
                 NativeFuncs.memcpy((nint)playerDataListPtr, (nint)tempBufferPtr, sizeof(PlayerDataList));
             }
         }
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
         {
             PlayerData dataToSet = playerDataList[0].get(i);
 
