@@ -91,7 +91,7 @@ public static class RelativisticVoyage
 		{
 			double timeUntilArrival = CoordTime(0.0, num, acceleration);
 			double shipTime = ProperTime(0.0, num, acceleration);
-			return new VoyageResult(timeUntilArrival, 0.0, 0.0, 0.0, 0.0, timeUntilArrival, shipTime, currentSpeed / 299792458.0, cruisePhaseActive: false, immediateBraking: true);
+			return new VoyageResult(timeUntilArrival, 0.0, 0.0, 0.0, 0.0, timeUntilArrival, shipTime, currentSpeed / C, cruisePhaseActive: false, immediateBraking: true);
 		}
 		double num3 = Math.Acosh((remainingDistance * acceleration / 8.9875517873681764E+16 + num2 + 1.0) / 2.0);
 		double num4 = Rapidity(maxSpeed);
@@ -104,7 +104,7 @@ public static class RelativisticVoyage
 			return new VoyageResult(num5 + num6, num5, 0.0, num5, 0.0, num6, num7 + num8, Math.Tanh(num3), cruisePhaseActive: false, immediateBraking: false);
 		}
 		double num9 = num4;
-		double num10 = Math.Tanh(num9) * 299792458.0;
+		double num10 = Math.Tanh(num9) * C;
 		double num11 = Math.Cosh(num9);
 		double num12 = CoordDistance(num, num9, acceleration);
 		double num13 = CoordDistance(0.0, num9, acceleration);
@@ -112,7 +112,7 @@ public static class RelativisticVoyage
 		double num15 = CoordTime(num, num9, acceleration);
 		double num16 = num14 / num10;
 		double num17 = CoordTime(0.0, num9, acceleration);
-		return new VoyageResult(num15 + num16 + num17, num15 + num16, num15, num15, num16, num17, ProperTime(num, num9, acceleration) + num14 / (num10 * num11) + ProperTime(0.0, num9, acceleration), num10 / 299792458.0, cruisePhaseActive: true, immediateBraking: false);
+		return new VoyageResult(num15 + num16 + num17, num15 + num16, num15, num15, num16, num17, ProperTime(num, num9, acceleration) + num14 / (num10 * num11) + ProperTime(0.0, num9, acceleration), num10 / C, cruisePhaseActive: true, immediateBraking: false);
 	}
 
 	public static SpeedSample GetSpeedAtTime(double remainingDistance, double currentSpeed, double acceleration, double maxSpeed, double coordinateTime)
@@ -133,10 +133,10 @@ public static class RelativisticVoyage
 		}
 		if (voyageResult.CruisePhaseActive && coordinateTime <= num2)
 		{
-			return MakeSample(voyageResult.PeakSpeedFraction * 299792458.0, FlightPhase.Cruising, coordinateTime - accelDuration);
+			return MakeSample(voyageResult.PeakSpeedFraction * C, FlightPhase.Cruising, coordinateTime - accelDuration);
 		}
 		double num3 = coordinateTime - num2;
-		double v_ms = voyageResult.PeakSpeedFraction * 299792458.0;
+		double v_ms = voyageResult.PeakSpeedFraction * C;
 		return MakeSample(SpeedDuringBurn(Rapidity(v_ms), acceleration, num3, decelerating: true), FlightPhase.Decelerating, num3);
 	}
 
@@ -146,8 +146,8 @@ public static class RelativisticVoyage
 		ValidateTime(coordinateTime, voyageResult.TimeUntilArrival);
 		coordinateTime = Math.Clamp(coordinateTime, 0.0, voyageResult.TimeUntilArrival);
 		double num = Rapidity(currentSpeed);
-		double num2 = Rapidity(voyageResult.PeakSpeedFraction * 299792458.0);
-		double num3 = voyageResult.PeakSpeedFraction * 299792458.0;
+		double num2 = Rapidity(voyageResult.PeakSpeedFraction * C);
+		double num3 = voyageResult.PeakSpeedFraction * C;
 		if (voyageResult.ImmediateBraking)
 		{
 			return DistanceDuringBurn(num, acceleration, coordinateTime, decelerating: true);
@@ -211,17 +211,17 @@ public static class RelativisticVoyage
 
 	public static double FractionOfCToMs(double fraction)
 	{
-		return fraction * 299792458.0;
+		return fraction * C;
 	}
 
 	public static double GravityToMs2(double gees)
 	{
-		return gees * 9.80665;
+		return gees * G;
 	}
 
 	private static double Rapidity(double v_ms)
 	{
-		return Math.Atanh(Math.Min(Math.Abs(v_ms) / 299792458.0, 0.999999999999));
+		return Math.Atanh(Math.Min(Math.Abs(v_ms) / C, 0.999999999999));
 	}
 
 	private static double CoordDistance(double p0, double p1, double a)
@@ -231,29 +231,29 @@ public static class RelativisticVoyage
 
 	private static double CoordTime(double p0, double p1, double a)
 	{
-		return 299792458.0 / a * (Math.Sinh(p1) - Math.Sinh(p0));
+		return C / a * (Math.Sinh(p1) - Math.Sinh(p0));
 	}
 
 	private static double ProperTime(double p0, double p1, double a)
 	{
-		return 299792458.0 / a * (p1 - p0);
+		return C / a * (p1 - p0);
 	}
 
 	private static double SpeedDuringBurn(double phi0, double a, double t, bool decelerating = false)
 	{
-		double num = Math.Sinh(phi0) + (decelerating ? (-(a * t / 299792458.0)) : (a * t / 299792458.0));
-		return Math.Abs(num / Math.Sqrt(1.0 + num * num)) * 299792458.0;
+		double num = Math.Sinh(phi0) + (decelerating ? (-(a * t / C)) : (a * t / C));
+		return Math.Abs(num / Math.Sqrt(1.0 + num * num)) * C;
 	}
 
 	private static double DistanceDuringBurn(double phi0, double a, double t, bool decelerating = false)
 	{
-		double num = Math.Sinh(phi0) + (decelerating ? (-(a * t / 299792458.0)) : (a * t / 299792458.0));
+		double num = Math.Sinh(phi0) + (decelerating ? (-(a * t / C)) : (a * t / C));
 		return 8.9875517873681764E+16 / a * Math.Abs(Math.Sqrt(1.0 + num * num) - Math.Cosh(phi0));
 	}
 
 	private static SpeedSample MakeSample(double v_ms, FlightPhase phase, double timeIntoPhase)
 	{
-		double num = v_ms / 299792458.0;
+		double num = v_ms / C;
 		return new SpeedSample(v_ms, num, 1.0 / Math.Sqrt(Math.Max(0.0, 1.0 - num * num)), phase, timeIntoPhase);
 	}
 
@@ -263,7 +263,7 @@ public static class RelativisticVoyage
 		{
 			throw new ArgumentOutOfRangeException("remainingDistance", "Remaining distance must be > 0.");
 		}
-		if (v < 0.0 || v >= 299792458.0)
+		if (v < 0.0 || v >= C)
 		{
 			throw new ArgumentOutOfRangeException("currentSpeed", $"Current speed must be in [0, c). Got {v:G} m/s.");
 		}
@@ -271,7 +271,7 @@ public static class RelativisticVoyage
 		{
 			throw new ArgumentOutOfRangeException("acceleration", "Acceleration must be > 0.");
 		}
-		if (vMax <= 0.0 || vMax >= 299792458.0)
+		if (vMax <= 0.0 || vMax >= C)
 		{
 			throw new ArgumentOutOfRangeException("maxSpeed", $"Max speed must be in (0, c). Got {vMax:G} m/s.");
 		}
