@@ -163,9 +163,8 @@ public static class RelativisticVoyage
 		{
 			return num5 + num3 * (coordinateTime - accelDuration);
 		}
-		double num6 = num4;
 		double num7 = num3 * voyageResult.CruiseDuration;
-		double num8 = coordinateTime - num6;
+		double num8 = coordinateTime - num4;
 		return num5 + num7 + DistanceDuringBurn(num2, acceleration, num8, decelerating: true);
 	}
 
