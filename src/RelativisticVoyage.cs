@@ -85,34 +85,34 @@ public static class RelativisticVoyage
 	public static VoyageResult Calculate(double remainingDistance, double currentSpeed, double acceleration, double maxSpeed)
 	{
 		ValidateInputs(remainingDistance, currentSpeed, acceleration, maxSpeed);
-		double num = Rapidity(currentSpeed);
-		double num2 = Math.Cosh(num);
-		if (8.9875517873681764E+16 / acceleration * (num2 - 1.0) >= remainingDistance)
+		double currentRapidity = Rapidity(currentSpeed);
+		double currentGamma = Math.Cosh(currentRapidity);
+		if (8.9875517873681764E+16 / acceleration * (currentGamma - 1.0) >= remainingDistance)
 		{
-			double timeUntilArrival = CoordTime(0.0, num, acceleration);
-			double shipTime = ProperTime(0.0, num, acceleration);
+			double timeUntilArrival = CoordTime(0.0, currentRapidity, acceleration);
+			double shipTime = ProperTime(0.0, currentRapidity, acceleration);
 			return new VoyageResult(timeUntilArrival, 0.0, 0.0, 0.0, 0.0, timeUntilArrival, shipTime, currentSpeed / C, cruisePhaseActive: false, immediateBraking: true);
 		}
-		double num3 = Math.Acosh((remainingDistance * acceleration / 8.9875517873681764E+16 + num2 + 1.0) / 2.0);
-		double num4 = Rapidity(maxSpeed);
-		if (!(num4 < num3))
+		double turnoverRapidity = Math.Acosh((remainingDistance * acceleration / 8.9875517873681764E+16 + currentGamma + 1.0) / 2.0);
+		double maxRapidity = Rapidity(maxSpeed);
+		if (!(maxRapidity < turnoverRapidity))
 		{
-			double num5 = CoordTime(num, num3, acceleration);
-			double num6 = CoordTime(0.0, num3, acceleration);
-			double num7 = ProperTime(num, num3, acceleration);
-			double num8 = ProperTime(0.0, num3, acceleration);
-			return new VoyageResult(num5 + num6, num5, 0.0, num5, 0.0, num6, num7 + num8, Math.Tanh(num3), cruisePhaseActive: false, immediateBraking: false);
+			double timeToTurnover = CoordTime(currentRapidity, turnoverRapidity, acceleration);
+			double brakingTime = CoordTime(0.0, turnoverRapidity, acceleration);
+			double shipTimeToTurnover = ProperTime(currentRapidity, turnoverRapidity, acceleration);
+			double shipBrakingTime = ProperTime(0.0, turnoverRapidity, acceleration);
+			return new VoyageResult(timeToTurnover + brakingTime, timeToTurnover, 0.0, timeToTurnover, 0.0, brakingTime, shipTimeToTurnover + shipBrakingTime, Math.Tanh(turnoverRapidity), cruisePhaseActive: false, immediateBraking: false);
 		}
-		double num9 = num4;
-		double num10 = Math.Tanh(num9) * C;
-		double num11 = Math.Cosh(num9);
-		double num12 = CoordDistance(num, num9, acceleration);
-		double num13 = CoordDistance(0.0, num9, acceleration);
-		double num14 = remainingDistance - num12 - num13;
-		double num15 = CoordTime(num, num9, acceleration);
-		double num16 = num14 / num10;
-		double num17 = CoordTime(0.0, num9, acceleration);
-		return new VoyageResult(num15 + num16 + num17, num15 + num16, num15, num15, num16, num17, ProperTime(num, num9, acceleration) + num14 / (num10 * num11) + ProperTime(0.0, num9, acceleration), num10 / C, cruisePhaseActive: true, immediateBraking: false);
+		double cruiseRapidity = maxRapidity;
+		double cruiseSpeed = Math.Tanh(cruiseRapidity) * C;
+		double cruiseGamma = Math.Cosh(cruiseRapidity);
+		double accelDistance = CoordDistance(currentRapidity, cruiseRapidity, acceleration);
+		double decelDistance = CoordDistance(0.0, cruiseRapidity, acceleration);
+		double cruiseDistance = remainingDistance - accelDistance - decelDistance;
+		double accelTime = CoordTime(currentRapidity, cruiseRapidity, acceleration);
+		double cruiseTime = cruiseDistance / cruiseSpeed;
+		double decelTime = CoordTime(0.0, cruiseRapidity, acceleration);
+		return new VoyageResult(accelTime + cruiseTime + decelTime, accelTime + cruiseTime, accelTime, accelTime, cruiseTime, decelTime, ProperTime(currentRapidity, cruiseRapidity, acceleration) + cruiseDistance / (cruiseSpeed * cruiseGamma) + ProperTime(0.0, cruiseRapidity, acceleration), cruiseSpeed / C, cruisePhaseActive: true, immediateBraking: false);
 	}
 
 	public static SpeedSample GetSpeedAtTime(double remainingDistance, double currentSpeed, double acceleration, double maxSpeed, double coordinateTime)
@@ -120,24 +120,24 @@ public static class RelativisticVoyage
 		VoyageResult voyageResult = Calculate(remainingDistance, currentSpeed, acceleration, maxSpeed);
 		ValidateTime(coordinateTime, voyageResult.TimeUntilArrival);
 		coordinateTime = Math.Clamp(coordinateTime, 0.0, voyageResult.TimeUntilArrival);
-		double num = Rapidity(currentSpeed);
+		double currentRapidity = Rapidity(currentSpeed);
 		if (voyageResult.ImmediateBraking)
 		{
-			return MakeSample(SpeedDuringBurn(num, acceleration, coordinateTime, decelerating: true), FlightPhase.Decelerating, coordinateTime);
+			return MakeSample(SpeedDuringBurn(currentRapidity, acceleration, coordinateTime, decelerating: true), FlightPhase.Decelerating, coordinateTime);
 		}
 		double accelDuration = voyageResult.AccelDuration;
-		double num2 = accelDuration + voyageResult.CruiseDuration;
+		double decelStartTime = accelDuration + voyageResult.CruiseDuration;
 		if (coordinateTime <= accelDuration)
 		{
-			return MakeSample(SpeedDuringBurn(num, acceleration, coordinateTime), FlightPhase.Accelerating, coordinateTime);
+			return MakeSample(SpeedDuringBurn(currentRapidity, acceleration, coordinateTime), FlightPhase.Accelerating, coordinateTime);
 		}
-		if (voyageResult.CruisePhaseActive && coordinateTime <= num2)
+		if (voyageResult.CruisePhaseActive && coordinateTime <= decelStartTime)
 		{
 			return MakeSample(voyageResult.PeakSpeedFraction * C, FlightPhase.Cruising, coordinateTime - accelDuration);
 		}
-		double num3 = coordinateTime - num2;
+		double timeIntoDecel = coordinateTime - decelStartTime;
 		double v_ms = voyageResult.PeakSpeedFraction * C;
-		return MakeSample(SpeedDuringBurn(Rapidity(v_ms), acceleration, num3, decelerating: true), FlightPhase.Decelerating, num3);
+		return MakeSample(SpeedDuringBurn(Rapidity(v_ms), acceleration, timeIntoDecel, decelerating: true), FlightPhase.Decelerating, timeIntoDecel);
 	}
 
 	public static double GetDistanceAtTime(double remainingDistance, double currentSpeed, double acceleration, double maxSpeed, double coordinateTime)
@@ -145,27 +145,27 @@ public static class RelativisticVoyage
 		VoyageResult voyageResult = Calculate(remainingDistance, currentSpeed, acceleration, maxSpeed);
 		ValidateTime(coordinateTime, voyageResult.TimeUntilArrival);
 		coordinateTime = Math.Clamp(coordinateTime, 0.0, voyageResult.TimeUntilArrival);
-		double num = Rapidity(currentSpeed);
-		double num2 = Rapidity(voyageResult.PeakSpeedFraction * C);
-		double num3 = voyageResult.PeakSpeedFraction * C;
+		double currentRapidity = Rapidity(currentSpeed);
+		double peakRapidity = Rapidity(voyageResult.PeakSpeedFraction * C);
+		double peakSpeed = voyageResult.PeakSpeedFraction * C;
 		if (voyageResult.ImmediateBraking)
 		{
-			return DistanceDuringBurn(num, acceleration, coordinateTime, decelerating: true);
+			return DistanceDuringBurn(currentRapidity, acceleration, coordinateTime, decelerating: true);
 		}
 		double accelDuration = voyageResult.AccelDuration;
-		double num4 = accelDuration + voyageResult.CruiseDuration;
+		double decelStartTime = accelDuration + voyageResult.CruiseDuration;
 		if (coordinateTime <= accelDuration)
 		{
-			return DistanceDuringBurn(num, acceleration, coordinateTime);
+			return DistanceDuringBurn(currentRapidity, acceleration, coordinateTime);
 		}
-		double num5 = CoordDistance(num, num2, acceleration);
-		if (voyageResult.CruisePhaseActive && coordinateTime <= num4)
+		double accelDistance = CoordDistance(currentRapidity, peakRapidity, acceleration);
+		if (voyageResult.CruisePhaseActive && coordinateTime <= decelStartTime)
 		{
-			return num5 + num3 * (coordinateTime - accelDuration);
+			return accelDistance + peakSpeed * (coordinateTime - accelDuration);
 		}
-		double num7 = num3 * voyageResult.CruiseDuration;
-		double num8 = coordinateTime - num4;
-		return num5 + num7 + DistanceDuringBurn(num2, acceleration, num8, decelerating: true);
+		double cruiseDistance = peakSpeed * voyageResult.CruiseDuration;
+		double timeIntoDecel = coordinateTime - decelStartTime;
+		return accelDistance + cruiseDistance + DistanceDuringBurn(peakRapidity, acceleration, timeIntoDecel, decelerating: true);
 	}
 
 	public static double LightYearsToMetres(double ly)
@@ -240,20 +240,20 @@ public static class RelativisticVoyage
 
 	private static double SpeedDuringBurn(double phi0, double a, double t, bool decelerating = false)
 	{
-		double num = Math.Sinh(phi0) + (decelerating ? (-(a * t / C)) : (a * t / C));
-		return Math.Abs(num / Math.Sqrt(1.0 + num * num)) * C;
+		double sinhRapidity = Math.Sinh(phi0) + (decelerating ? (-(a * t / C)) : (a * t / C));
+		return Math.Abs(sinhRapidity / Math.Sqrt(1.0 + sinhRapidity * sinhRapidity)) * C;
 	}
 
 	private static double DistanceDuringBurn(double phi0, double a, double t, bool decelerating = false)
 	{
-		double num = Math.Sinh(phi0) + (decelerating ? (-(a * t / C)) : (a * t / C));
-		return 8.9875517873681764E+16 / a * Math.Abs(Math.Sqrt(1.0 + num * num) - Math.Cosh(phi0));
+		double sinhRapidity = Math.Sinh(phi0) + (decelerating ? (-(a * t / C)) : (a * t / C));
+		return 8.9875517873681764E+16 / a * Math.Abs(Math.Sqrt(1.0 + sinhRapidity * sinhRapidity) - Math.Cosh(phi0));
 	}
 
 	private static SpeedSample MakeSample(double v_ms, FlightPhase phase, double timeIntoPhase)
 	{
-		double num = v_ms / C;
-		return new SpeedSample(v_ms, num, 1.0 / Math.Sqrt(Math.Max(0.0, 1.0 - num * num)), phase, timeIntoPhase);
+		double speedFraction = v_ms / C;
+		return new SpeedSample(v_ms, speedFraction, 1.0 / Math.Sqrt(Math.Max(0.0, 1.0 - speedFraction * speedFraction)), phase, timeIntoPhase);
 	}
 
 	private static void ValidateInputs(double d, double v, double a, double vMax)
