@@ -29,25 +29,25 @@ public class EngineScreen : ScreenController
         content.Add(accelLabel);
 
         startDistance = RelativisticVoyage.MetresToLightYears(RelativisticVoyage.GetDistanceAtTime(
-            RelativisticVoyage.LightYearsToMetres(163f),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
             0,
-            RelativisticVoyage.GravityToMs2(5d / 1000d),
+            RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
             149896229d,
-            3405997728d
+            Constants.timeAlreadyUnderway
         ));
         startSpeed =
             RelativisticVoyage.GetSpeedAtTime(
-                RelativisticVoyage.LightYearsToMetres(163f),
+                RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
                 0,
-                RelativisticVoyage.GravityToMs2(5d / 1000d),
+                RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
                 149896229d,
-                3405997728d
+                Constants.timeAlreadyUnderway
             ).SpeedFraction;
 
         var result = RelativisticVoyage.Calculate(
-            RelativisticVoyage.LightYearsToMetres(163f - startDistance),
-            299792458d * startSpeed,
-            RelativisticVoyage.GravityToMs2(5d / 1000d),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+            RelativisticVoyage.C * startSpeed,
+            RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
             149896229d
         );
 
@@ -72,18 +72,18 @@ public class EngineScreen : ScreenController
     {
         base.UpdateScreen();
 
-        var A = accelBonus * 0.04 + 1 / 200d;
-        var S = maxSpeedBonus * 0.3f + 0.5;
+        var A = accelBonus * 0.04 + Constants.minAcceleration;
+        var S = maxSpeedBonus * 0.3f + Constants.minSpeed;
 
         var result = RelativisticVoyage.Calculate(
-            RelativisticVoyage.LightYearsToMetres(163f - startDistance),
-            299792458d * startSpeed,
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+            RelativisticVoyage.C * startSpeed,
             RelativisticVoyage.GravityToMs2(A),
-            299792458d * S
+            RelativisticVoyage.C * S
         );
 
         doc.rootVisualElement.Q<Label>("cruiseETA", "count").text =
-            Utils.formatSecondsAsTime(result.AccelDuration - PiperMain.p.game.world.data.currentTick / 60);
+            Utils.formatSecondsAsTime(result.AccelDuration - PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND);
 
         doc.rootVisualElement.Q<Label>("accelRate", "count").text =
             RelativisticVoyage.GravityToMs2(A).ToString("F4") + " m/s/s";

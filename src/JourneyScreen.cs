@@ -36,30 +36,30 @@ public class JourneyScreen : ScreenController
         journey.Add(decelerate);
 
         startDistance = RelativisticVoyage.MetresToLightYears(RelativisticVoyage.GetDistanceAtTime(
-            RelativisticVoyage.LightYearsToMetres(163f),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
             0,
-            RelativisticVoyage.GravityToMs2(5d / 1000d),
+            RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
             149896229d,
-            3405997728d
+            Constants.timeAlreadyUnderway
         ));
         startSpeed =
             RelativisticVoyage.GetSpeedAtTime(
-                RelativisticVoyage.LightYearsToMetres(163f),
+                RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
                 0,
-                RelativisticVoyage.GravityToMs2(5d / 1000d),
+                RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
                 149896229d,
-                3405997728d
+                Constants.timeAlreadyUnderway
             ).SpeedFraction;
 
         var result = RelativisticVoyage.Calculate(
-            RelativisticVoyage.LightYearsToMetres(163f - startDistance),
-            299792458d * startSpeed,
-            RelativisticVoyage.GravityToMs2(5d / 1000d),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+            RelativisticVoyage.C * startSpeed,
+            RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
             149896229d
         );
 
-        var journeyTime = result.TimeUntilArrival + 3405997728d;
-        var priorPercent = 3405997728d / journeyTime * 100;
+        var journeyTime = result.TimeUntilArrival + Constants.timeAlreadyUnderway;
+        var priorPercent = Constants.timeAlreadyUnderway / journeyTime * 100;
         var accelPercent = result.AccelDuration / journeyTime * 100;
         var cruisePercent = result.CruiseDuration / journeyTime * 100;
         var decelPercent = result.DecelDuration / journeyTime * 100;
@@ -93,19 +93,19 @@ public class JourneyScreen : ScreenController
     {
         base.UpdateScreen();
 
-        var A = accelBonus * 0.04 + 1 / 200d;
-        var S = maxSpeedBonus * 0.3f + 0.5;
+        var A = accelBonus * 0.04 + Constants.minAcceleration;
+        var S = maxSpeedBonus * 0.3f + Constants.minSpeed;
 
         var result = RelativisticVoyage.Calculate(
-            RelativisticVoyage.LightYearsToMetres(163f - startDistance),
-            299792458d * startSpeed,
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+            RelativisticVoyage.C * startSpeed,
             RelativisticVoyage.GravityToMs2(A),
-            299792458d * S
+            RelativisticVoyage.C * S
         );
-        arrivalTimeStamp = shipLaunchTime + 3405997728d + result.TimeUntilArrival;
+        arrivalTimeStamp = shipLaunchTime + Constants.timeAlreadyUnderway + result.TimeUntilArrival;
 
-        var journeyTime = result.TimeUntilArrival + 3405997728d;
-        var priorPercent = 3405997728d / journeyTime * 100;
+        var journeyTime = result.TimeUntilArrival + Constants.timeAlreadyUnderway;
+        var priorPercent = Constants.timeAlreadyUnderway / journeyTime * 100;
         var accelPercent = result.AccelDuration / journeyTime * 100;
         var cruisePercent = result.CruiseDuration / journeyTime * 100;
         var decelPercent = result.DecelDuration / journeyTime * 100;
@@ -124,11 +124,11 @@ public class JourneyScreen : ScreenController
             new StyleLength(new Length((float)decelPercent, LengthUnit.Percent));
 
         doc.rootVisualElement.Q<Label>("arrivalTime", "count").text =
-            Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - 3405997728d);
+            Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - Constants.timeAlreadyUnderway);
 
 
 
         doc.rootVisualElement.Q<Label>("shipTime", "count").text =
-            Utils.formatSecondsAsTime(result.ShipElapsedTime - 3405997728d - PiperMain.p.game.world.data.currentTick / 60);
+            Utils.formatSecondsAsTime(result.ShipElapsedTime - Constants.timeAlreadyUnderway - PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND);
     }
 }
