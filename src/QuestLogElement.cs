@@ -359,7 +359,7 @@ public class QuestLogElement : VisualElement
 
     public void update()
     {
-        var val = musicStarted;
+        var wasMusicStarted = musicStarted;
         if (!_isTransitioning)
         {
             String oldHeading = heading.text;
@@ -385,7 +385,7 @@ public class QuestLogElement : VisualElement
         }
         if (musicStarted)
         {
-            if (!val)
+            if (!wasMusicStarted)
             {
                 PiperMain.p.game.musicManager.setState(MusicState.PlayFirstTrack);
             }
