@@ -248,7 +248,7 @@ public class QuestLogElement : VisualElement
             shouldShowLifeSupportProgress = true;
         }
 
-        addQuestItem("Raise life support to " + Utils.formatSecondsAsTime(3.1536e9), "", false);
+        addQuestItem("Raise life support to " + Utils.formatSecondsAsTime(Constants.lifeSupportFirstThresholdTime), "", false);
         
         return true;
     }
