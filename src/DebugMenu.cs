@@ -69,7 +69,7 @@ public class DebugMenu : MonoBehaviour
         var resetAir = new Button { name = "resetAir", text = "Reset Life Support" };
         resetAir.RegisterCallback<MouseUpEvent>(_ =>
         {
-            PiperMain.p.game.world.data.goalData.lifeSupportPointsRemaining = 2592000;
+            PiperMain.p.game.world.data.goalData.lifeSupportPointsRemaining = Constants.lifeSupportInitialTimeRemaining;
         });
         leftContainer.Add(resetAir);
 
@@ -116,7 +116,7 @@ public class DebugMenu : MonoBehaviour
         var finishSubstrate = new Button { name = "finishSubstrateButton", text = "Finish Substrate" };
         finishSubstrate.RegisterCallback<MouseUpEvent>(_ =>
         {
-            PiperMain.p.game.world.data.goalData.researchPointsProduced = 6000f;
+            PiperMain.p.game.world.data.goalData.researchPointsProduced = Constants.juicePerSubstrate;
         });
         leftContainer.Add(finishSubstrate);
 
