@@ -158,7 +158,7 @@ public class GameHud : MonoBehaviour
     {
         tooltipManager.canTipThroughWalls = canTipThroughWalls;
         tooltipManager.tipViewDistance = tipViewDistance;
-        tooltipManager.currentVisibilityFlagsFlags = flags;
+        tooltipManager.currentVisibilityFlags = flags;
     }
 
     public void ChangeLeftClickPrompt(string text, bool enabled)

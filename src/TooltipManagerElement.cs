@@ -6,7 +6,7 @@ public class TooltipManagerElement : VisualElement
 
 {
     [PiperField]
-    public TooltipVisibilityFlags currentVisibilityFlagsFlags = TooltipVisibilityFlags.Normal;
+    public TooltipVisibilityFlags currentVisibilityFlags = TooltipVisibilityFlags.Normal;
     [PiperField]
     public float tipViewDistance = 5;
     [PiperField]
