@@ -90,7 +90,7 @@ public class TooltipManagerElement : VisualElement
 
         RaycastHit first = p.raycastHits[0];
 
-        if (1 << first.collider.gameObject.layer == 64)
+        if (1 << first.collider.gameObject.layer == Constants.LAYER_TERRAIN)
         {
             return null;
         }
