@@ -31,14 +31,14 @@ public class MainMenu : MonoBehaviour
         });
         container.Add(btnNewGame);
 
-        var scene1 = new Button();
-        scene1.name = "demoScene";
-        scene1.text = "Demo Scene";
-        scene1.RegisterCallback<MouseUpEvent>(evt =>
+        var btnDemoScene = new Button();
+        btnDemoScene.name = "demoScene";
+        btnDemoScene.text = "Demo Scene";
+        btnDemoScene.RegisterCallback<MouseUpEvent>(evt =>
         {
             PiperMain.p.goToNewGame("AnimationTestScene", new string[] { });
         });
-        container.Add(scene1);
+        container.Add(btnDemoScene);
 
         var btnLoadUi = new Button();
         btnLoadUi.name = "load";
