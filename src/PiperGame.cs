@@ -309,16 +309,16 @@ public class PiperGame : MonoBehaviour
     }
     private void LoadReplay()
     {
-        string? latestSavePath = null;
+        string? latestReplayPath = null;
         try {
-            latestSavePath = new DirectoryInfo(Constants.replaysFolder).GetFiles().OrderByDescending(info => info.LastWriteTime).First().FullName;
+            latestReplayPath = new DirectoryInfo(Constants.replaysFolder).GetFiles().OrderByDescending(info => info.LastWriteTime).First().FullName;
         } catch (Exception)
         {
         }
-        if (latestSavePath != null)
+        if (latestReplayPath != null)
         {
-            Debug.Log("Loading save from replay file " + latestSavePath);
-            (networkManager as SingleplayerNetworkManager)!.startPlayingReplay(latestSavePath);
+            Debug.Log("Loading save from replay file " + latestReplayPath);
+            (networkManager as SingleplayerNetworkManager)!.startPlayingReplay(latestReplayPath);
             world.resetSyncerOnNextLoad = true;
             world.data.dirty = true;
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
