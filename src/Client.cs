@@ -48,13 +48,13 @@ public partial class Client : NetworkManager
             // Switch in and out underscores since we want it not used as URL separator.
             authSecretBase64 = authSecretBase64.Replace('_', '/');
             authSecret = Convert.FromBase64String(authSecretBase64);
-            SUtil.ReleaseAssert(authSecret.Length == 32);
+            SUtil.ReleaseAssert(authSecret.Length == Constants.MULTIPLAYER_AUTH_KEY_LENGTH);
 
             CSteamID csteamId = new(UInt64.Parse(parts[0]));
-            SteamNetworkingIdentity ipAddr = new();
-            ipAddr.SetSteamID(csteamId);
+            SteamNetworkingIdentity identity = new();
+            identity.SetSteamID(csteamId);
             SteamSocketWrap temp = new();
-            temp.connectP2P(ipAddr);
+            temp.connectP2P(identity);
             socket = temp;
 
             // Set rich presence to connect to same lobby.
@@ -95,13 +95,13 @@ public partial class Client : NetworkManager
     {
         // Getting data.
 
-        ReassemblyBuffer.ReassembledPacketData temp1 = null;
+        ReassemblyBuffer.ReassembledPacketData receivedWorldPacket = null;
         BasicPlayerDataList lastPlayerDataListCopy;
         int lastActionReceivedByServerIndexCopy;
         int lastActionProcessedByServerIndexCopy;
         lock (mutex)
         {
-            temp1 = lastWorldPacket;
+            receivedWorldPacket = lastWorldPacket;
             lastWorldPacket = null;
 
             lastPlayerDataListCopy = lastPlayerDataList;
@@ -110,14 +110,14 @@ public partial class Client : NetworkManager
             lastActionProcessedByServerIndexCopy = lastActionProcessedByServerIndex;
         }
 
-        if (temp1 != null && temp1.packetIndex != lastWorldPacketLoaded)
+        if (receivedWorldPacket != null && receivedWorldPacket.packetIndex != lastWorldPacketLoaded)
         {
-            world.load(temp1.data);
+            world.load(receivedWorldPacket.data);
 
             // Also load our allocator state if needed.
             loadAllocatorStateIfNeeded(world);
 
-            lastWorldPacketLoaded = temp1.packetIndex;
+            lastWorldPacketLoaded = receivedWorldPacket.packetIndex;
             lastActionAppliedForLagCompensationIndex = 0;
         }
 
@@ -159,7 +159,7 @@ public partial class Client : NetworkManager
         }
 
         // Load player data.
-        for (int i1 = 0; i1 < 32; ++i1)
+        for (int i1 = 0; i1 < Constants.MAX_PLAYER_COUNT; ++i1)
         {
             BasicPlayerData data = lastPlayerDataListCopy.get(i1);
 
@@ -187,7 +187,7 @@ public partial class Client : NetworkManager
             clientPacket[0].clientConnectionId = clientConnectionId;
             clientPacket[0].lastWorldPacketIndex = lastWorldPacketLoaded == UInt32.MaxValue ? 0 : lastWorldPacketLoaded;
             clientPacket[0].playerData = new PlayerData(PiperMain.p.game.playerId, PiperMain.p.game.playerName, PiperMain.p.game.playerObject);
-            for (int i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, 15); ++i) {
+            for (int i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, ClientToServerPacket.MAX_ACTIONS); ++i) {
                 clientPacket[0][i] = actionsNotYetReceivedByServer[i].v;
             }
         }
@@ -204,7 +204,7 @@ public partial class Client : NetworkManager
     List<BoxStruct<InputAction>> lagCompensationTempActions = new();
     int lastActionAppliedForLagCompensationIndex = 0;
 
-    byte[] authSecret = new byte[32];
+    byte[] authSecret = new byte[Constants.MULTIPLAYER_AUTH_KEY_LENGTH];
 
     List<BoxStruct<InputAction>> actionsNotYetReceivedByServer = new();
     List<BoxStruct<InputAction>> actionsNotYetProcessedByServer = new();

@@ -248,7 +248,7 @@ public class QuestLogElement : VisualElement
             shouldShowLifeSupportProgress = true;
         }
 
-        addQuestItem("Raise life support to " + Utils.formatSecondsAsTime(3.1536e9), "", false);
+        addQuestItem("Raise life support to " + Utils.formatSecondsAsTime(Constants.lifeSupportFirstThresholdTime), "", false);
         
         return true;
     }
@@ -359,7 +359,7 @@ public class QuestLogElement : VisualElement
 
     public void update()
     {
-        var val = musicStarted;
+        var wasMusicStarted = musicStarted;
         if (!_isTransitioning)
         {
             String oldHeading = heading.text;
@@ -385,7 +385,7 @@ public class QuestLogElement : VisualElement
         }
         if (musicStarted)
         {
-            if (!val)
+            if (!wasMusicStarted)
             {
                 PiperMain.p.game.musicManager.setState(MusicState.PlayFirstTrack);
             }
