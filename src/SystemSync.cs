@@ -43,7 +43,7 @@ public class SystemSync
         AllocatorContext allocator = new AllocatorContext();
         allocator.data.playerIndex = Constants.SPECTATOR_PLAYER_INDEX;
 
-        world.data.goalData.researchPointsProduced = 6000f;
+        world.data.goalData.researchPointsProduced = Constants.juicePerSubstrate;
         world.data.goalData.lifeSupportPointsRemaining = Constants.lifeSupportInitialTimeRemaining;
 
 
