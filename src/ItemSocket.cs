@@ -23,17 +23,17 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted
         Prop* prop = world.get(owner.GetComponent<PropBehaviour>().propHandle);
         var itemType = PropPrototypes.instance[prop->prototypeId].upgradeSlots[upgradeIndex].itemType;
         
-        string itemType2 = "";
+        string itemName = "";
         if (itemType != InventoryItemPrototypeId.None)
         {
-            itemType2 = InventoryItemPrototypes.instance[itemType].name;
+            itemName = InventoryItemPrototypes.instance[itemType].name;
         }
         bool upgraded = prop->getUpgraded(upgradeIndex);
 
-        text = (upgraded ? "Take " : "Put ") + itemType2;
+        text = (upgraded ? "Take " : "Put ") + itemName;
         if (customInsertText != "")
         {
-            text = customInsertText.Replace("{itemName}", itemType2);
+            text = customInsertText.Replace("{itemName}", itemName);
         }
         if (itemType == InventoryItemPrototypeId.None)
         {
@@ -50,7 +50,7 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted
         if (!upgraded && itemType != InventoryItemPrototypeId.None && PiperMain.p.game.world.data.inventory.getCount(itemType) == 0)
         {
             actionEnabled = false;
-            errorMessage = $"Not enough {itemType2}";
+            errorMessage = $"Not enough {itemName}";
         }
 
         if (!world.data.researchData.getUnlocked(requiredResearch))

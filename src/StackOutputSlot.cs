@@ -50,7 +50,7 @@ public class StackOutputSlot : MachinePart, IInteractable
     public unsafe void GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage)
     {
         var prop = owner.GetComponent<PropBehaviour>().propHandle.p;
-        var itemType = InventoryItemPrototypes.instance[prop->data.refreshable.givenItem].name;
+        var itemName = InventoryItemPrototypes.instance[prop->data.refreshable.givenItem].name;
 
         int takeableCount = 0;
         for(int i = 0; i < prop->data.refreshable.maxAmount; i++)
@@ -63,14 +63,14 @@ public class StackOutputSlot : MachinePart, IInteractable
 
         if(takeableCount > 0)
         {
-            text = $"Take {itemType} x{prop->data.refreshable.amountPerPull}";
+            text = $"Take {itemName} x{prop->data.refreshable.amountPerPull}";
             actionEnabled = true;
             errorMessage = "";
             return;
         }
         else
         {
-            text = $"Take {itemType} x0";
+            text = $"Take {itemName} x0";
             actionEnabled = false;
             errorMessage = "";
             return;
