@@ -7,11 +7,11 @@ public class SlotCrafterSlot : MachinePart, IInteractable
     public unsafe void GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage)
     {
         Prop* prop = owner.GetComponent<SlotCrafterBehavior>().propHandle.p;
-        var timerFull = prop->data.slotCrafter.getInput(_editorOnlySlotIndex);
+        var hasInput = prop->data.slotCrafter.getInput(_editorOnlySlotIndex);
         var hasOutput = prop->data.slotCrafter.getOutput(_editorOnlySlotIndex);
         var recipe = Constants.fabricatorRecipes[prop->data.slotCrafter.recipe];
 
-        text = timerFull ? $"Take {recipe.inputAmount}x {recipe.inputId}" : $"Put {recipe.inputAmount}x {recipe.inputId}";
+        text = hasInput ? $"Take {recipe.inputAmount}x {recipe.inputId}" : $"Put {recipe.inputAmount}x {recipe.inputId}";
 
         if (hasOutput)
         {
@@ -55,10 +55,10 @@ public class SlotCrafterSlot : MachinePart, IInteractable
         base.updateVisualization();
         
         Prop* prop = owner.GetComponent<SlotCrafterBehavior>().propHandle.p;
-        var timerFull = prop->data.slotCrafter.getInput(_editorOnlySlotIndex);
+        var hasInput = prop->data.slotCrafter.getInput(_editorOnlySlotIndex);
         var hasOutput = prop->data.slotCrafter.getOutput(_editorOnlySlotIndex);
 
         transform.Find("Output").gameObject.SetActive(hasOutput);
-        transform.Find("Input").gameObject.SetActive(timerFull);
+        transform.Find("Input").gameObject.SetActive(hasInput);
     }
 }
