@@ -90,16 +90,16 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour
     protected override unsafe bool IsSatisfied()
     {
         
-        bool allSlotsArentEmptyAndEnergized = false;
+        bool anySlotCrafting = false;
         for (int i = 0; i < propHandle.p->data.slotCrafter.slotCount; i++)
         {
             if (propHandle.p->data.slotCrafter.getInput(i) && !propHandle.p->data.slotCrafter.getOutput(i))
             {
-                allSlotsArentEmptyAndEnergized = true;
+                anySlotCrafting = true;
             }
         }
         
-        return IsConnected() && allSlotsArentEmptyAndEnergized;
+        return IsConnected() && anySlotCrafting;
     }
 
     public bool AnyRecipeAvailable()
