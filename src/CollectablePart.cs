@@ -29,14 +29,14 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
 
     public string GetPartName()
     {
-        var proof = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
-        return Constants.multiPartCollectableMap[proof][partIndex].name;
+        var propId = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
+        return Constants.multiPartCollectableMap[propId][partIndex].name;
     }
 
     public unsafe bool CanBeCollected()
     {
-        var proof = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
-        var partData = Constants.multiPartCollectableMap[proof][partIndex];
+        var propId = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
+        var partData = Constants.multiPartCollectableMap[propId][partIndex];
         Prop* prop = owner.GetComponent<MultiPartCollectable>().propHandle.p;
 
         // If I need a different part which is "before" me in the order, it must have been collected
@@ -71,8 +71,8 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
 
     public unsafe string ErrorMessage()
     {
-        var proof = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
-        var partData = Constants.multiPartCollectableMap[proof][partIndex];
+        var propId = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
+        var partData = Constants.multiPartCollectableMap[propId][partIndex];
         var r = PiperMain.p.game.world.data.researchData;
         if (!r.getUnlocked(partData.requiredResearchId))
         {
@@ -131,10 +131,10 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
 
     public void GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage)
     {
-        var proof = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
-        var partData = Constants.multiPartCollectableMap[proof][partIndex];
+        var propId = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
+        var partData = Constants.multiPartCollectableMap[propId][partIndex];
 
-        text = verb +  " " + PropPrototypes.instance[proof].name + " " + partData.name.FirstCharacterToUpper();
+        text = verb +  " " + PropPrototypes.instance[propId].name + " " + partData.name.FirstCharacterToUpper();
         errorMessage = ErrorMessage();
         actionEnabled = errorMessage == "";
     }
@@ -166,8 +166,8 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
     {
         var element = new TooltipElement();
 
-        var proof = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
-        var partData = Constants.multiPartCollectableMap[proof][partIndex];
+        var propId = owner.GetComponent<MultiPartCollectable>().PropPrototypeId;
+        var partData = Constants.multiPartCollectableMap[propId][partIndex];
         if (partData.neededItem != InventoryItemPrototypeId.None)
         {
             var text = new Label();
