@@ -31,12 +31,12 @@ public class DeconstructableSingleItemBehavior : CollectableItemBehavior
     public override void EndVisuals()
     {
         Debug.Log("Trigger sub emitter");
-        var instantiateSomething = Instantiate( takenSystem.gameObject, takenSystem.transform.parent);
+        var systemCopy = Instantiate( takenSystem.gameObject, takenSystem.transform.parent);
         takenSystem.TriggerSubEmitter(0);
         takenSystem.transform.SetParent(null);
         takenSystem.AddComponent<OneTimeParticle>();
         takenSystem.Stop(false);
-        takenSystem = instantiateSomething.GetComponent<ParticleSystem>();
+        takenSystem = systemCopy.GetComponent<ParticleSystem>();
         ResetVisuals();
     }
 
