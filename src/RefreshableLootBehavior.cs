@@ -65,9 +65,9 @@ public class RefreshableLootBehavior : PropBehaviour
 		}
 
 		int canCollectAmount=0;
-		for(int pz=0;pz<prop->data.refreshable.maxAmount;pz++)
+		for(int i=0;i<prop->data.refreshable.maxAmount;i++)
 		{
-			if(prop->data.refreshable.getCollected(pz))
+			if(prop->data.refreshable.getCollected(i))
 			{
 				canCollectAmount++;
 			}
@@ -122,9 +122,9 @@ public class RefreshableLootBehavior : PropBehaviour
 		int canTimeUntilFullSeconds=1800*prop->data.refreshable.amountPerPull*prop->data.refreshable.maxAmount;
 		int timeUntilNextSeconds=1800*prop->data.refreshable.amountPerPull;
 		int canCollectAmount=0;
-		for(int pz=0;pz<prop->data.refreshable.maxAmount;pz++)
+		for(int i=0;i<prop->data.refreshable.maxAmount;i++)
 		{
-			if(prop->data.refreshable.getCollected(pz))
+			if(prop->data.refreshable.getCollected(i))
 			{
 				canCollectAmount++;
 			}
