@@ -119,8 +119,8 @@ public class RefreshableLootBehavior : PropBehaviour
 		baseStaticUpdateTooltip(propHandle,tooltip);
 
 		Prop* prop=propHandle.p;
-		int canTimeUntilFullSeconds=1800*prop->data.refreshable.amountPerPull*prop->data.refreshable.maxAmount;
-		int timeUntilNextSeconds=1800*prop->data.refreshable.amountPerPull;
+		int ticksUntilFull=1800*prop->data.refreshable.amountPerPull*prop->data.refreshable.maxAmount;
+		int ticksUntilNext=1800*prop->data.refreshable.amountPerPull;
 		int canCollectAmount=0;
 		for(int i=0;i<prop->data.refreshable.maxAmount;i++)
 		{
@@ -131,12 +131,12 @@ public class RefreshableLootBehavior : PropBehaviour
 		}
 		if(prop->data.refreshable.nextRefreshTick<ulong.MaxValue)
 		{
-			timeUntilNextSeconds=(int)(prop->data.refreshable.nextRefreshTick-PiperMain.p.game.world.data.currentTick);
-			canTimeUntilFullSeconds=canTimeUntilFullSeconds-(canCollectAmount+1)*1800*prop->data.refreshable.amountPerPull+timeUntilNextSeconds;
+			ticksUntilNext=(int)(prop->data.refreshable.nextRefreshTick-PiperMain.p.game.world.data.currentTick);
+			ticksUntilFull=ticksUntilFull-(canCollectAmount+1)*1800*prop->data.refreshable.amountPerPull+ticksUntilNext;
 		}
 
-		string timeLabelText="Full in "+Utils.formatSecondsAsTime(canTimeUntilFullSeconds/60);
-		string nextLabelText="Next item in "+Utils.formatSecondsAsTime(timeUntilNextSeconds/60);
+		string timeLabelText="Full in "+Utils.formatSecondsAsTime(ticksUntilFull/60);
+		string nextLabelText="Next item in "+Utils.formatSecondsAsTime(ticksUntilNext/60);
 
 		tooltip.Q<Label>("next").RemoveFromClassList("correct");
 		if(canCollectAmount>0)
