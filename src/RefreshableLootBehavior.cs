@@ -119,8 +119,8 @@ public class RefreshableLootBehavior : PropBehaviour
 		baseStaticUpdateTooltip(propHandle,tooltip);
 
 		Prop* prop=propHandle.p;
-		int ticksUntilFull=1800*prop->data.refreshable.amountPerPull*prop->data.refreshable.maxAmount;
-		int ticksUntilNext=1800*prop->data.refreshable.amountPerPull;
+		int ticksUntilFull=Constants.respawnTicksPerScrap*prop->data.refreshable.amountPerPull*prop->data.refreshable.maxAmount;
+		int ticksUntilNext=Constants.respawnTicksPerScrap*prop->data.refreshable.amountPerPull;
 		int canCollectAmount=0;
 		for(int i=0;i<prop->data.refreshable.maxAmount;i++)
 		{
@@ -132,7 +132,7 @@ public class RefreshableLootBehavior : PropBehaviour
 		if(prop->data.refreshable.nextRefreshTick<ulong.MaxValue)
 		{
 			ticksUntilNext=(int)(prop->data.refreshable.nextRefreshTick-PiperMain.p.game.world.data.currentTick);
-			ticksUntilFull=ticksUntilFull-(canCollectAmount+1)*1800*prop->data.refreshable.amountPerPull+ticksUntilNext;
+			ticksUntilFull=ticksUntilFull-(canCollectAmount+1)*Constants.respawnTicksPerScrap*prop->data.refreshable.amountPerPull+ticksUntilNext;
 		}
 
 		string timeLabelText="Full in "+Utils.formatSecondsAsTime(ticksUntilFull/60);
