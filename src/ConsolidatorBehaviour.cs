@@ -125,17 +125,17 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
             {   
                 int remainingAvailable = prop->data.itemMaker.maxStored - prop->data.itemMaker.storedCount;
                 int startToFirstEnd = (int)(prop->data.itemMaker.nextMakeTick - PiperMain.p.game.world.data.currentTick);
-                int intervalLength = (int)(1800 / connectedCount * 0.8f);
+                int intervalLength = (int)(Constants.respawnTicksPerScrap / connectedCount * 0.8f);
                 
                 //handle upgrade
                 if (prop->getUpgraded(0))
                 {
-                    intervalLength = (int)(intervalLength * 0.8f);
+                    intervalLength = (int)(intervalLength * Constants.consolidatorSpeedUpgradeMod);
                 }
                 
                 int accumulatedFutureIntervals = intervalLength * (remainingAvailable - 1);
                 int totalAccumulatedToFull = accumulatedFutureIntervals+startToFirstEnd;
-                fullText = prop->data.itemMaker.storedCount == prop->data.itemMaker.maxStored ? "Output Full" : "Time until full: " + Utils.formatSecondsAsTime((ulong)totalAccumulatedToFull/60);
+                fullText = prop->data.itemMaker.storedCount == prop->data.itemMaker.maxStored ? "Output Full" : "Time until full: " + Utils.formatSecondsAsTime((ulong)totalAccumulatedToFull/Constants.TICKS_PER_SECOND);
             }
 
             tooltip.Q<Label>("full").text = fullText;
@@ -144,7 +144,7 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
             {
                 return;
             }
-            tooltip.Q<Label>("next").text = "Time until next: " + Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / 60);
+            tooltip.Q<Label>("next").text = "Time until next: " + Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / Constants.TICKS_PER_SECOND);
         }
     }
 }
