@@ -13,7 +13,7 @@ public unsafe class PlatformBehaviour : PropBehaviour
     {
         // We want to update platforms only every N ticks
         ulong updateDistance = 12;
-        if ((ulong)(long)gameObject.GetInstanceID() % updateDistance !=
+        if ((ulong)gameObject.GetInstanceID() % updateDistance !=
             PiperMain.p.game.world.data.currentTick % updateDistance) return;
 
         updateVisuals();

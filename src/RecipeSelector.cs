@@ -80,7 +80,7 @@ public class RecipeSelector : MachinePart, IInteractable, TooltipProvider
     void Update()
     {
         const ulong durationFramesMod = 6ul;
-        if ((ulong)(long)gameObject.GetInstanceID() % durationFramesMod != PiperMain.p.game.world.data.currentTick % durationFramesMod)
+        if ((ulong)gameObject.GetInstanceID() % durationFramesMod != PiperMain.p.game.world.data.currentTick % durationFramesMod)
         {
             return;
         }
