@@ -53,7 +53,7 @@ public class MultiPartCollectable : PropBehaviour
             {
                 PiperMain.p.game.inputActionManager.add(new CollectPartData()
                 {
-                    prop = new PropNetworkIdentifier((PropBehaviour)this), 
+                    prop = new PropNetworkIdentifier(this), 
                     partIndex = p,
                 });
             }
