@@ -16,7 +16,7 @@ public class OpenableBehavior : PropBehaviour, IDisintegrate
 
 		Prop* prop=PiperMain.p.game.world.tryGet(propHandle,PropPrototypeId);
 
-		if((ulong)prop==0u)
+		if(prop==null)
 		{
 			return;
 		}

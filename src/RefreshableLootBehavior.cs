@@ -37,7 +37,7 @@ public class RefreshableLootBehavior : PropBehaviour
 
 		Prop* prop=PiperMain.p.game.world.tryGet(propHandle,PropPrototypeId);
 
-		if((ulong)prop==0u)
+		if(prop==null)
 		{
 			return;
 		}
@@ -59,7 +59,7 @@ public class RefreshableLootBehavior : PropBehaviour
 
 		Prop* prop=PiperMain.p.game.world.tryGet(propHandle,PropPrototypeId);
 
-		if((ulong)prop==0u)
+		if(prop==null)
 		{
 			return;
 		}
