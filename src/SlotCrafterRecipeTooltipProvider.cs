@@ -29,7 +29,6 @@ public class SlotCrafterRecipeTooltipProvider : MonoBehaviour, TooltipProvider
 	public static void addSlotCrafterRecipeTooltip(PropHandle slotCrafter, TooltipElement tooltip)
 	{
 		SlotCrafterRecipe currentRecipe = SlotCrafterBehavior.GetCurrentRecipe(slotCrafter);
-		_ = InventoryItemPrototypes.instance[currentRecipe.outputId];
 		InventoryItemPrototype inventoryItemPrototype = InventoryItemPrototypes.instance[currentRecipe.inputId];
 		PropBehaviour.addNeedsSectionHeader(tooltip);
 		Label label = new Label
