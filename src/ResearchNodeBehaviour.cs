@@ -79,17 +79,17 @@ public class ResearchNodeBehaviour : PropBehaviour
         baseStaticUpdateTooltip(propHandle, tooltip);
         updateFluidOnlyNeedTooltip(propHandle, tooltip);
         Prop* prop = propHandle.p;
-        bool nodeQueried = PiperMain.p.game.world.data.researchData
+        bool researchUnlocked = PiperMain.p.game.world.data.researchData
             .getUnlocked(prop->data.researchNode.researchId);
 
-        bool slotQueried = prop->getUpgraded(0);
+        bool itemPresent = prop->getUpgraded(0);
         // Set inventory item type status
-        tooltip.Q<StatusElement>("itemNeed").SetCorrectness(slotQueried);
-        tooltip.Q<StatusElement>("itemNeed").status = slotQueried ? "Present" : "Missing";
+        tooltip.Q<StatusElement>("itemNeed").SetCorrectness(itemPresent);
+        tooltip.Q<StatusElement>("itemNeed").status = itemPresent ? "Present" : "Missing";
         
         // Set the status element sign
-        tooltip.Q<StatusElement>("satisfied").status = nodeQueried ? "Active" : "Inactive";
-        tooltip.Q<StatusElement>("satisfied").SetCorrectness(nodeQueried);
+        tooltip.Q<StatusElement>("satisfied").status = researchUnlocked ? "Active" : "Inactive";
+        tooltip.Q<StatusElement>("satisfied").SetCorrectness(researchUnlocked);
     }
 
 }
