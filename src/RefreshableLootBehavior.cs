@@ -37,7 +37,7 @@ public class RefreshableLootBehavior : PropBehaviour
 
 		Prop* prop=PiperMain.p.game.world.tryGet(propHandle,PropPrototypeId);
 
-		if((ulong)prop==0u)
+		if(prop==null)
 		{
 			return;
 		}
@@ -59,15 +59,15 @@ public class RefreshableLootBehavior : PropBehaviour
 
 		Prop* prop=PiperMain.p.game.world.tryGet(propHandle,PropPrototypeId);
 
-		if((ulong)prop==0u)
+		if(prop==null)
 		{
 			return;
 		}
 
 		int canCollectAmount=0;
-		for(int pz=0;pz<prop->data.refreshable.maxAmount;pz++)
+		for(int i=0;i<prop->data.refreshable.maxAmount;i++)
 		{
-			if(prop->data.refreshable.getCollected(pz))
+			if(prop->data.refreshable.getCollected(i))
 			{
 				canCollectAmount++;
 			}
@@ -119,24 +119,24 @@ public class RefreshableLootBehavior : PropBehaviour
 		baseStaticUpdateTooltip(propHandle,tooltip);
 
 		Prop* prop=propHandle.p;
-		int canTimeUntilFullSeconds=1800*prop->data.refreshable.amountPerPull*prop->data.refreshable.maxAmount;
-		int timeUntilNextSeconds=1800*prop->data.refreshable.amountPerPull;
+		int ticksUntilFull=Constants.respawnTicksPerScrap*prop->data.refreshable.amountPerPull*prop->data.refreshable.maxAmount;
+		int ticksUntilNext=Constants.respawnTicksPerScrap*prop->data.refreshable.amountPerPull;
 		int canCollectAmount=0;
-		for(int pz=0;pz<prop->data.refreshable.maxAmount;pz++)
+		for(int i=0;i<prop->data.refreshable.maxAmount;i++)
 		{
-			if(prop->data.refreshable.getCollected(pz))
+			if(prop->data.refreshable.getCollected(i))
 			{
 				canCollectAmount++;
 			}
 		}
 		if(prop->data.refreshable.nextRefreshTick<ulong.MaxValue)
 		{
-			timeUntilNextSeconds=(int)(prop->data.refreshable.nextRefreshTick-PiperMain.p.game.world.data.currentTick);
-			canTimeUntilFullSeconds=canTimeUntilFullSeconds-(canCollectAmount+1)*1800*prop->data.refreshable.amountPerPull+timeUntilNextSeconds;
+			ticksUntilNext=(int)(prop->data.refreshable.nextRefreshTick-PiperMain.p.game.world.data.currentTick);
+			ticksUntilFull=ticksUntilFull-(canCollectAmount+1)*Constants.respawnTicksPerScrap*prop->data.refreshable.amountPerPull+ticksUntilNext;
 		}
 
-		string timeLabelText="Full in "+Utils.formatSecondsAsTime(canTimeUntilFullSeconds/60);
-		string nextLabelText="Next item in "+Utils.formatSecondsAsTime(timeUntilNextSeconds/60);
+		string timeLabelText="Full in "+Utils.formatSecondsAsTime(ticksUntilFull/60);
+		string nextLabelText="Next item in "+Utils.formatSecondsAsTime(ticksUntilNext/60);
 
 		tooltip.Q<Label>("next").RemoveFromClassList("correct");
 		if(canCollectAmount>0)
