@@ -116,7 +116,7 @@ public class ReplayPlayer : IDisposable
             world.data.players.set(i, dataToSet);
         }
         SUtil.ReleaseAssert(read(4) == 4, "");
-        int count = BitConverter.ToInt32(tempBuffer, 0); ;
+        int count = BitConverter.ToInt32(tempBuffer, 0);
         for (int i = 0; i < count; i++)
         {
             SUtil.ReleaseAssert(read(sizeof(InputAction)) == sizeof(InputAction));

@@ -28,7 +28,7 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour
             recipeIndex = recipes.IndexOf(propHandle.p->data.slotCrafter.recipe);
         }
         
-        Transform recipesTransform = transform.Find("Recipes").transform;
+        Transform recipesTransform = transform.Find("Recipes");
         for (int i = 0; i < recipesTransform.childCount; i++)
         {
             Transform child = recipesTransform.GetChild(i);

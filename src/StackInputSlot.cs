@@ -53,7 +53,7 @@ public class StackInputSlot : MachinePart, IInteractable
         int obtainiumToInsert = Math.Min(inputMax - inputCount, obtainiumAmount);
         if(obtainiumToInsert == 0)
         {
-            text = $"Insert " + InventoryItemPrototypes.instance[InventoryItemPrototypeId.Obtainium].name; ;
+            text = $"Insert " + InventoryItemPrototypes.instance[InventoryItemPrototypeId.Obtainium].name;
             actionEnabled = false;
             errorMessage = "";
             return;
