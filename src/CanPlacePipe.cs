@@ -146,6 +146,6 @@ public static class CanPlacePipe
         float distance = Vector3.Distance(worldSpaceFrom, to);
         Vector3 fromDirection = Vector3.Normalize(to - worldSpaceFrom);
 
-        return Physics.SphereCastAll(worldSpaceFrom, r * 0.5f, fromDirection, distance, ~((1 << 12) | (1 << 14)));
+        return Physics.SphereCastAll(worldSpaceFrom, r * 0.5f, fromDirection, distance, Constants.LAYER_NORMAL_COLLISION);
     }
 }

@@ -78,7 +78,7 @@ public partial class PipeInteraction : InteractionMode {
         var pp = PiperMain.p;
         var soul = pp.game.playerObject;
         for (var i = 0; i < soul.raycastHitsCount; i++)
-            if (((1 << soul.raycastHits[i].collider.gameObject.layer) & ~((1 << 12) | (1 << 14))) != 0) {
+            if (((1 << soul.raycastHits[i].collider.gameObject.layer) & Constants.LAYER_NORMAL_COLLISION) != 0) {
                 if (soul.raycastHits[i].distance >= interactDistance) break;
                 var cic = soul.raycastHits[i].collider.GetComponent<ConnectionInteractionCollider>();
                 if (cic != null) {
@@ -108,7 +108,7 @@ public partial class PipeInteraction : InteractionMode {
         var soul = pp.game.playerObject;
         var r = new PipeHit();
         for (var i = 0; i < soul.raycastHitsCount; i++)
-            if (((1 << soul.raycastHits[i].collider.gameObject.layer) & ~((1 << 12) | (1 << 14))) != 0) {
+            if (((1 << soul.raycastHits[i].collider.gameObject.layer) & Constants.LAYER_NORMAL_COLLISION) != 0) {
                 if (soul.raycastHits[i].distance >= interactDistance) break;
                 var sr = soul.raycastHits[i].collider.GetComponent<PipeBodySelectionRedirect>();
                 if (sr == null) break;
