@@ -186,7 +186,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
         var cameraPos = camera!.transform.position;
 
         {
-            var hitCount = Physics.RaycastNonAlloc(new Ray(camera!.transform.position, camera!.transform.forward), hits, 100f, 64);
+            var hitCount = Physics.RaycastNonAlloc(new Ray(camera!.transform.position, camera!.transform.forward), hits, 100f, Constants.LAYER_TERRAIN);
             if (hitCount > 0) {
                 // unfortunately we have to sort again. Since raycasts are technically penetrating rays.
                 Array.Sort(hits, 0, hitCount, raycastHitComparer);
@@ -203,9 +203,9 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 (float)(random.NextDouble() * 2 - 1)
             );
 
-            var hitCount = Physics.RaycastNonAlloc(new Ray(camera!.transform.position, randomDirection), hits, 100f, 64);
+            var hitCount = Physics.RaycastNonAlloc(new Ray(camera!.transform.position, randomDirection), hits, 100f, Constants.LAYER_TERRAIN);
             for (int j = 0; j < hitCount; j++) {
-                var cacheIndex = random.Next(0, 300000) * 3;
+                var cacheIndex = random.Next(0, ScannerPointsBatch.POINTS_COUNT) * 3;
 
                 scannerPointsBatch.points[cacheIndex] = hits[j].point.x;
                 scannerPointsBatch.points[cacheIndex + 1] = hits[j].point.y;
