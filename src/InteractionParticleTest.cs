@@ -105,26 +105,26 @@ public class InteractionParticleTest : MonoBehaviour
 		{
 			return new Color(v, v, v);
 		}
-		float num = h / 60f;
-		int num2 = Mathf.FloorToInt(num);
-		float num3 = num - (float)num2;
-		float num4 = v * (1f - s);
-		float num5 = v * (1f - s * num3);
-		float num6 = v * (1f - s * (1f - num3));
-		switch (num2)
+		float hf = h / 60f;
+		int i = Mathf.FloorToInt(hf);
+		float f = hf - (float)i;
+		float p = v * (1f - s);
+		float q = v * (1f - s * f);
+		float t = v * (1f - s * (1f - f));
+		switch (i)
 		{
 		case 0:
-			return new Color(v, num6, num4);
+			return new Color(v, t, p);
 		case 1:
-			return new Color(num5, v, num4);
+			return new Color(q, v, p);
 		case 2:
-			return new Color(num4, v, num6);
+			return new Color(p, v, t);
 		case 3:
-			return new Color(num4, num5, v);
+			return new Color(p, q, v);
 		case 4:
-			return new Color(num6, num4, v);
+			return new Color(t, p, v);
 		default:
-			return new Color(v, num4, num5);
+			return new Color(v, p, q);
 		}
 	}
 }
