@@ -92,7 +92,7 @@ public class InteractionParticleTest : MonoBehaviour
 	private void UpdateInteraction()
 	{
 		ParticleSystem.EmissionModule emission = system.emission;
-		emission.rateOverTime = progress * (float)maxParticles;
+		emission.rateOverTime = progress * maxParticles;
 		ParticleSystem.MainModule main = system.main;
 		Color color = HSVToRGB(progress * 120f, 1f, 1f);
 		color.a = 0.5f;
@@ -107,7 +107,7 @@ public class InteractionParticleTest : MonoBehaviour
 		}
 		float hf = h / 60f;
 		int i = Mathf.FloorToInt(hf);
-		float f = hf - (float)i;
+		float f = hf - i;
 		float p = v * (1f - s);
 		float q = v * (1f - s * f);
 		float t = v * (1f - s * (1f - f));

@@ -366,7 +366,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
 
 
     int scaleFrom4k(int refValueAt4k, int min = 1) { // scales a value from 4K-based thinking to actual virtual resolution
-        return Math.Max(min, (int)Mathf.Ceil(((float)refValueAt4k / 3840f) * currentWidth));
+        return Math.Max(min, (int)Mathf.Ceil((refValueAt4k / 3840f) * currentWidth));
     }
 
     private class PassData {

@@ -103,7 +103,7 @@ public class WireframeBatch : IDisposable
             uint signUint = sign ? (uint)1 : 0;
             uint selectABUint = selectAB ? (uint)1 : 0;
             const uint isLine = 1;
-            u0 = (uint)((selectABUint << 2) | (signUint << 1) | (isLine)) |
+            u0 = ((selectABUint << 2) | (signUint << 1) | (isLine)) |
                 ((uint)(color.r * 255) << 24 | (uint)(color.g * 255) << 16 | (uint)(color.b * 255) << 8);
         }
 
@@ -117,7 +117,7 @@ public class WireframeBatch : IDisposable
             const uint isLine = 0;
             uint signUint = sign ? (uint)1 : 0;
             uint selectABUint = selectAB ? (uint)1 : 0;
-            u0 = (uint)((selectABUint << 2) | (signUint << 1) | (isLine)) |
+            u0 = ((selectABUint << 2) | (signUint << 1) | (isLine)) |
                 ((uint)(color.r * 255) << 24 | (uint)(color.g * 255) << 16 | (uint)(color.b * 255) << 8);
         }
     }
