@@ -27,7 +27,7 @@ public class ScannerPointsBatch : IDisposable
 		var shader = Shader.Find("Custom/ScannerPointsShader");
 		material = new Material(shader);
 
-		bufferWithArgs = new GraphicsBuffer(GraphicsBuffer.Target.IndirectArguments, 1, 20);
+		bufferWithArgs = new GraphicsBuffer(GraphicsBuffer.Target.IndirectArguments, 1, GraphicsBuffer.IndirectDrawIndexedArgs.size);
 		bufferWithArgsData = new GraphicsBuffer.IndirectDrawIndexedArgs[1];
 
 		setupBaseMesh();
