@@ -19,8 +19,7 @@ public class PrefabRandomPlacer : MonoBehaviour
 	{
 		if (mode == PlaceMode.OneOfEach)
 		{
-			GameObject[] array = objectsToPlace;
-			foreach (GameObject original in array)
+			foreach (GameObject original in objectsToPlace)
 			{
 				Transform transform = positionDeck.DrawRandomTransform();
 				GameObject obj = UnityEngine.Object.Instantiate(original);
@@ -30,11 +29,11 @@ public class PrefabRandomPlacer : MonoBehaviour
 		}
 		else if (mode == PlaceMode.OneRandomChoice)
 		{
-			GameObject original2 = objectsToPlace[UnityEngine.Random.Range(0, objectsToPlace.Length)];
-			Transform transform2 = positionDeck.DrawRandomTransform();
-			GameObject obj2 = UnityEngine.Object.Instantiate(original2);
-			obj2.transform.position = transform2.position;
-			obj2.transform.rotation = transform2.rotation;
+			GameObject original = objectsToPlace[UnityEngine.Random.Range(0, objectsToPlace.Length)];
+			Transform transform = positionDeck.DrawRandomTransform();
+			GameObject obj = UnityEngine.Object.Instantiate(original);
+			obj.transform.position = transform.position;
+			obj.transform.rotation = transform.rotation;
 		}
 	}
 }
