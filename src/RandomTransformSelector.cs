@@ -17,11 +17,10 @@ public class RandomTransformSelector : MonoBehaviour
 
 	public Transform DrawRandomTransform()
 	{
-		DrawableTransform[] array = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(transforms, (DrawableTransform dtf) => !dtf.drawn));
-		int num = UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(array));
-		DrawableTransform obj = array[num];
-		obj.drawn = true;
-		return obj.transform;
+		DrawableTransform[] undrawn = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(transforms, (DrawableTransform dtf) => !dtf.drawn));
+		DrawableTransform picked = undrawn[UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(undrawn))];
+		picked.drawn = true;
+		return picked.transform;
 	}
 
 	private void ResetTransformDeck()
