@@ -11,9 +11,9 @@ public class RandomTransformSelectorSelector : MonoBehaviour
 	public void ResetDecks(RandomTransformSelector origin)
 	{
 		decks = new List<DrawableSelector>();
-		List<RandomTransformSelector> list = System.Linq.Enumerable.ToList(UnityEngine.Object.FindObjectsOfType<RandomTransformSelector>());
-		list.Remove(origin);
-		foreach (RandomTransformSelector item in list)
+		List<RandomTransformSelector> selectors = System.Linq.Enumerable.ToList(UnityEngine.Object.FindObjectsOfType<RandomTransformSelector>());
+		selectors.Remove(origin);
+		foreach (RandomTransformSelector item in selectors)
 		{
 			if (item.deckType == deckType)
 			{
@@ -27,33 +27,31 @@ public class RandomTransformSelectorSelector : MonoBehaviour
 
 	public Transform DrawRandomTransform()
 	{
-		DrawableSelector[] array = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(decks, (DrawableSelector dd) => !dd.empty));
-		int num = UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(array));
-		DrawableSelector obj = array[num];
-		Transform result = obj.selector.DrawRandomTransform();
-		obj.drawnTimes++;
-		if (obj.selector.GetUndrawn() == 0)
+		DrawableSelector[] candidates = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(decks, (DrawableSelector dd) => !dd.empty));
+		DrawableSelector deck = candidates[UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(candidates))];
+		Transform result = deck.selector.DrawRandomTransform();
+		deck.drawnTimes++;
+		if (deck.selector.GetUndrawn() == 0)
 		{
-			obj.empty = true;
+			deck.empty = true;
 		}
 		return result;
 	}
 
 	public Transform DrawRandomTransformWithTimes(int maxTimes)
 	{
-		DrawableSelector[] array = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(decks, (DrawableSelector dd) => !dd.empty && dd.drawnTimes <= maxTimes));
-		if (array.Length == 0)
+		DrawableSelector[] candidates = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(decks, (DrawableSelector dd) => !dd.empty && dd.drawnTimes <= maxTimes));
+		if (candidates.Length == 0)
 		{
 			Debug.Log("No Selectors to draw from!");
 			return null;
 		}
-		int num = UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(array));
-		DrawableSelector obj = array[num];
-		Transform result = obj.selector.DrawRandomTransform();
-		obj.drawnTimes++;
-		if (obj.selector.GetUndrawn() == 0)
+		DrawableSelector deck = candidates[UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(candidates))];
+		Transform result = deck.selector.DrawRandomTransform();
+		deck.drawnTimes++;
+		if (deck.selector.GetUndrawn() == 0)
 		{
-			obj.empty = true;
+			deck.empty = true;
 		}
 		return result;
 	}
