@@ -76,7 +76,7 @@ public class LinesBatch : IDisposable {
             var col = (Vector3)FluidPrototypes.instance[cpa->currentItemType].pipeViewColor;
             var colu32 = (uint)(col.x * 255) << 24 | (uint)(col.y * 255) << 16 | (uint)(col.z * 255) << 8;
             var extra = new Vec4u() {
-                x = (uint)aHandle.real.v, y = (uint)aHandle.real._playerIndexAndGeneration, z = colu32
+                x = (uint)aHandle.real.v, y = aHandle.real._playerIndexAndGeneration, z = colu32
             };
             perInstanceDataList.Add(new PerInstanceData() {
                 posA = cpa->getPosition(PiperMain.p.game.world),
