@@ -21,9 +21,9 @@ public class PlacementTargetProvider : MonoBehaviour
         return hitPoint;
     }
 
-    public virtual Vector3 GetPlacementNormal(Vector3 hitPoint)
+    public virtual Vector3 GetPlacementNormal(Vector3 hitNormal)
     {
-        return hitPoint;
+        return hitNormal;
     }
 
     public bool CanNeededBePlacedHere(PlacementTypes needed)
