@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class RandomTransformSelector : MonoBehaviour
@@ -17,8 +18,8 @@ public class RandomTransformSelector : MonoBehaviour
 
 	public Transform DrawRandomTransform()
 	{
-		DrawableTransform[] undrawn = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(transforms, (DrawableTransform dtf) => !dtf.drawn));
-		DrawableTransform picked = undrawn[UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(undrawn))];
+		DrawableTransform[] undrawn = transforms.Where(dtf => !dtf.drawn).ToArray();
+		DrawableTransform picked = undrawn[UnityEngine.Random.Range(0, undrawn.Length)];
 		picked.drawn = true;
 		return picked.transform;
 	}
@@ -37,7 +38,7 @@ public class RandomTransformSelector : MonoBehaviour
 
 	public int GetUndrawn()
 	{
-		return System.Linq.Enumerable.Count(System.Linq.Enumerable.Where(transforms, (DrawableTransform dd) => !dd.drawn));
+		return transforms.Count(dd => !dd.drawn);
 	}
 
 	public List<DrawableTransform> GetTransforms()

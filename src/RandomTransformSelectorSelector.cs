@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class RandomTransformSelectorSelector : MonoBehaviour
@@ -11,7 +12,7 @@ public class RandomTransformSelectorSelector : MonoBehaviour
 	public void ResetDecks(RandomTransformSelector origin)
 	{
 		decks = new List<DrawableSelector>();
-		List<RandomTransformSelector> selectors = System.Linq.Enumerable.ToList(UnityEngine.Object.FindObjectsOfType<RandomTransformSelector>());
+		List<RandomTransformSelector> selectors = UnityEngine.Object.FindObjectsOfType<RandomTransformSelector>().ToList();
 		selectors.Remove(origin);
 		foreach (RandomTransformSelector item in selectors)
 		{
@@ -27,8 +28,8 @@ public class RandomTransformSelectorSelector : MonoBehaviour
 
 	public Transform DrawRandomTransform()
 	{
-		DrawableSelector[] candidates = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(decks, (DrawableSelector dd) => !dd.empty));
-		DrawableSelector deck = candidates[UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(candidates))];
+		DrawableSelector[] candidates = decks.Where(dd => !dd.empty).ToArray();
+		DrawableSelector deck = candidates[UnityEngine.Random.Range(0, candidates.Length)];
 		Transform result = deck.selector.DrawRandomTransform();
 		deck.drawnTimes++;
 		if (deck.selector.GetUndrawn() == 0)
@@ -40,13 +41,13 @@ public class RandomTransformSelectorSelector : MonoBehaviour
 
 	public Transform DrawRandomTransformWithTimes(int maxTimes)
 	{
-		DrawableSelector[] candidates = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(decks, (DrawableSelector dd) => !dd.empty && dd.drawnTimes <= maxTimes));
+		DrawableSelector[] candidates = decks.Where(dd => !dd.empty && dd.drawnTimes <= maxTimes).ToArray();
 		if (candidates.Length == 0)
 		{
 			Debug.Log("No Selectors to draw from!");
 			return null;
 		}
-		DrawableSelector deck = candidates[UnityEngine.Random.Range(0, System.Linq.Enumerable.Count(candidates))];
+		DrawableSelector deck = candidates[UnityEngine.Random.Range(0, candidates.Length)];
 		Transform result = deck.selector.DrawRandomTransform();
 		deck.drawnTimes++;
 		if (deck.selector.GetUndrawn() == 0)
