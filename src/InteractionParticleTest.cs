@@ -75,7 +75,7 @@ public class InteractionParticleTest : MonoBehaviour
 		system.TriggerSubEmitter(0);
 		ResetInteraction();
 		mesh.enabled = invertMesh;
-		if (!(successSystem == null))
+		if (successSystem != null)
 		{
 			successSystem.Play();
 		}

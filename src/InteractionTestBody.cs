@@ -21,6 +21,6 @@ public class InteractionTestBody : MonoBehaviour, IInteractable
 
 	public GameObject GetGameObject()
 	{
-		return base.gameObject;
+		return gameObject;
 	}
 }

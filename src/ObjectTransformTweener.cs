@@ -36,8 +36,8 @@ public class ObjectTransformTweener : MonoBehaviour
 
 	public virtual void Initialize()
 	{
-		startEuler = base.transform.eulerAngles;
-		startPos = base.transform.position;
+		startEuler = transform.eulerAngles;
+		startPos = transform.position;
 		initialized = true;
 	}
 }

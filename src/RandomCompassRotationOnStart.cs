@@ -5,6 +5,6 @@ public class RandomCompassRotationOnStart : MonoBehaviour
 {
 	public void Rotate()
 	{
-		base.transform.localEulerAngles = new Vector3(0f, UnityEngine.Random.Range(0, 4) * 90f, 0f);
+		transform.localEulerAngles = new Vector3(0f, UnityEngine.Random.Range(0, 4) * 90f, 0f);
 	}
 }

@@ -27,7 +27,7 @@ public class RandomTransformSelector : MonoBehaviour
 	private void ResetTransformDeck()
 	{
 		transforms = new List<DrawableTransform>();
-		for (int i = 0; i < base.transform.childCount; i++)
+		for (int i = 0; i < transform.childCount; i++)
 		{
 			transforms.Add(new DrawableTransform
 			{

@@ -9,17 +9,17 @@ public class ScaleToOnEnable : MonoBehaviour
 
 	private void Awake()
 	{
-		base.transform.localScale = Vector3.zero;
+		transform.localScale = Vector3.zero;
 	}
 
 	private void OnDisable()
 	{
 		tween.Kill();
-		base.transform.localScale = Vector3.zero;
+		transform.localScale = Vector3.zero;
 	}
 
 	private void OnEnable()
 	{
-		tween = base.transform.DOScale(targetScale, 0.5f).SetEase(Ease.InElastic);
+		tween = transform.DOScale(targetScale, 0.5f).SetEase(Ease.InElastic);
 	}
 }

@@ -28,11 +28,11 @@ public class SinglePointOTT : ObjectTransformTweener
 		{
 			rotTween.Kill();
 		}
-		base.transform.position = startPos;
-		base.transform.eulerAngles = startEuler;
-		posTween = base.transform.DOMove(copyFrom.transform.position, duration).SetLoops(-1, loopType).SetEase(ease)
+		transform.position = startPos;
+		transform.eulerAngles = startEuler;
+		posTween = transform.DOMove(copyFrom.transform.position, duration).SetLoops(-1, loopType).SetEase(ease)
 			.Play();
-		rotTween = base.transform.DORotate(copyFrom.transform.eulerAngles, duration).SetLoops(-1, loopType).SetEase(ease)
+		rotTween = transform.DORotate(copyFrom.transform.eulerAngles, duration).SetLoops(-1, loopType).SetEase(ease)
 			.Play();
 	}
 
