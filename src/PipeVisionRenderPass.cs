@@ -43,7 +43,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
     private ConnectionPointSphereBatch connectionPointSphereBatch = new();
 
     public PipeVisionRenderPass() {
-        this.renderPassEvent = RenderPassEvent.BeforeRendering + 1000; // must be after applying joystick etc.
+        this.renderPassEvent = RenderPassEvent.AfterRendering; // must be after applying joystick etc.
         resolveColorsMaterial = new Material(UnityEngine.Shader.Find("Custom/PipeVisionResolveColours"));
     }
 
