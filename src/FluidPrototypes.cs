@@ -96,7 +96,7 @@ public class FluidPrototypes {
             new FluidPrototype(FluidPrototypeId.CorruptFertilized, new Vec3f(1f, 1f, 1f)),
         };
 
-        int maxId = Enum.GetValues(typeof(FluidPrototypeId)).Cast<FluidPrototypeId>().Select(x => (int)(byte)x).Max();
+        int maxId = Enum.GetValues(typeof(FluidPrototypeId)).Cast<FluidPrototypeId>().Select(x => (int)x).Max();
 
         fluidPrototypes = new FluidPrototype[maxId + 1];
 
