@@ -62,7 +62,7 @@ public class InteractionParticleTest : MonoBehaviour
 	private void StartInteraction()
 	{
 		system.Play();
-		tween = DOTween.To(delegate(float x)
+		tween = DOTween.To(x =>
 		{
 			progress = x;
 		}, 0f, 1f, interactionTime).SetEase(Ease.Linear);
