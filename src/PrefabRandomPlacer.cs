@@ -22,7 +22,7 @@ public class PrefabRandomPlacer : MonoBehaviour
 			foreach (GameObject original in objectsToPlace)
 			{
 				Transform transform = positionDeck.DrawRandomTransform();
-				GameObject obj = UnityEngine.Object.Instantiate(original);
+				GameObject obj = Instantiate(original);
 				obj.transform.position = transform.position;
 				obj.transform.rotation = transform.rotation;
 			}
@@ -31,7 +31,7 @@ public class PrefabRandomPlacer : MonoBehaviour
 		{
 			GameObject original = objectsToPlace[UnityEngine.Random.Range(0, objectsToPlace.Length)];
 			Transform transform = positionDeck.DrawRandomTransform();
-			GameObject obj = UnityEngine.Object.Instantiate(original);
+			GameObject obj = Instantiate(original);
 			obj.transform.position = transform.position;
 			obj.transform.rotation = transform.rotation;
 		}

@@ -12,7 +12,7 @@ public class RandomTransformSelectorSelector : MonoBehaviour
 	public void ResetDecks(RandomTransformSelector origin)
 	{
 		decks = new List<DrawableSelector>();
-		List<RandomTransformSelector> selectors = UnityEngine.Object.FindObjectsOfType<RandomTransformSelector>().ToList();
+		List<RandomTransformSelector> selectors = FindObjectsOfType<RandomTransformSelector>().ToList();
 		selectors.Remove(origin);
 		foreach (RandomTransformSelector item in selectors)
 		{
