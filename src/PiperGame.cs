@@ -69,7 +69,7 @@ public class PiperGame : MonoBehaviour
     public ReplayRecorder? replayRecorder = null;
     public void init()
     {
-        UnityEngine.Debug.Log("PiperGame::init");
+        Debug.Log("PiperGame::init");
         SUtil.ReleaseAssert(PiperMain.p.game == null, "");
         PiperMain.p.game = this;
         mainMenuMode = PiperMain.p.gameState == GameState.MainMenu;
@@ -77,7 +77,7 @@ public class PiperGame : MonoBehaviour
         {
             overridePlayerId = Constants.spectatorGuid;
         }   
-        UnityEngine.Debug.Log("player name: " + playerName + ", player id: " + playerId);
+        Debug.Log("player name: " + playerName + ", player id: " + playerId);
         freeListObject = new GameObject();
         freeListObject.name = "FreeList";
         liveListObject = new GameObject();
@@ -221,7 +221,7 @@ public class PiperGame : MonoBehaviour
         if (autoSaveOnThisScene && autosaveStopwatch.ElapsedMilliseconds - lastAutosaveTimeMs > 60000*3)
         {
             var filename = Path.Join(Constants.saveGameFolder, $"autosave{autosaveSlot}.bin");
-            UnityEngine.Debug.Log($"Autosaving to {filename}");
+            Debug.Log($"Autosaving to {filename}");
             Directory.CreateDirectory(Constants.saveGameFolder);
             File.WriteAllBytes(filename, world.save());
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
