@@ -6,7 +6,7 @@ using static PropLogic;
 
 public class ReplayRecorder : IDisposable
 {
-    System.IO.FileStream outputFile;
+    FileStream outputFile;
     PlayerDataList[] playerDataList = new PlayerDataList[1];
     InputAction[] unboxed = new InputAction[256];
     byte[] buffer = new byte[1024 * 20];
@@ -14,7 +14,7 @@ public class ReplayRecorder : IDisposable
     {
         Directory.CreateDirectory(Constants.replaysFolder);
         string fileName = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".bin";
-        outputFile = File.OpenWrite(System.IO.Path.Join(Constants.replaysFolder, fileName));
+        outputFile = File.OpenWrite(Path.Join(Constants.replaysFolder, fileName));
 
         byte[] worldBytes = world.save();
         outputFile.Write(BitConverter.GetBytes(worldBytes.Length));
