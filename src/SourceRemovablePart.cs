@@ -62,8 +62,7 @@ public class SourceRemovablePart : MachinePart, IInteractable, IGetHighlighted, 
     {
         base.updateVisualization();
         var prop = owner.GetComponent<PropBehaviour>().propHandle.p;
-        bool isCollected = prop->data.multiPart.getCollected(partIndex);
-        wasCollected = isCollected;
+        wasCollected = prop->data.multiPart.getCollected(partIndex);
         gameObject.SetActive(!wasCollected);
     }
 
