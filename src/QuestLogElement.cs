@@ -304,8 +304,7 @@ public class QuestLogElement : VisualElement
             if (item.style.display == DisplayStyle.Flex)
             {
                 QuestItemElement captured = item;
-                float capturedTime = currentTime;
-                _tween.InsertCallback(capturedTime, () => captured.SetOffScreen());
+                _tween.InsertCallback(currentTime, () => captured.SetOffScreen());
                 currentTime += staggerDelay;
             }
         }
