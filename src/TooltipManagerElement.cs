@@ -80,8 +80,7 @@ public class TooltipManagerElement : VisualElement
 
     TooltipProvider getTooltipProviderUnderCrosshair()
     {
-        PiperGame g = PiperMain.p.game;
-        FirstPersonController p = g.playerObject;
+        FirstPersonController p = PiperMain.p.game.playerObject;
 
         if (p.raycastHitsCount == 0 || p.raycastHits[0].distance > tipViewDistance)
         {
