@@ -42,10 +42,10 @@ public class PipeSyncer {
             var a = world.get(liveObject.connection.a);
             var b = world.get(liveObject.connection.b);
 
-            var distanceToA = (a->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
-            var distanceToB = (b->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
+            var distance2ToA = (a->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
+            var distance2ToB = (b->getPosition(world) - PiperMain.p.game.playerObject.transform.position).sqrMagnitude;
 
-            if (Math.Min(distanceToA, distanceToB) > SystemSync.FADEOUT_DISTANCE * SystemSync.FADEOUT_DISTANCE) {
+            if (Math.Min(distance2ToA, distance2ToB) > SystemSync.FADEOUT_DISTANCE * SystemSync.FADEOUT_DISTANCE) {
                 return false;
             }
         }

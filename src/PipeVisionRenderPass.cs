@@ -124,10 +124,10 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                                 }
                             };
                             if (handle == null || handle.p->connectedTo == null) continue;
-                            var distance = (new Vector2(x, y) - center).sqrMagnitude;
+                            var sqDistance = (new Vector2(x, y) - center).sqrMagnitude;
 
-                            if (distance < closestSqDistance && distance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
-                                closestSqDistance = distance;
+                            if (sqDistance < closestSqDistance && sqDistance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
+                                closestSqDistance = sqDistance;
                                 bestMatch = new ConnectionPair(PiperMain.p.game.world, handle, handle.p->connectedTo);
                                 bestMatchProp = PropHandle.Null;
                                 bestMatchConnectionPoint = ConnectionPointHandle.Null;
@@ -142,10 +142,10 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                                 }
                             };
                             if (handle == null) continue;
-                            var distance = (new Vector2(x, y) - center).sqrMagnitude;
+                            var sqDistance = (new Vector2(x, y) - center).sqrMagnitude;
 
-                            if (distance < closestSqDistance && distance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
-                                closestSqDistance = distance;
+                            if (sqDistance < closestSqDistance && sqDistance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
+                                closestSqDistance = sqDistance;
                                 bestMatchProp = handle;
                                 bestMatch = ConnectionPair.Null;
                                 bestMatchConnectionPoint = ConnectionPointHandle.Null;
@@ -160,10 +160,10 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                                 }
                             };
                             if (handle == null) continue;
-                            var distance = (new Vector2(x, y) - center).sqrMagnitude;
+                            var sqDistance = (new Vector2(x, y) - center).sqrMagnitude;
 
-                            if (distance < closestSqDistance && distance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
-                                closestSqDistance = distance;
+                            if (sqDistance < closestSqDistance && sqDistance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
+                                closestSqDistance = sqDistance;
                                 bestMatchProp = PropHandle.Null;
                                 bestMatch = ConnectionPair.Null;
                                 bestMatchConnectionPoint = handle;
