@@ -12,9 +12,9 @@ public unsafe class PlatformBehaviour : PropBehaviour
     public void Update()
     {
         // We want to update platforms only every N ticks
-        ulong updateDistance = 12;
-        if ((ulong)gameObject.GetInstanceID() % updateDistance !=
-            PiperMain.p.game.world.data.currentTick % updateDistance) return;
+        ulong updateRateInTicks = 12;
+        if ((ulong)gameObject.GetInstanceID() % updateRateInTicks !=
+            PiperMain.p.game.world.data.currentTick % updateRateInTicks) return;
 
         updateVisuals();
     }
