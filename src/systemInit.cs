@@ -146,7 +146,7 @@ public abstract class SlabAllocator<T> : SlabAllocator
         return (T*)item;
     }
 
-    protected unsafe SlabHandle allocate(int playerIndex, uint perPlayerId)
+    protected unsafe SlabHandle allocate(int playerIndex, uint perPlayerGeneration)
     {
         // find free slot
         int indexOfNextFree = -1;
@@ -173,7 +173,7 @@ public abstract class SlabAllocator<T> : SlabAllocator
         item->allocated = true;
         item->index = indexOfNextFree+1;
         item->playerIndex = playerIndex;
-        item->perPlayerGeneration = perPlayerId;
+        item->perPlayerGeneration = perPlayerGeneration;
 
         return fabricateHandleFromPointer((T*)item);
     }
