@@ -133,13 +133,13 @@ public class WireframeBatch : IDisposable
         var vertices = new List<WireframeVertex>();
         var indices = new List<UInt32>();
 
-        void strokeLine(Vector3 left, Vector3 neighbour, Vector3 associatedwithA, float widthInPx, Color color)
+        void strokeLine(Vector3 posA, Vector3 neighbour, Vector3 associatedwithA, float widthInPx, Color color)
         {
             uint oldCount = (uint)vertices.Count;
-            vertices.Add(new WireframeVertex(left, neighbour, associatedwithA, false, true, widthInPx, color));
-            vertices.Add(new WireframeVertex(left, neighbour, associatedwithA, false, false, widthInPx, color));
-            vertices.Add(new WireframeVertex(left, neighbour, associatedwithA, true, true, widthInPx, color));
-            vertices.Add(new WireframeVertex(left, neighbour, associatedwithA, true, false, widthInPx, color));
+            vertices.Add(new WireframeVertex(posA, neighbour, associatedwithA, false, true, widthInPx, color));
+            vertices.Add(new WireframeVertex(posA, neighbour, associatedwithA, false, false, widthInPx, color));
+            vertices.Add(new WireframeVertex(posA, neighbour, associatedwithA, true, true, widthInPx, color));
+            vertices.Add(new WireframeVertex(posA, neighbour, associatedwithA, true, false, widthInPx, color));
             indices.Add(oldCount + 0);
             indices.Add(oldCount + 1);
             indices.Add(oldCount + 2);
