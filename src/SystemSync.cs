@@ -169,11 +169,11 @@ public class SystemSync
                 case PropPrototypeId.OxyRack:
                 case PropPrototypeId.LootablePanel:
                 case PropPrototypeId.CanisterRack:
-                    RefreshableLootBehavior refreshTimerPortLootScript = partProp.GetComponent<RefreshableLootBehavior>();
-                    prop->data.refreshable.maxAmount = refreshTimerPortLootScript.editorOnly_maxAmount;
-                    prop->data.refreshable.givenItem = refreshTimerPortLootScript.editorOnly_itemGiven;
-                    prop->data.refreshable.amountPerPull = refreshTimerPortLootScript.editorOnly_amountPerPull;
-                    prop->data.refreshable.requiredId = refreshTimerPortLootScript.editorOnly_requiredId;
+                    RefreshableLootBehavior refreshableLootScript = partProp.GetComponent<RefreshableLootBehavior>();
+                    prop->data.refreshable.maxAmount = refreshableLootScript.editorOnly_maxAmount;
+                    prop->data.refreshable.givenItem = refreshableLootScript.editorOnly_itemGiven;
+                    prop->data.refreshable.amountPerPull = refreshableLootScript.editorOnly_amountPerPull;
+                    prop->data.refreshable.requiredId = refreshableLootScript.editorOnly_requiredId;
 
                     //Refreshable loot is stored in inverted bits, so the fact this is a 1 is correct
                     for (int i = 0; i < prop->data.refreshable.maxAmount; i++)
