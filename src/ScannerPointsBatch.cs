@@ -79,7 +79,7 @@ public class ScannerPointsBatch : IDisposable
 		indices.Add(start + 2);
 
 		mesh = new Mesh();
-		mesh.SetVertexBufferParams(vertices.Count, lineVertexAttributes);
+		mesh.SetVertexBufferParams(vertices.Count, scannerPointVertexAttributes);
 		mesh.SetIndexBufferParams(indices.Count, IndexFormat.UInt32);
 
 		var flags = MeshUpdateFlags.DontRecalculateBounds
@@ -110,7 +110,7 @@ public class ScannerPointsBatch : IDisposable
 		public Vector4 pos;
 	}
 
-	static VertexAttributeDescriptor[] lineVertexAttributes =
+	static VertexAttributeDescriptor[] scannerPointVertexAttributes =
 	{
 		new VertexAttributeDescriptor(VertexAttribute.TexCoord0, VertexAttributeFormat.Float32, 4),
 	};
