@@ -240,7 +240,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
             var prop = PiperMain.p.game.world.props.slabs.get(propIndex);
             if (!prop->slabHeader.allocated || prop->prototypeId == PropPrototypeId.IntermediatePipeSphere) continue;
 
-            var hasAtLeastOneConnectionPoint = false;
+            var hasAtLeastOneConnectedPoint = false;
             // Don't render bodies that have no connection points.
 
             for (int i = 0; i < prop->nodeCount; i++) {
@@ -248,14 +248,14 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 for (int j = 0; j < node.p->connectionPointCount; j++) {
                     var connectionPoint = node.p->getConnectionPoint(j);
                     if (connectionPoint.p->connectedTo != null) {
-                        hasAtLeastOneConnectionPoint = true;
+                        hasAtLeastOneConnectedPoint = true;
                         break;
                     }
                 }
-                if (hasAtLeastOneConnectionPoint) break;
+                if (hasAtLeastOneConnectedPoint) break;
             }
 
-            if (!hasAtLeastOneConnectionPoint) continue; // don't render without any connection points.
+            if (!hasAtLeastOneConnectedPoint) continue; // don't render without any connection points.
 
             var position = (Vector3)prop->position;
             var roation = Quaternion.Euler(prop->eulerRotation);
