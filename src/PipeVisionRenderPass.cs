@@ -124,10 +124,10 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                                 }
                             };
                             if (handle == null || handle.p->connectedTo == null) continue;
-                            var distance = (new Vector2(x, y) - center).sqrMagnitude;
+                            var sqDistance = (new Vector2(x, y) - center).sqrMagnitude;
 
-                            if (distance < closestSqDistance && distance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
-                                closestSqDistance = distance;
+                            if (sqDistance < closestSqDistance && sqDistance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
+                                closestSqDistance = sqDistance;
                                 bestMatch = new ConnectionPair(PiperMain.p.game.world, handle, handle.p->connectedTo);
                                 bestMatchProp = PropHandle.Null;
                                 bestMatchConnectionPoint = ConnectionPointHandle.Null;
@@ -142,10 +142,10 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                                 }
                             };
                             if (handle == null) continue;
-                            var distance = (new Vector2(x, y) - center).sqrMagnitude;
+                            var sqDistance = (new Vector2(x, y) - center).sqrMagnitude;
 
-                            if (distance < closestSqDistance && distance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
-                                closestSqDistance = distance;
+                            if (sqDistance < closestSqDistance && sqDistance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
+                                closestSqDistance = sqDistance;
                                 bestMatchProp = handle;
                                 bestMatch = ConnectionPair.Null;
                                 bestMatchConnectionPoint = ConnectionPointHandle.Null;
@@ -160,10 +160,10 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                                 }
                             };
                             if (handle == null) continue;
-                            var distance = (new Vector2(x, y) - center).sqrMagnitude;
+                            var sqDistance = (new Vector2(x, y) - center).sqrMagnitude;
 
-                            if (distance < closestSqDistance && distance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
-                                closestSqDistance = distance;
+                            if (sqDistance < closestSqDistance && sqDistance <= tooltipSelectRadiusPx * tooltipSelectRadiusPx) {
+                                closestSqDistance = sqDistance;
                                 bestMatchProp = PropHandle.Null;
                                 bestMatch = ConnectionPair.Null;
                                 bestMatchConnectionPoint = handle;
@@ -240,7 +240,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
             var prop = PiperMain.p.game.world.props.slabs.get(propIndex);
             if (!prop->slabHeader.allocated || prop->prototypeId == PropPrototypeId.IntermediatePipeSphere) continue;
 
-            var hasAtLeastOneConnectionPoint = false;
+            var hasAtLeastOneConnectedPoint = false;
             // Don't render bodies that have no connection points.
 
             for (int i = 0; i < prop->nodeCount; i++) {
@@ -248,14 +248,14 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 for (int j = 0; j < node.p->connectionPointCount; j++) {
                     var connectionPoint = node.p->getConnectionPoint(j);
                     if (connectionPoint.p->connectedTo != null) {
-                        hasAtLeastOneConnectionPoint = true;
+                        hasAtLeastOneConnectedPoint = true;
                         break;
                     }
                 }
-                if (hasAtLeastOneConnectionPoint) break;
+                if (hasAtLeastOneConnectedPoint) break;
             }
 
-            if (!hasAtLeastOneConnectionPoint) continue; // don't render without any connection points.
+            if (!hasAtLeastOneConnectedPoint) continue; // don't render without any connection points.
 
             var position = (Vector3)prop->position;
             var roation = Quaternion.Euler(prop->eulerRotation);
