@@ -204,7 +204,7 @@ public class InputActionManager
                     break;
                 case InputActionType.SlotCrafterSuperSlotInteraction:
                     {
-                        Prop* prop = box.v.data.slotCrafterSlotInteraction.prop.tryGet(world);
+                        Prop* prop = box.v.data.slotCrafterSuperSlotInteraction.prop.tryGet(world);
                         if (prop == null) {
                             break;
                         }
