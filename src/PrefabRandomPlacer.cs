@@ -21,19 +21,19 @@ public class PrefabRandomPlacer : MonoBehaviour
 		{
 			foreach (GameObject original in objectsToPlace)
 			{
-				Transform transform = positionDeck.DrawRandomTransform();
+				Transform spot = positionDeck.DrawRandomTransform();
 				GameObject obj = Instantiate(original);
-				obj.transform.position = transform.position;
-				obj.transform.rotation = transform.rotation;
+				obj.transform.position = spot.position;
+				obj.transform.rotation = spot.rotation;
 			}
 		}
 		else if (mode == PlaceMode.OneRandomChoice)
 		{
 			GameObject original = objectsToPlace[UnityEngine.Random.Range(0, objectsToPlace.Length)];
-			Transform transform = positionDeck.DrawRandomTransform();
+			Transform spot = positionDeck.DrawRandomTransform();
 			GameObject obj = Instantiate(original);
-			obj.transform.position = transform.position;
-			obj.transform.rotation = transform.rotation;
+			obj.transform.position = spot.position;
+			obj.transform.rotation = spot.rotation;
 		}
 	}
 }
