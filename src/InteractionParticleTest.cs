@@ -94,37 +94,8 @@ public class InteractionParticleTest : MonoBehaviour
 		ParticleSystem.EmissionModule emission = system.emission;
 		emission.rateOverTime = progress * maxParticles;
 		ParticleSystem.MainModule main = system.main;
-		Color color = HSVToRGB(progress * 120f, 1f, 1f);
+		Color color = Utils.HSVToRGB(progress * 120f, 1f, 1f);
 		color.a = 0.5f;
 		main.startColor = color;
-	}
-
-	public static Color HSVToRGB(float h, float s, float v)
-	{
-		if (s == 0f)
-		{
-			return new Color(v, v, v);
-		}
-		float hf = h / 60f;
-		int i = Mathf.FloorToInt(hf);
-		float f = hf - i;
-		float p = v * (1f - s);
-		float q = v * (1f - s * f);
-		float t = v * (1f - s * (1f - f));
-		switch (i)
-		{
-		case 0:
-			return new Color(v, t, p);
-		case 1:
-			return new Color(q, v, p);
-		case 2:
-			return new Color(p, v, t);
-		case 3:
-			return new Color(p, q, v);
-		case 4:
-			return new Color(t, p, v);
-		default:
-			return new Color(v, p, q);
-		}
 	}
 }
