@@ -254,6 +254,7 @@ public class SystemSync
             ConnectionPointHandle head = ConnectionPointHandle.Null;
             ConnectionPointHandle tail = ConnectionPointHandle.Null;
             ConnectionPointHandle end = ConnectionPointHandle.Null;
+            Vec3f tailPosFromPipe = lineRenderer.transform.position + linePositions[lineRenderer.positionCount - 1];
             
             //We need to find any spheres that the pipe should connect into, atop any existing pipes 
             for (int i = 0; i < world.connectionPoints.slabs.size; i++)
@@ -266,7 +267,6 @@ public class SystemSync
 
                 //Reject any connectors that don't match
                 Vec3f headPosFromPipe = lineRenderer.transform.position + linePositions[0];
-                Vec3f tailPosFromPipe = lineRenderer.transform.position + linePositions[lineRenderer.positionCount - 1];
                 if (cp->connectedTo == null) //Only match unconnected connectors
                 {
                     Vec3f posInCp = cp->getPosition(world);
@@ -306,7 +306,7 @@ public class SystemSync
 
             if (end == ConnectionPointHandle.Null)
             {
-                Prop* tailSphereProp = newSphere(world, lineRenderer.transform.position + linePositions[lineRenderer.positionCount - 1], partPipe.pipeType, allocator);
+                Prop* tailSphereProp = newSphere(world, tailPosFromPipe, partPipe.pipeType, allocator);
                 end = tailSphereProp->getNode(0).p->getConnectionPoint(0);
             }
 
